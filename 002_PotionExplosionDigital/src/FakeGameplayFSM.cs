@@ -1,0 +1,18 @@
+using com.playreal.utils;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using myAR = RentaBex.Common.Frontend.ActionResolution;
+
+/// <summary>
+/// Holds references to board graphics; Start does nothing yet.
+/// </summary>
+public class FakeGameplayFSM : MonoBehaviour {
+
+    public PotionDepotGraphic depot;
+    public BrewingTableGraphic brewingTable;
+
+    void Start() {
+
+    }
+}

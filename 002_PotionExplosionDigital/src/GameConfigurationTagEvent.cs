@@ -1,0 +1,25 @@
+using PotionExplosionDigital.Rules;
+using BRIDEVEL.Logic.GenericInfrastructure;
+using RentaBex.PlayReal.Plugin.Domain.GameConfiguration;
+using RentaBex.PlayReal.Plugin.Domain.ValueObjects;
+
+/// <summary>
+/// Carries the setup values of a match as event parameters.
+/// </summary>
+public class GameConfigurationTagEvent : GameEvent
+{
+    public GameConfigurationTagEvent() { }
+
+    /// <summary>
+    /// Order is seed, player count, potions; readers must take the values back in this same order.
+    /// </summary>
+    public static int[] Parameters(PEDRulezConfiguration c)
+    {
+        return new int[]
+        {
+            c.randomSeed,
+            c.playerNum,
+            c.availablePotions
+        };
+    }
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// CantActivate is 0, so a default value forbids activation.
+/// </summary>
+public enum PotionActivationCondition {
+	CantActivate,
+	ActivateIfAvailable,
+	ActivateAnyway
+}
