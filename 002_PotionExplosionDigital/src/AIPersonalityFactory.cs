@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using PotionExplosionRulez;
-using Facebook.MiniJSON;
 using UnityEngine;
 using HighLevelFSM;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using PotionExplosionDigital.Rules;
-using PotionExplosionDigital.Rules.Actions;
 using UnityEngine;
 using System;
 using System.Linq;

@@ -1,7 +1,5 @@
 using RentaBex.Common.Frontend.Certification;
-using RentaBex.Common.Plugin.Domain.Players;
 
-using com.playreal.backend.plugging;
 using com.playreal.game;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using BRIDEVEL.Logic.GenericInfrastructure;
+using LSA.Logic.GenericInfrastructure;
 using UnityEngine;
 
 /// <summary>

@@ -2,13 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using PEX.Extentions;
-using PEXWelviNorPB;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
-using WelviNorDTO.GameState;
 
 /// <summary>
 /// One brewing slot on the table. It builds the potion graphic from a prefab, maps each used

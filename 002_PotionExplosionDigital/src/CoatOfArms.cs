@@ -1,4 +1,3 @@
-using Rulez.Level;
 
 /// <summary>
 /// Values are implicit, so each _ai member sits four after its base one, and inserting a member

@@ -1,6 +1,5 @@
 using com.zenmerix;
 using LSA.Logic.GenericInfrastructure;
-using PlayRealTypeUtils;
 using PotionExplosionDigital.Rules;
 using PotionExplosionDigital.Serialization;
 using System;

@@ -149,8 +149,8 @@ public class DefaultDragSource : IDragSource {
         DragEndResult res = state == CurrentDragState.dragging
             ? DragEndResult.Succeeded
             : state == CurrentDragState.cancelled
-                ? DragEndResult.Canceled
-                : DragEndResult.Defaulted;
+                ? DragEndResult.Cancelled
+                : DragEndResult.Unfinished;
         if (OnDragEnded != null) {
             OnDragEnded(this, res, Input.mousePosition);
         }

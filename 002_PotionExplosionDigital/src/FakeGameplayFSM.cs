@@ -1,8 +1,6 @@
-using com.playreal.utils;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using myAR = RentaBex.Common.Frontend.ActionResolution;
 
 /// <summary>
 /// Holds references to board graphics; Start does nothing yet.

@@ -1,15 +1,11 @@
-using com.playreal.utils;
 using System;
 using System.Collections.Generic;
 
-using com.playreal.backends.fake;
 
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-using RentaBex.Common.Plugin.Domain.Players;
-using myAR = RentaBex.Common.Frontend.ActionResolution;
 
 /// <summary>
 /// Lists saved matches as slots, one per path returned by DataManager, and keeps slots aligned with

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using PEXGlobal;
 
 public struct FlaskSlotSnapshot
 {

@@ -1,7 +1,6 @@
 using PotionExplosionDigital.Rules;
-using BRIDEVEL.Logic.GenericInfrastructure;
+using LSA.Logic.GenericInfrastructure;
 using RentaBex.PlayReal.Plugin.Domain.GameConfiguration;
-using RentaBex.PlayReal.Plugin.Domain.ValueObjects;
 
 /// <summary>
 /// Carries the setup values of a match as event parameters.

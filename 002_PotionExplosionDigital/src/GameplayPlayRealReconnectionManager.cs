@@ -17,7 +17,7 @@ using PEX.Extentions;
 using PotionExplosionDigital;
 using PotionExplosionDigital.Protobuf;
 
-using BRIDEVEL.Logic.GenericInfrastructure;
+using LSA.Logic.GenericInfrastructure;
 
 /// <summary>
 /// Tracks one match's link to the server and turns the server's status report into a reconnection

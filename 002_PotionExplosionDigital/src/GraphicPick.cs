@@ -1,4 +1,3 @@
-using Potion.Digital;
 
 public class PickSequenceGraphic
 {

@@ -1,6 +1,6 @@
 using PotionExplosionDigital.Rules;
 
-using BRIDEVEL.Logic.GenericInfrastructure;
+using LSA.Logic.GenericInfrastructure;
 
 /// <summary>
 /// Initiate gets the snapshot from before the cause is applied and CauseApplied the one from after,

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using NordadexNet.Foundation;
 using RentaBex.PlayReal.Plugin.Manager;
 
 /// <summary>

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using RentaBex.Common.Plugin.Domain.Data;
-using RentaBex.Common.Plugin.Domain.Parameters.ServerConnection;
 using RentaBex.PlayReal.Plugin.Manager;
-using NordadexNet.Foundation;
 using PotionExplosionDigital.Nordadex.PlayReal;
 using UnityEngine;
 

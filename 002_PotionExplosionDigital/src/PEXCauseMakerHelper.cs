@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using LSA.Logic.GenericInfrastructure;
 using PEX.Extentions;
-using PotionExplosionDigital.Gameplay;
 using PotionExplosionDigital.Rules;
 using UnityEngine;
 using DispenserTracks = System.Collections.Generic.List<System.Collections.Generic.IEnumerator<int>>;
-using PotionExplosionDigital.Rules.Resolve;
-using PEXPlayRealPB;
 
 /// <summary>
 /// Tracks a step-by-step pick from the dispenser for the potion effects that need one, and hands

@@ -1,4 +1,4 @@
-using BRIDEVEL.Logic.GenericInfrastructure;
+using LSA.Logic.GenericInfrastructure;
 using PotionExplosionDigital.Rules;
 
 using UnityEngine;

@@ -10,7 +10,7 @@ using PEX.Extentions;
 using RentaBex.PlayReal.Plugin.Manager;
 using RentaBex.PlayReal.Plugin.Manager.Persistence;
 using FluffyUnderware.Curvy;
-using PEXGameEvents = BRIDEVEL.Logic.GenericInfrastructure;
+using PEXGameEvents = LSA.Logic.GenericInfrastructure;
 using PERulez = PotionExplosionDigital.Rules;
 
 
@@ -328,7 +328,7 @@ public class PEXGameplayFSM : MonoBehaviour {
         interactions.LinkInteractionsToGraphic( graphic, interSemaphore );
         interactions.ExitGameInteractionOccurred += ( exitCondition ) => {
             if ( exitCondition == exitCondition_leave || exitCondition == exitCondition_gameover ) {
-                PEXAmplitudeSession.RegisterNextScreen( PEXAmplitude.Screens.MAIN_MENU, exitCondition == exitCondition_leave ? PEXAmplitude.ScreenEntry.BACK_GAMEPLAY_QUIT_GAME : PEXAmplitude.ScreenEntry.BACK_GAMEPLAY_GAME_OVER );
+                PEXAmplitudeSession.RegisterNextScreen( PEXAmplitude.Screens.MAIN_MENU, exitCondition == exitCondition_leave ? PEXAmplitude.ScreenEntry.BACK_GAMEPLAY_LEAVE : PEXAmplitude.ScreenEntry.BACK_GAMEPLAY_GAMEOVER );
                 logicBridge.Leave();
                 StartCoroutine( goToMenu() );
             } else {
@@ -359,7 +359,7 @@ public class PEXGameplayFSM : MonoBehaviour {
                 Destroy( ui.abortPopup.gameObject );
                 ui.abortPopup = null;
             }
-            if ( reason == PEXLogicBridge.AbortReason.NoPlayerLeft ) {
+            if ( reason == PEXLogicBridge.AbortReason.NoMorePlayers ) {
                 ui.abortPopup = DataManager.GraphicResources.InstantiateWarningPopup( ui.abortPopupRoot, LocalizationManager.LocalizedString( "ABORT_NO_PLAYER_GAME_TITLE" ), LocalizationManager.LocalizedString( "ABORT_NO_PLAYER_GAME_MESSAGE" ), false );
             }else if ( reason == PEXLogicBridge.AbortReason.Timeout ) {
                 ui.abortPopup = DataManager.GraphicResources.InstantiateWarningPopup( ui.abortPopupRoot, LocalizationManager.LocalizedString( "ABORT_TIMEOVER_GAME_TITLE" ), LocalizationManager.LocalizedString( "ABORT_TIMEOVER_GAME_MESSAGE" ), false );
@@ -374,7 +374,7 @@ public class PEXGameplayFSM : MonoBehaviour {
         };
 
         logicBridge.ReconnectionStatusUpdate += ( PEXLogicBridge.ReconnectionState reconnState ) => {
-            if ( reconnState == PEXLogicBridge.ReconnectionState.Connecting ) {
+            if ( reconnState == PEXLogicBridge.ReconnectionState.Reconnecting ) {
                 showReconnectingPopup();
             } else {
                 hideReconnectionPopup();
@@ -560,7 +560,7 @@ public class PEXGameplayFSM : MonoBehaviour {
                     // interactions.
                     bool firstPlayerInteractable = System.Convert.ToBoolean( gEvent.parameters[ 1 ] );
                     if ( currentState == PEXFSMState.WaitingStart ) {
-                        updateCurrentState( firstPlayerInteractable ? PEXFSMState.InProgressInteractable : PEXFSMState.InProgressNotInteractable );
+                        updateCurrentState( firstPlayerInteractable ? PEXFSMState.InProgressInteractable : PEXFSMState.InProgressSpectator );
                     }
                     graphic.CurrentGLState = playersGraphicState[ gEvent.HeadOrPlayer ];
                     graphic.PlayerChanged( firstPlayerInteractable );
@@ -667,7 +667,7 @@ public class PEXGameplayFSM : MonoBehaviour {
 
                     graphic.PlayerChanged( pee_graphicEvent.IsInteractable );
                     if ( currentState == PEXFSMState.WaitingStart ) {
-                        updateCurrentState( pee_graphicEvent.IsInteractable ? PEXFSMState.InProgressInteractable : PEXFSMState.InProgressNotInteractable );
+                        updateCurrentState( pee_graphicEvent.IsInteractable ? PEXFSMState.InProgressInteractable : PEXFSMState.InProgressSpectator );
                     }
 
                     if ( graphic.IsShowingNotifications ) {

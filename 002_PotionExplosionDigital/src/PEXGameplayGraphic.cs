@@ -87,7 +87,7 @@ public class PEXGameplayGraphic : MonoBehaviour
 		// changes.
 		set
 		{
-			if (gState != PEXFSMState.Undefined && gState != PEXFSMState.GameOver) {
+			if (gState != PEXFSMState.WaitingStart && gState != PEXFSMState.GameOver) {
 				if (gState == PEXFSMState.InProgressInteractable && !value) {
 					CurrentState = PEXFSMState.InProgressSpectator;
 				} else if (gState == PEXFSMState.InProgressSpectator && value) {
@@ -147,7 +147,7 @@ public class PEXGameplayGraphic : MonoBehaviour
 	{
 		// "game_in_progress" is raised only on the first move out of Undefined into a playing
 		// state, and lowered only when GameOver is reached.
-		if (gState == PEXFSMState.Undefined &&
+		if (gState == PEXFSMState.WaitingStart &&
 		   (next == PEXFSMState.InProgressInteractable || next == PEXFSMState.InProgressSpectator))
 		{
 			switchPlayerAnimator.SetBool("game_in_progress", true);
@@ -208,7 +208,7 @@ public class PEXGameplayGraphic : MonoBehaviour
 	/// </summary>
 	public IEnumerator PreloadDispenser(List<List<int>> tracks)
 	{
-		if (dispenser.IsEmpty && CurrentState == PEXFSMState.Undefined)
+		if (dispenser.IsEmpty && CurrentState == PEXFSMState.WaitingStart)
 		{
 			int trackIndex = 0;
 			foreach (List<int> t in tracks)
@@ -230,7 +230,7 @@ public class PEXGameplayGraphic : MonoBehaviour
 	/// </summary>
 	public IEnumerator UpdateDispenser(List<List<int>> tracks)
 	{
-		if (dispenser.IsEmpty && CurrentState == PEXFSMState.Undefined)
+		if (dispenser.IsEmpty && CurrentState == PEXFSMState.WaitingStart)
 		{
 			yield return StartCoroutine(loadDispenser(tracks));
 			yield return new WaitForSeconds(0.5f);
@@ -569,7 +569,7 @@ public class PEXGameplayGraphic : MonoBehaviour
 				removed.AddRange(glootList);
 				foreach (var slot in loot)
 				{
-					slot.highlightControllerLite.Highlighted = true;
+					slot.highlightController.Highlighted = true;
 				}
 				// The wait grows with the pick length at 0.05 s per marble before the track
 				// collapses.
@@ -630,7 +630,7 @@ public class PEXGameplayGraphic : MonoBehaviour
 				removed.AddRange(glootList);
 				foreach (var slot in loot)
 				{
-					slot.highlightControllerLite.Highlighted = true;
+					slot.highlightController.Highlighted = true;
 				}
 				yield return new WaitForSeconds(0.05f * pick.length);
 

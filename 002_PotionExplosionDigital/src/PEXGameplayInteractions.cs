@@ -810,7 +810,7 @@ public class PEXGameplayInteractions : MonoBehaviour
                 graphic.brewingTable.highlightsController.SetHighlightEnableForIngredient(true, ingType, true);             
             }
         }
-        else if(iType == TapTapBrewingInteractions.InteractionType.Deactivated)
+        else if(iType == TapTapBrewingInteractions.InteractionType.Cancelled)
         {
             graphic.storages.SetPushEnabledOnStorage(-1);
             graphic.flask.SetPushEnabledOnSlot(-1);
@@ -1002,7 +1002,7 @@ public class PEXGameplayInteractions : MonoBehaviour
         // no potion graphic.
         slot.DragStateChanged += (s, index, state) => 
         {
-            if(state == IDragSource.DragState.Started) {
+            if(state == IDragSource.DragState.Begin) {
                 storagesInteractions.IsInteractable = false;
                 dragPotionActivationLanding.isActive = true;
                 graphic.SetDragPotionActivationLandingTargetEnabled(true);

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PotionExplosionDigital.PEObjects;
 using PotionExplosionDigital.Rules;
 using PEX.Extentions;
-using BRIDEVEL.Logic.GenericInfrastructure;
+using LSA.Logic.GenericInfrastructure;
 
 #region core logic PEX accessories
 /// <summary>

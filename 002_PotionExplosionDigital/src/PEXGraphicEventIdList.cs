@@ -1,4 +1,4 @@
-using BRIDEVEL.Logic.GenericInfrastructure;
+using LSA.Logic.GenericInfrastructure;
 
 /// <summary>
 /// Ids are grouped by tens: selection and snapshots in the 10s, waits in the 20s, ingredient moves

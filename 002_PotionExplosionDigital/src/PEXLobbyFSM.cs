@@ -14,12 +14,9 @@ using PotionExplosionDigital.StateMachine;
 using PotionExplosionDigital.Nordadex.PlayReal;
 using RentaBex.Common.Plugin.Utils.Extensions;
 using RentaBex.PlayReal.Plugin.Data.Avatars;
-using RentaBex.PlayReal.Plugin.Data.Events;
 using RentaBex.PlayReal.Plugin.Domain;
 using RentaBex.PlayReal.Plugin.Domain.Players;
 using RentaBex.PlayReal.Plugin.Manager;
-using RentaBex.PlayReal.Plugin.Notifications;
-using RentaBex.PlayReal.Plugin.Notifications.Data;
 using EvriNo.Utils;
 
 public class PEXLobbyFSM : MonoBehaviour {

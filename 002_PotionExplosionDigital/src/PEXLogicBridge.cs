@@ -14,7 +14,6 @@ using RentaBex.PlayReal.Plugin.Manager;
 using PEX;
 using RentaBex.PlayReal.Plugin.Domain.Players;
 using RentaBex.PlayReal.Plugin.Domain;
-using UnityEngine.Networking.NetworkSystem;
 using PEX.Nordadex.ProtoBuf;
 using RentaBex.PlayReal.Plugin.Domain.GameState;
 using LSA.Logic.GenericInfrastructure;
@@ -3399,7 +3398,7 @@ public class PEXLogicBridge
         PEXAmplitudeMatchSession.Start(game, gameData);
     }
 
-    private void registerAmplitudeMatchEnd(PEMatchStateSnapshot endSituationSnap, PEXAmplitude.Parameters.Match.END_REASON endReason = PEXAmplitude.Parameters.Match.END_REASON.unset)
+    private void registerAmplitudeMatchEnd(PEMatchStateSnapshot endSituationSnap, PEXAmplitude.Parameters.Match.END_REASON endReason = PEXAmplitude.Parameters.Match.END_REASON.game_over)
     {
         var gameData = generateAmplitudeGameData(endSituationSnap);
 

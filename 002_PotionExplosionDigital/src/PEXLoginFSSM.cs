@@ -1,5 +1,4 @@
 using System;
-using RentaBex.Common.Plugin.Domain.Parameters.ServerConnection;
 using RentaBex.PlayReal.Plugin.Manager;
 using com.zenmerix.async;
 using PotionExplosionDigital.Nordadex.PlayReal;

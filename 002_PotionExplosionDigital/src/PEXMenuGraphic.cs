@@ -1,4 +1,3 @@
-using EvriNo.Utils.Smart;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

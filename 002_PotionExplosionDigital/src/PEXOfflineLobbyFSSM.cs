@@ -184,7 +184,7 @@ public class PEXOfflineLobbyFSSM : PEXFSSM
 	private void startGame()
 	{
 		// The analytics entry is RESUME for a saved match and START_GAME for a new one.
-		PEXAmplitudeSession.RegisterNextScreen(PEXAmplitude.Screens.GAMEPLAY, (!startCandidate.ShouldResume) ? PEXAmplitude.ScreenEntry.START_GAME : PEXAmplitude.ScreenEntry.RESUME);
+		PEXAmplitudeSession.RegisterNextScreen(PEXAmplitude.Screens.GAMEPLAY, (!startCandidate.ShouldResume) ? PEXAmplitude.ScreenEntry.OFFLINE_START_GAME : PEXAmplitude.ScreenEntry.OFFLINE_CONTINUE_GAME);
 		GameInstance g = LobbyPersistence.LoadGame(startCandidate);
 		PEXPlayer[] gamePlayers = startCandidate.GamePlayers;
 		// Every player is marked IsBuddy and the match is forced to single-player with match id 0
@@ -244,7 +244,7 @@ public class PEXOfflineLobbyFSSM : PEXFSSM
 
 	private void ManageNewGameFlowUpdate(PopupNewGameGraphic.FlowUpdates requiredFlowState)
 	{
-		if (requiredFlowState == PopupNewGameGraphic.FlowUpdates.AccessPotionSubsetConfig && state == State.NewGameConfiguration)
+		if (requiredFlowState == PopupNewGameGraphic.FlowUpdates.PotionConfiguration && state == State.NewGameConfiguration)
 		{
 			state = State.NewGameConfiguration_potions;
 			StartCoroutine(lazyConfig());
@@ -271,7 +271,7 @@ public class PEXOfflineLobbyFSSM : PEXFSSM
 			state = State.NewGameConfiguration;
 			flow.SetTrigger("ACTION_closePotionSubset");
 		}
-		else if (requiredFlowState == PopupPotionSubsetConfigGraphic.FlowUpdates.Save && state == State.NewGameConfiguration_potions)
+		else if (requiredFlowState == PopupPotionSubsetConfigGraphic.FlowUpdates.Confirm && state == State.NewGameConfiguration_potions)
 		{
 			// The chosen subset is also stored as the last configuration, in addition to the
 			// current new-game setup.

@@ -3,10 +3,8 @@ using UnityEngine.SceneManagement;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using PlayRealDTO;
 using com.zenmerix;
 using com.zenmerix.async;
-using com.zenmerix.presence;
 using RentaBex.PlayReal.Plugin.Manager;
 using PotionExplosionDigital;
 using PotionExplosionDigital.Nordadex.PlayReal;
@@ -187,7 +185,7 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
                     state = State.NewGameConfiguration;
                     flow.SetTrigger("ACTION_closePotionSubset");
                 }
-                else if (requiredFlowState == PopupPotionSubsetConfigGraphic.FlowUpdates.Accept &&
+                else if (requiredFlowState == PopupPotionSubsetConfigGraphic.FlowUpdates.Confirm &&
                      state == State.NewGameConfiguration_potions)
                 {
                     DataManager.Instance.LastPotionConfiguration = ui.potionSubsetConfiguration.PotionConfiguration;
@@ -207,7 +205,7 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
                     flow.SetTrigger("ACTION_closeBuddyList");
                 }
                 else
-                if (requiredFlowState == PopupAddBuddyGraphic.FlowUpdates.Accept &&
+                if (requiredFlowState == PopupAddBuddyGraphic.FlowUpdates.Confirm &&
                     state == State.NewGameConfiguration_addBuddy)
                 {
                     flowLogic.newGameConfiguration.AddBuddyPlayer(ui.addBuddyGraphic.LastSelectedBuddy);
@@ -289,7 +287,7 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
             lobbyLogic.ClearPersistence();
         }
         else
-        if ((requiredFlowState == PopupNewGameGraphic.FlowUpdates.Open) &&
+        if ((requiredFlowState == PopupNewGameGraphic.FlowUpdates.PotionConfiguration) &&
             (state == State.NewGameConfiguration))
         {
             // The state is switched before the coroutine starts, so the potion popup's callbacks

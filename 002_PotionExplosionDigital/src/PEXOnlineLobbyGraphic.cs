@@ -5,25 +5,13 @@ using System;
 using System.Collections;
 using System.Threading;
 using System.Linq;
-using LibTessDotNet;
 using RentaBex.PlayReal.Plugin.Manager;
 using PEX.Extentions;
-using com.zenmerix.player;
-using PotionExplosion;
 using TMPro;
 using com.zenmerix;
 using ProtoBuf;
-using com.zenmerix.protocol;
-using PriveLio.Net;
-using com.zenmerix.playreal;
-using com.zenmerix.serializer;
-using com.zenmerix.offlinedata.thrift;
-using com.zenmerix.offline.thrift;
-using com.zenmerix.network.thrift;
-using com.zenmerix.offline;
 using com.zenmerix.@async;
 using com.zenmerix.game;
-using PeldazaAlgorithmInternal;
 
 public class PEXOnlineLobbyGraphic : MonoBehaviour
 {

@@ -12,7 +12,7 @@ public class GameInstance {
             startingPlayer = -1,
             playerNum = playerNum
         };
-        MatchState = new System.Collections.Generic.List<BRIDEVEL.Logic.GenericInfrastructure.GameEvent>();
+        MatchState = new System.Collections.Generic.List<LSA.Logic.GenericInfrastructure.GameEvent>();
     }
 
     public GameType Type {
@@ -56,7 +56,7 @@ public class GameInstance {
         set;
     }
 
-    public System.Collections.Generic.List<BRIDEVEL.Logic.GenericInfrastructure.GameEvent> MatchState {
+    public System.Collections.Generic.List<LSA.Logic.GenericInfrastructure.GameEvent> MatchState {
         get;
         private set;
     }
@@ -179,7 +179,7 @@ public class GameInstance {
     public void ReplaceEmptyOrPlaceholder(int playerUID, string playerName, int playerType, int localId, bool isBuddy) {
         for (int i = 0; i < activePlayers.Length; i++) {
             // Placeholders have type empty, so they are filled here just like null slots.
-            if (activePlayers[i] == null || activePlayers[i].Type == PlayerType.empty) {
+            if (activePlayers[i] == null || activePlayers[i].Type == PlayerType.Placeholder) {
                 activePlayers[i] = new PEXPlayer(playerUID, playerName, playerType, localId, isBuddy);
                 break;
             }
@@ -223,7 +223,7 @@ public class GameInstance {
             foreach (int id in ids) {
                 // If every slot is taken, AddPlayer returns null and that uid is still reported in
                 // the result.
-                AddPlayer(id, "Player", PlayerType.empty);
+                AddPlayer(id, "Player", PlayerType.Placeholder);
             }
 
             ids.CopyTo(newPlayersArray);
@@ -356,7 +356,7 @@ public class PEXPlayer {
 
     public static PEXPlayer Placeholder {
         get {
-            return new PEXPlayer(-1, null, PlayerType.empty);
+            return new PEXPlayer(-1, null, PlayerType.Placeholder);
         }
     }
 
@@ -400,9 +400,9 @@ public class PEXPlayer {
         }
 
         // Robot names are replaced by localized text instead of the stored name.
-        if (newPlayer.Type == PlayerType.robotEasy) {
+        if (newPlayer.Type == PlayerType.AI_EASY) {
             newPlayer.Name = LocalizationManager.LocalizedString("AI_NAME_EASY");
-        } else if (newPlayer.Type == PlayerType.robotHard) {
+        } else if (newPlayer.Type == PlayerType.AI_HARD) {
             newPlayer.Name = LocalizationManager.LocalizedString("AI_NAME_HARD");
         }
 

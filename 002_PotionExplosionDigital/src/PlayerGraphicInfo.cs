@@ -1,6 +1,4 @@
 using PotionExplosionDigital.Rules;
-using PotionExplosionDigital.Rules.Experimental;
-using Rulez.Level;
 
 /// <summary>
 /// This is plain data, and its strings are immutable, so copies of it do not affect each other.

@@ -1,6 +1,5 @@
 using PotionExplosionDigital.Rules;
-using BRIDEVEL.Logic.GenericInfrastructure;
-using Rulez.Level;
+using LSA.Logic.GenericInfrastructure;
 
 /// <summary>
 /// A default instance has score 0, with isCurrent and shouldSkipUpdate both false.

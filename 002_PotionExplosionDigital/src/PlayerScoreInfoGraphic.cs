@@ -1,4 +1,4 @@
-using BRIDEVEL.Logic.GenericInfrastructure;
+using LSA.Logic.GenericInfrastructure;
 
 /// <summary>
 /// potionsScores is an array, so copies of this struct share it, and coatOfArms defaults to dragon.

@@ -1,6 +1,5 @@
 using System;
 using PEX;
-using PlayRealDTO;
 using PotionExplosionDigital;
 using UnityEngine;
 using UnityEngine.UI;

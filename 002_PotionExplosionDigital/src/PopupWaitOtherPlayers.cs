@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using com.zenmerix.protocol.proto;
 using System.Collections.Generic;
 using System;
 

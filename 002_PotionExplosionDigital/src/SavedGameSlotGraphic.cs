@@ -1,14 +1,11 @@
 using System;
 
-using NKNOSC;
 
 using UnityEngine;
 using UnityEngine.UI;
 
 using com.zenmerix;
 using com.playreal.game;
-using com.playreal.utils;
-using com.playreal.backend.plugging;
 
 /// <summary>
 /// One lobby row for a saved match; the lobby assigns Index and subscribes to the requests.

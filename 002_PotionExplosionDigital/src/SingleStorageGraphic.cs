@@ -4,10 +4,6 @@ using TMPro;
 using System;
 using System.Collections.Generic;
 
-public interface IGlowableElementGraphic {
-	bool Glow { get; set;}
-}
-
 /// <summary>
 /// One ingredient jar: keeps a logical count, animates the liquid level towards it, and acts as
 /// drag source and drop target.

@@ -1,7 +1,6 @@
-using BRIDEVEL.Logic.GenericInfrastructure;
+using LSA.Logic.GenericInfrastructure;
 
 using PotionExplosionDigital.Rules;
-using PotionExplosionDigital.Rules.BrewingTable;
 
 /// <summary>
 /// None is implicitly 0, and Professor is 99, which keeps it outside the potion values 1 to 8.

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using PEX.Extentions;
-using GenericConstants.StandardRules;
 
 public class StaticBrewingTableSlotGraphic : MonoBehaviour, IGlowableElementGraphic {
 	public RectTransform brewingPosition;

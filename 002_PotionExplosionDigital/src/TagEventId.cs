@@ -1,8 +1,7 @@
 using PotionExplosionDigital.Rules;
-using BRIDEVEL.Logic.GenericInfrastructure;
+using LSA.Logic.GenericInfrastructure;
 using PlayReal.Tags;
 
-using PlayRealDTO;
 using PlayReal.Infrastructure;
 
 /// <summary>

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using PotionExplosionDigital.Rules;
-using BRIDEVEL.Logic.GenericInfrastructure;
+using LSA.Logic.GenericInfrastructure;
 using PEX.Extentions;
 
 public class TutorialAIResponses : ScriptableObject {

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using PotionExplosionDigital.Rules;
-using BRIDEVEL.Logic.GenericInfrastructure;
+using LSA.Logic.GenericInfrastructure;
 
 /// <summary>
 /// One tutorial step: shows its popup pages in order, sets which board elements the player may
@@ -58,12 +58,12 @@ public class TutorialChapter {
 	/// is reused and only moved and resized.
 	/// </summary>
 	private void updatePopupLayout() {
-		if (data[pageIndex].layout.popupType != TutorialPopupType.Full) {
+		if (data[pageIndex].layout.popupType != TutorialPopupType.dynamic) {
 			if (pageIndex > 0 && data[pageIndex].layout.popupType != data[pageIndex-1].layout.popupType) {
 				var parent = popup.transform.parent.GetComponent<RectTransform>();
 				// Inside this branch the type is never Full, so the position is always
 				// Vector2.zero here.
-				Vector2 position = data[pageIndex].layout.popupType == TutorialPopupType.Full ? anchorPoints[data[pageIndex].layout.anchorPointIndex] : Vector2.zero;
+				Vector2 position = data[pageIndex].layout.popupType == TutorialPopupType.dynamic ? anchorPoints[data[pageIndex].layout.anchorPointIndex] : Vector2.zero;
 				popup.Dispose();
 				popup = DataManager.GraphicResources.InstantiateTutorialPopup(parent, position, data[pageIndex].layout.popupType);
 				popup.ButtonPressed += Next;
@@ -95,7 +95,7 @@ public class TutorialChapter {
 	/// </summary>
 	public bool OpenChapter(RectTransform popupParent, PopupAnchorPointList popupAnchorPoints, PEXGameplayInteractions interactionHub, PEXGameplayGraphic graphic) {
 		OpenConfirmed = false;
-		Vector2 position = data[pageIndex].layout.popupType == TutorialPopupType.Full ? popupAnchorPoints[data[pageIndex].layout.anchorPointIndex] : Vector2.zero;
+		Vector2 position = data[pageIndex].layout.popupType == TutorialPopupType.dynamic ? popupAnchorPoints[data[pageIndex].layout.anchorPointIndex] : Vector2.zero;
 		popup = DataManager.GraphicResources.InstantiateTutorialPopup(popupParent, position, data[pageIndex].layout.popupType);
 		anchorPoints = popupAnchorPoints;
 		interHub = interactionHub;
@@ -226,7 +226,7 @@ public class TutorialChapter {
 		}
 		// Page 0's type decides the teardown: a Full popup is kept and hidden, other types are
 		// destroyed.
-		if (data[0].layout.popupType == TutorialPopupType.Full) {
+		if (data[0].layout.popupType == TutorialPopupType.dynamic) {
 			popup.gameObject.SetActive(false);
 		}
 		else {

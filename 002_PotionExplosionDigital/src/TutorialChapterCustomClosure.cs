@@ -20,7 +20,7 @@ public abstract class TutorialChapterCustomClosure : ScriptableObject {
         activated = false;
     }
 
-    public virtual void UpdateWithCause(BRIDEVEL.Logic.GenericInfrastructure.Cause c, int causeQueueSize) { }
+    public virtual void UpdateWithCause(LSA.Logic.GenericInfrastructure.Cause c, int causeQueueSize) { }
 
     /// <summary>
     /// By default no graphic event is held back and every completion is accepted.

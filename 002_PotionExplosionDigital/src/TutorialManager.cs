@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using PotionExplosionDigital.Rules;
-using BRIDEVEL.Logic.GenericInfrastructure;
+using LSA.Logic.GenericInfrastructure;
 using PEX.Extentions;
 
 /// <summary>

@@ -1,0 +1,8 @@
+namespace LSA.Logic.GenericInfrastructure.MatchManager
+{
+	public enum GameEventType
+	{
+		CAUSE = 0,
+		CONSEQUENCE = 1
+	}
+}
