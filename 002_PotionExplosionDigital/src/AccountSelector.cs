@@ -1,5 +1,3 @@
-using RentaBex.Common.Frontend.Certification;
-
 using com.playreal.game;
 using UnityEngine;
 using UnityEngine.UI;

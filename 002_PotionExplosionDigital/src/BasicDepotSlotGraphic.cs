@@ -49,7 +49,7 @@ public class BasicDepotSlotGraphic : MonoBehaviour {
 
 	/*================================ METHODS =================================*/
 
-	private void Start () {
+	private void Awake () {
 		availableCount = -1;
 	}
 

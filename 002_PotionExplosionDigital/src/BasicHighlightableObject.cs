@@ -104,7 +104,7 @@ public class BasicHighlightableObject : MonoBehaviour, IHighlightableObject
         }
     }
 
-    private void Awake()
+    protected virtual void Awake()
     {
         if (highlightOnAwake)
         {

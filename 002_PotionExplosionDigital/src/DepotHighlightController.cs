@@ -86,10 +86,11 @@ public class DepotHighlightController : BasicHighlightableObject {
     }
 	
 	
-	void Awake() {
+	protected override void Awake() {
 		// Sized to match chests, so every per-slot index must stay below chests.Length.
 		chestsContents = new BasicHighlightableObject[chests.Length];
 		chestsContentsQuantity = new int[chests.Length];
+		base.Awake();
 	}
 
 	public void PutPotion(int index, RectTransform potionGraphicRoot) {
@@ -152,7 +153,7 @@ public class DepotHighlightController : BasicHighlightableObject {
                 chestsContents[depotSnap[i].slotIndex].Highlighted = true;
             } else {
                 chests[depotSnap[i].slotIndex].Highlighted = false;
-                chestsContents[depotSnap[i].slotIndex].Highlighted = false;
+                if (chestsContents[depotSnap[i].slotIndex] != null) chestsContents[depotSnap[i].slotIndex].Highlighted = false;
             }
         }
 

@@ -239,7 +239,7 @@ public class DispenserGraphic : MonoBehaviour {
 		float delta = 0;
 		// Runs until delta reaches time; the last step then snaps exactly to the slot so the
 		// curve's end value never matters.
-		while(Mathf.Clamp(delta/time,0,1) != 1){
+		while(delta < time){
 			slot.content.localPosition = Vector3.Lerp(startPostion,slotPosition, fallCurve.Evaluate(delta/time));
 			delta += Time.deltaTime;
 			yield return null;
@@ -317,7 +317,7 @@ public class DispenserGraphic : MonoBehaviour {
 						tracks[trackIndex][r].content = marble;
 						tracks[trackIndex][r].contentAnima = marble.GetComponent<Animator>();
 						tracks[trackIndex][r].highlightController = marble.GetComponent<BasicHighlightableObject>();
-						tracks[trackIndex][r].button = marble.GetComponent<Button>();
+						tracks[trackIndex][r].button = marble.GetComponentInChildren<Button>();
 						
 						interactions.RegisterMarble(tracks[trackIndex][r]);
 						

@@ -57,7 +57,7 @@ public class DropDestination : MonoBehaviour
 
     /// <summary>
     /// Scores how well a dropped element fits this destination. Inside the rect always wins with
-    /// 1000; otherwise the raw distance is returned when it is within minimumDropDistance, and 0
+    /// 1000; otherwise a score falling with distance (1 at the centre) is returned when it is within minimumDropDistance, and 0
     /// means not eligible.
     /// </summary>
     public virtual float AcceptanceRatio(DroppableElement possibleDrop)
@@ -72,7 +72,7 @@ public class DropDestination : MonoBehaviour
         float dist = Vector3.Distance(possibleDrop.transform.position, base.transform.position);
         if (dist <= minimumDropDistance)
         {
-            return dist;
+            return 1f / (1f + dist);
         }
         else
         {

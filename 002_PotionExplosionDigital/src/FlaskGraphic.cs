@@ -221,10 +221,12 @@ public class FlaskGraphic : MonoBehaviour
 			previews = new int[4];
 		}
 		++previews[ingredientType];
+		++prismaticQueue;
 	}
 	
 	public IEnumerator PourIngredientPreview(int ingredientType, int slotIndex = -1)
 	{
+		if(prismaticQueue > 0) --prismaticQueue;
 		if(previews != null){
 			if(ingredientType != -1){
 				if(previews[ingredientType] > 0){

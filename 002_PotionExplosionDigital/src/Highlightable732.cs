@@ -29,7 +29,7 @@ public class Highlightable732 : HighlightableTMPText
 
     public HighlightableSpriteComponent[] sprites;
 
-    private void Awake()
+    protected override void Awake()
     {
         if (sprites != null)
         {
@@ -37,5 +37,6 @@ public class Highlightable732 : HighlightableTMPText
             // state save reach them.
             components = sprites.MergeToNew<BasicHighlightableObject.HighlightableComponent>(components);
         }
+        base.Awake();
     }
 }

@@ -31,7 +31,7 @@ public class HighlightableTMPText : BasicHighlightableObject
 
     public HighlightableTextComponent[] labels;
 
-    private void Awake()
+    protected override void Awake()
     {
         if (labels != null)
         {
@@ -39,5 +39,6 @@ public class HighlightableTMPText : BasicHighlightableObject
             // state save reach them.
             components = labels.MergeToNew<BasicHighlightableObject.HighlightableComponent>(components);
         }
+        base.Awake();
     }
 }

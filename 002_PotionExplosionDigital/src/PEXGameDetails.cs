@@ -1,7 +1,6 @@
 using System;
 using ProtoBuf;
 using PotionExplosionDigital.Rules;
-using PotionExplosionDigital.Rules.Ext;
 using PEX.Extentions;
 
 [ProtoContract]

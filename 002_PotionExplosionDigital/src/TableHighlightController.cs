@@ -5,8 +5,9 @@ public class TableHighlightController : BasicHighlightableObject {
 	public BrewingTableGraphic graphicRef;
 	BasicHighlightableObject [] slotContents;
 	
-	void Awake() {
+	protected override void Awake() {
 		slotContents = new BasicHighlightableObject[graphicRef.brewingSpots.Length];
+		base.Awake();
 	}
 
 	public void SetPotion(int index, RectTransform potionGraphicRoot) {

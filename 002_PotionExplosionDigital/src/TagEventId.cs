@@ -1,8 +1,5 @@
 using PotionExplosionDigital.Rules;
 using LSA.Logic.GenericInfrastructure;
-using PlayReal.Tags;
-
-using PlayReal.Infrastructure;
 
 /// <summary>
 /// Ids start at 1, so a zero value matches none of them.

@@ -108,7 +108,7 @@ public class TapTapBrewingInteractions : IPEXInteractable
         set
         {   
             //if the interaction is disabled from outside, the current interaction should be cancelled!
-            if (!value && interactionEnabled && iState == InteractionState.StorageActive)
+            if (!value && interactionEnabled && iState != InteractionState.Idle)
                 ExternalInteractionOccurred();
             interactionEnabled = value;
         }

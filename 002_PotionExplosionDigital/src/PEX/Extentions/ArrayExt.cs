@@ -98,9 +98,9 @@ namespace PEX.Extentions
 			return a.SubArray(0, a.Length - 1);
 		}
 
-		public static T Last<T>(this T[] a)
+		public static T Last<T>(this IList<T> a)
 		{
-			return a[a.Length - 1];
+			return a[a.Count - 1];
 		}
 
 		/// <summary>
@@ -121,6 +121,13 @@ namespace PEX.Extentions
 			T last = l[l.Count - 1];
 			l.RemoveAt(l.Count - 1);
 			return last;
+		}
+
+		public static T GetAndRemoveAt<T>(this List<T> l, int index)
+		{
+			T item = l[index];
+			l.RemoveAt(index);
+			return item;
 		}
 
 		public static int SetBitsCount(this int v)

@@ -94,6 +94,7 @@ namespace PotionExplosionDigital.Nordadex.PlayReal{
 				ServerConnection.InvitationAnsweredEvent += ServerConnection_InvitationAnsweredEvent;
 				ServerConnection.GameAbortedEvent += ServerConnection_GameAbortedEvent;
 				ServerConnection.LobbyPlayerListEvent += ServerConnection_LobbyPlayerListEvent;
+				ServerConnection.ServerStatisticsEvent += ServerConnection_ServerStatisticsEvent;
 				ServerConnection.DisconnectedFromServerEvent += ServerConnection_DisconnectedFromServerEvent;
 				ServerConnection.ReconnectedToServerEvent += ServerConnection_ReconnectedToServerEvent;
 				ServerConnection.CantReconnectToServerEvent += ServerConnection_CantReconnectToServerEvent;
@@ -472,6 +473,7 @@ namespace PotionExplosionDigital.Nordadex.PlayReal{
 				ServerConnection.InvitationAnsweredEvent -= ServerConnection_InvitationAnsweredEvent;
 				ServerConnection.GameAbortedEvent -= ServerConnection_GameAbortedEvent;
 				ServerConnection.LobbyPlayerListEvent -= ServerConnection_LobbyPlayerListEvent;
+				ServerConnection.ServerStatisticsEvent -= ServerConnection_ServerStatisticsEvent;
 				ServerConnection.DisconnectedFromServerEvent -= ServerConnection_DisconnectedFromServerEvent;
 				ServerConnection.ReconnectedToServerEvent -= ServerConnection_ReconnectedToServerEvent;
 				ServerConnection.CantReconnectToServerEvent -= ServerConnection_CantReconnectToServerEvent;

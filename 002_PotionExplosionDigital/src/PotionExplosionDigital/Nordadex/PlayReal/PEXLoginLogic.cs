@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using RentaBex.Common.Plugin.Logger;
 using RentaBex.Common.Plugin.Manager.Event;
 using RentaBex.PlayReal.Plugin.Logic;
 using RentaBex.PlayReal.Plugin.Manager.Persistence;
@@ -116,7 +115,7 @@ namespace PotionExplosionDigital.Nordadex.PlayReal
             // Session and player are cleared before listeners are notified. OpenOnlineSection then
             // sees no connected player and goes through login again.
             this.Persistence.Session = null;
-            this.Persistence.ConnectedPlayer = (com.zenmerix.@async.Player)null;
+            this.Persistence.ConnectedPlayer = (com.zenmerix.Player)null;
 
             if (this.DisconnectedFromServerEvent == null)
                 return;

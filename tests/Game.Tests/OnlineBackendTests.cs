@@ -1,0 +1,365 @@
+using System;
+using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
+using com.zenmerix;
+using com.zenmerix.async;
+using PEX.Nordadex.ProtoBuf;
+using PotionExplosionDigital.Protobuf;
+using RentaBex.PlayReal.Plugin.Domain.GameState;
+using RentaBex.PlayReal.Plugin.Domain.Players;
+using PotionExplosionDigital.Nordadex.PlayReal;
+using RentaBex.Common.Plugin.Domain.Data;
+using RentaBex.PlayReal.Plugin.Manager;
+using UnityEngine;
+using Xunit;
+
+// The online jobs through the game's network logic, against the in-process backend stand-in.
+// Each test uses fresh account names, because the stand-in's store lives as long as the process.
+public class OnlineBackendTests : IDisposable
+{
+    readonly List<PlayRealManager> clients = new List<PlayRealManager>();
+
+    static string NewName() { return "p" + Guid.NewGuid().ToString("N").Substring(0, 10); }
+
+    static string Hash(string password)
+    {
+        return BitConverter.ToString(MD5.HashData(Encoding.ASCII.GetBytes(password))).Replace("-", string.Empty);
+    }
+
+    static void Frames(int count = 10)
+    {
+        for (int i = 0; i < count; i++)
+            EngineLoop.Step();
+    }
+
+    PlayRealManager NewClient()
+    {
+        PlayRealManager m = new GameObject("Play Real Manager").AddComponent<PlayRealManager>();
+        clients.Add(m);
+        return m;
+    }
+
+    /// <summary>A client logged in through PEXLoginLogic, as the login screen does.</summary>
+    PlayRealManager LoggedIn(string name, string password = "secret")
+    {
+        PlayRealManager m = NewClient();
+        var login = new PEXLoginLogic(m.ServerConnection, m.Persistence, "PEX");
+        login.Init();
+        login.ConnectedToServerEvent += () => login.AuthenticateUser(name, password);
+        login.Connect();
+        Frames();
+        Assert.Equal(name, m.Persistence.ConnectedPlayer.name);
+        return m;
+    }
+
+    PEXLobbyNetworkLogic InLobby(PlayRealManager m)
+    {
+        var lobby = new PEXLobbyNetworkLogic(m.ServerConnection, m.Persistence);
+        lobby.Init();
+        Frames();
+        return lobby;
+    }
+
+    static GameConfiguration Configuration(int players, int seed)
+    {
+        return new GameConfiguration
+        {
+            name = "game", min_players = players, max_players = players, timeout = 900, first_player = 1,
+            game_mode = GameConfiguration.GameMode.collaborative,
+            data = BitConverter.GetBytes(seed)
+        };
+    }
+
+    public void Dispose()
+    {
+        foreach (PlayRealManager m in clients)
+            UnityEngine.Object.Destroy(m.gameObject);
+        Frames(1);
+    }
+
+    [Fact]
+    public void LogInWithStoredCredentialsThenLogOut()
+    {
+        string name = NewName();
+        PlayRealManager m = NewClient();
+        var login = new PEXLoginLogic(m.ServerConnection, m.Persistence, "PEX");
+        login.Init();
+        AsyncConnectedRequest authenticated = null;
+        bool disconnected = false;
+        login.ConnectedToServerEvent += login.AuthenticateUser;
+        login.AuthenticatedEvent += r => authenticated = r;
+        login.DisconnectedFromServerEvent += () => disconnected = true;
+        DataManager.Instance.SaveCredentials(name, Hash("secret"));
+
+        login.Connect();
+        Frames();
+        Assert.Equal(name, authenticated.player.name);
+        Assert.Same(authenticated.player, m.Persistence.ConnectedPlayer);
+
+        login.Disconnect();
+        Frames();
+        Assert.True(disconnected);
+        Assert.Null(m.Persistence.ConnectedPlayer);
+    }
+
+    [Fact]
+    public void WrongPasswordIsRefused()
+    {
+        string name = NewName();
+        LoggedIn(name, "right");
+        PlayRealManager m = NewClient();
+        var login = new PEXLoginLogic(m.ServerConnection, m.Persistence, "PEX");
+        login.Init();
+        AsyncConnectionErrorRequest error = null;
+        login.AuthenticateErrorEvent += e => error = e;
+        login.ConnectedToServerEvent += () => login.AuthenticateUser(name, "wrong");
+
+        login.Connect();
+        Frames();
+        Assert.Equal(AsyncConnectionErrorRequest.ConnectionError.WRONGCREDENTIALS, error.code);
+        Assert.Null(m.Persistence.ConnectedPlayer);
+    }
+
+    [Fact]
+    public void CreatedGameIsListedWithItsConfiguration()
+    {
+        PEXLobbyNetworkLogic creator = InLobby(LoggedIn(NewName()));
+        PEXLobbyNetworkLogic other = InLobby(LoggedIn(NewName()));
+        IGameDetails created = null;
+        GameList listed = null;
+        creator.GameCreatedEvent += d => created = d;
+        other.LobbyOpenGameListEvent += l => listed = l;
+
+        creator.CreateOnlineGame(Configuration(2, 1234), "");
+        Frames();
+        GameDetails seen = listed.games.Find(g => g.game_id == created.game_id);
+        Assert.Equal(1234, BitConverter.ToInt32(seen.configuration.data, 0));
+        Assert.Single(seen.players);
+    }
+
+    [Fact]
+    public void JoiningTheLastSeatStartsTheGameForEveryone()
+    {
+        PEXLobbyNetworkLogic creator = InLobby(LoggedIn(NewName()));
+        PEXLobbyNetworkLogic joiner = InLobby(LoggedIn(NewName()));
+        IGameDetails created = null, startedForCreator = null, startedForJoiner = null;
+        LobbyNewPlayerRequest newPlayer = null;
+        creator.GameCreatedEvent += d => created = d;
+        creator.LobbyNewPlayerEvent += r => newPlayer = r;
+        creator.StartGameRequest += d => startedForCreator = d;
+        joiner.StartGameRequest += d => startedForJoiner = d;
+        creator.CreateOnlineGame(Configuration(2, 1), "");
+        Frames();
+
+        joiner.JoinGame(created);
+        Frames();
+        Assert.Equal(2, newPlayer.game.players.Count);
+        Assert.Equal(created.game_id, startedForCreator.game_id);
+        Assert.Equal(created.game_id, startedForJoiner.game_id);
+    }
+
+    [Fact]
+    public void JoiningAFullGameIsDenied()
+    {
+        PEXLobbyNetworkLogic creator = InLobby(LoggedIn(NewName()));
+        PEXLobbyNetworkLogic late = InLobby(LoggedIn(NewName()));
+        IGameDetails created = null;
+        LobbyJoinDeniedRequest denied = null;
+        creator.GameCreatedEvent += d => created = d;
+        late.LobbyJoinDeniedEvent += r => denied = r;
+        creator.CreateOnlineGame(Configuration(2, 1), "");
+        Frames();
+        InLobby(LoggedIn(NewName())).JoinGame(created);
+        Frames();
+
+        late.JoinGame(created);
+        Frames();
+        Assert.Equal(LobbyJoinDeniedRequest.JoinError.GAME_FULL, denied.cause);
+    }
+
+    [Fact]
+    public void LeavingAWaitingGameTellsTheCreator()
+    {
+        PlayRealManager joinerClient = LoggedIn(NewName());
+        PEXLobbyNetworkLogic creator = InLobby(LoggedIn(NewName()));
+        PEXLobbyNetworkLogic joiner = InLobby(joinerClient);
+        IGameDetails created = null;
+        LobbyPlayerLeftGameRequest left = null;
+        creator.GameCreatedEvent += d => created = d;
+        creator.LobbyPlayerLeftGameEvent += r => left = r;
+        creator.CreateOnlineGame(Configuration(3, 1), "");
+        Frames();
+        joiner.JoinGame(created);
+        Frames();
+
+        joiner.LeaveWaitingGame(created.game_id);
+        Frames();
+        Assert.Equal(joinerClient.Persistence.ConnectedPlayer.w_w_w_id, left.leaving_player.w_w_w_id);
+        Assert.Single(left.game.players);
+    }
+
+    [Fact]
+    public void InvitedBuddyWhoAcceptsStartsTheGame()
+    {
+        PlayRealManager buddyClient = LoggedIn(NewName());
+        PEXLobbyNetworkLogic creator = InLobby(LoggedIn(NewName()));
+        PEXLobbyNetworkLogic buddy = InLobby(buddyClient);
+        List<StatusReport> invitations = null, creatorGames = null;
+        long acceptedGame = 0;
+        IGameDetails started = null;
+        buddy.InvitationQueueUpdatedEvent += l => invitations = l;
+        buddy.StartGameRequest += d => started = d;
+        creator.InvitationAcceptedEvent += (id, p) => acceptedGame = id;
+        creator.LobbyResumeGameListEvent += l => creatorGames = l;
+        creator.CreateInvitationGame(Configuration(3, 1), new List<int> { buddyClient.Persistence.ConnectedPlayer.w_w_w_id, 0 });
+        Frames();
+        buddy.WhatsNewPussycat();
+        Frames();
+
+        StatusReport invitation = Assert.Single(invitations);
+        Assert.True(invitation.players[2].is_bot);
+        buddy.AcceptInvitation(invitation);
+        Frames();
+        Assert.Equal(invitation.game_id, acceptedGame);
+        Assert.Equal(invitation.game_id, started.game_id);
+        Assert.Equal(GameStatus.unstarted, creatorGames.Find(r => r.game_id == invitation.game_id).status);
+        Assert.Empty(invitations);
+    }
+
+    [Fact]
+    public void InvitedBuddyWhoRefusesIsReported()
+    {
+        PlayRealManager buddyClient = LoggedIn(NewName());
+        PEXLobbyNetworkLogic creator = InLobby(LoggedIn(NewName()));
+        PEXLobbyNetworkLogic buddy = InLobby(buddyClient);
+        List<StatusReport> invitations = null, creatorGames = null;
+        Player refusedBy = null;
+        buddy.InvitationQueueUpdatedEvent += l => invitations = l;
+        creator.InvitationRejectedEvent += (id, p) => refusedBy = p;
+        creator.LobbyResumeGameListEvent += l => creatorGames = l;
+        creator.CreateInvitationGame(Configuration(2, 1), new List<int> { buddyClient.Persistence.ConnectedPlayer.w_w_w_id });
+        Frames();
+        buddy.WhatsNewPussycat();
+        Frames();
+
+        buddy.DeclineInvitation(invitations[0]);
+        Frames();
+        creator.WhatsNewPussycat();
+        Frames();
+        Assert.Equal(buddyClient.Persistence.ConnectedPlayer.w_w_w_id, refusedBy.w_w_w_id);
+        Assert.Equal(GameStatus.CANCELLED, creatorGames.Find(r => r.game_id == invitations[0].game_id).status);
+    }
+
+    [Fact]
+    public void SearchAPlayerAndAddHimAsBuddy()
+    {
+        string buddyName = NewName();
+        PlayRealManager buddyClient = LoggedIn(buddyName);
+        PlayRealManager me = LoggedIn(NewName());
+        var search = new BuddySearchLogic(new DoWNetworkParameters());
+        var players = new PEXLobbyPlayersNetworkLogic(me.ServerConnection, me.Persistence);
+        int foundId = -1;
+        Player added = null;
+        search.SearchSysReady += ready => search.SearchName(buddyName.ToUpperInvariant() + "!", false);
+        search.SearchResultReceived += (name, id) => foundId = id;
+        players.BuddyStateChanged += p => added = p;
+        search.Init();
+        players.Init();
+
+        search.Connect();
+        Frames();
+        Assert.Equal(buddyClient.Persistence.ConnectedPlayer.w_w_w_id, foundId);
+        players.AddBuddy(foundId);
+        players.Init();
+        Frames();
+        Assert.Equal(buddyName, added.name);
+        Assert.True(players.IsBuddy(foundId));
+    }
+
+    [Fact]
+    public void SearchOfAnUnknownLoginFindsNobody()
+    {
+        LoggedIn(NewName());
+        var search = new BuddySearchLogic(new DoWNetworkParameters());
+        string foundName = "";
+        int foundId = 0;
+        search.SearchSysReady += ready => search.SearchName(NewName(), false);
+        search.SearchResultReceived += (name, id) => { foundName = name; foundId = id; };
+        search.Init();
+
+        search.Connect();
+        Frames();
+        Assert.Null(foundName);
+        Assert.Equal(-1, foundId);
+    }
+
+    [Fact]
+    public void PresenceFollowsTheBuddyLoggingInAndOut()
+    {
+        string buddyName = NewName();
+        PlayRealManager buddyClient = LoggedIn(buddyName);
+        int buddyId = buddyClient.Persistence.ConnectedPlayer.w_w_w_id;
+        buddyClient.ServerConnection.Disconnect();
+        PlayRealManager me = LoggedIn(NewName());
+        var monitor = new PlayerPresenceLobbyMonitor(me.ServerConnection, me.Persistence);
+        int displayed = 0;
+        monitor.RegisterDisplay(() => displayed++);
+        monitor.Register();
+        monitor.StartMonitoring();
+        monitor.AddToMonitorList(new List<int> { buddyId });
+        Frames();
+        Assert.Equal(1, monitor.GetPlayerPresenceState(buddyId));
+
+        var login = new PEXLoginLogic(buddyClient.ServerConnection, buddyClient.Persistence, "PEX");
+        login.Init();
+        login.ConnectedToServerEvent += () => login.AuthenticateUser(buddyName, "secret");
+        login.Connect();
+        Frames();
+        Assert.Equal(3, monitor.GetPlayerPresenceState(buddyId));
+
+        login.Disconnect();
+        Frames();
+        Assert.Equal(1, monitor.GetPlayerPresenceState(buddyId));
+        Assert.Equal(3, displayed);
+    }
+
+    [Fact]
+    public void LobbyReconnectsWithThePlayerRestored()
+    {
+        PlayRealManager m = LoggedIn(NewName());
+        PEXLobbyNetworkLogic lobby = InLobby(m);
+        bool? reconnected = null;
+        int playerAtReconnection = -1, lobbyEntries = 0;
+        lobby.ReconnectionEvent += ok => { reconnected = ok; playerAtReconnection = lobby.LoggedPlayerDoWId; };
+        lobby.LobbyEnteredEvent += () => lobbyEntries++;
+
+        m.ServerConnection.LoseConnection(true);
+        Frames();
+        Assert.True(reconnected);
+        Assert.Equal(m.Persistence.ConnectedPlayer.w_w_w_id, playerAtReconnection);
+        Assert.Equal(1, lobbyEntries);
+    }
+
+    [Fact]
+    public void MatchHistoryReadsBackThroughTheGameDataModel()
+    {
+        PlayRealManager m = LoggedIn(NewName());
+        var history = new GameStateBase
+        {
+            Events = new List<IEvent> { new NetworkEvent { PlayerLocalID = 2, payload = new GeneralPurposeEvent { id = 21, parameters = new[] { 3, 4 }, purpose = EventPurpose.INGAME } } },
+            NextPlayers = new List<int> { 2 },
+            PlayerSeats = new List<IPlayerSeat> { new DistantPlayerSeat(m.Persistence.ConnectedPlayer, true), new LocalPlayerSeat(2, "guest") }
+        };
+        var bytes = new System.IO.MemoryStream();
+        ProtoBuf.Serializer.Serialize(bytes, history);
+        bytes.Position = 0;
+
+        var read = (GameStateBase)m.ServerConnection.GameDataModel.Deserialize(bytes, null, typeof(GameStateBase));
+        var move = Assert.IsType<NetworkEvent>(Assert.Single(read.Events));
+        Assert.Equal(new[] { 3, 4 }, move.payload.parameters);
+        Assert.Equal(EventPurpose.REPLAY, move.payload.purpose);
+        Assert.Equal(m.Persistence.ConnectedPlayer.w_w_w_id, Assert.IsType<DistantPlayerSeat>(read.PlayerSeats[0]).DoWPlayer.w_w_w_id);
+        Assert.Equal("guest", Assert.IsType<LocalPlayerSeat>(read.PlayerSeats[1]).Name);
+    }
+}
