@@ -539,8 +539,8 @@ public class DataManager
 
 		private static Sprite customCoatOfArms;
 
-		public static string dowAvatarsLocation = "http://www.game-portal.example/images/avatars/{0}";
-		public static string uploadedAvatarsLocation = "https://cdn.game-portal.example/uploads/avatars/{0}";
+		public static string dowAvatarsLocation = Environment.GetEnvironmentVariable("PEX_AVATARS_URL") ?? "http://www.game-portal.example/images/avatars/{0}";
+		public static string uploadedAvatarsLocation = Environment.GetEnvironmentVariable("PEX_UPLOADED_AVATARS_URL") ?? "https://cdn.game-portal.example/uploads/avatars/{0}";
 
 
 		private static Sprite getPlaceholderCoatOfArms()

@@ -185,8 +185,8 @@ public static class PEXAmplitudeMatchSession
                 if (isOnlineGame) { 
                     // Humans who timed out or forfeited are dropped from the human count, so it
                     // reflects only the players who finished.
-                    if ((hasOnlineReport && (isOnlineReport.timed_out_players.Contains(info.players[i].localId) ||
-                         isOnlineReport.forfeiters.Contains(info.players[i].localId))) ||
+                    if ((hasOnlineReport && (isOnlineReport.timed_out_players.Contains(info.players[i].localId + 1) ||
+                         isOnlineReport.forfeiters.Contains(info.players[i].localId + 1))) ||
                         (IWasTimed && endReason == PEXAmplitude.Parameters.Match.END_REASON.online_timeover)){    
                         //else did not complete
                         HumanCout--;

@@ -252,6 +252,7 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
             lobbyLogic.InvitationGameCreatedEvent += invitationGameCreatedEventReceived;
             lobbyLogic.StartGameRequest += startGameRequestReceived;
             lobbyLogic.OnlinePlayersListReceived += LobbyGameLogic_OnlinePlayerStats;
+            lobbyLogic.ServerStatisticsUpdateEvent += (games, players) => graphic.RefreshOnlineGamesStatistics(games);
             lobbyLogic.DisconnectedEvent += disconnectedEvent;
             lobbyLogic.ReconnectionEvent += reconnectionEvent;
             lobbyLogic.Init();
@@ -480,8 +481,8 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
         {
             switch (pl.Type)
             {
-                case (int)(GameInstance.PlayerType.ai_easy):
-                case (int)(GameInstance.PlayerType.ai_hard):
+                case (int)(PlayerType.AI_EASY):
+                case (int)(PlayerType.AI_HARD):
                     ret = ret.MergeToNew(BitConverter.GetBytes(pl.Type));
                     break;
                 default:
@@ -566,14 +567,14 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
                 Player player = details.players[i];
                 if (player.w_w_w_id == PlayRealManager.Instance.Persistence.ConnectedPlayer.w_w_w_id)
                 {
-                    PEXPlayer loggedPlayer = game.AddPlayer(player.w_w_w_id, player.name, GameInstance.PlayerType.local_player, player.id, true);
+                    PEXPlayer loggedPlayer = game.AddPlayer(player.w_w_w_id, player.name, PlayerType.Human_Local, player.id, true);
                     loggedPlayer.CoatOfArms = CoatOfArms.custom;
                     loggedPlayer.CustomCoatOfArms = DataManager.GraphicResources.GetCustomCoatOfArmsDownloadURL(player);
                 }
                 else
                 if (player.hot_swapped)
                 {
-                    PEXPlayer pexPlayer = game.AddPlayer(player.w_w_w_id, player.name, GameInstance.PlayerType.ai_easy, player.id, true);
+                    PEXPlayer pexPlayer = game.AddPlayer(player.w_w_w_id, player.name, PlayerType.AI_EASY, player.id, true);
 
                     if (player.avatar != null)
                     {
@@ -600,16 +601,16 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
                     catch (ArgumentOutOfRangeException)
                     {
                         Debug.LogWarning("Catched missing AI configuration for online game");
-                        aiLevel = (int)GameInstance.PlayerType.ai_easy;
+                        aiLevel = (int)PlayerType.AI_EASY;
                     }
 
                     switch (aiLevel)
                     {
-                        case (int)GameInstance.PlayerType.ai_easy:
+                        case (int)PlayerType.AI_EASY:
                         default:
                             name = LocalizationManager.LocalizedString("AI_NAME_EASY");
                             break;
-                        case (int)GameInstance.PlayerType.ai_hard:
+                        case (int)PlayerType.AI_HARD:
                             name = LocalizationManager.LocalizedString("AI_NAME_HARD");
                             break;
                     }
@@ -617,19 +618,19 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
                     PEXPlayer pexPlayer = game.AddPlayer(player.w_w_w_id, name, aiLevel, player.id, true);
                     // Bots get coats starting from `p5`, offset by seat id. For example, seat id 1
                     // gives `p5` and seat id 2 gives the coat after it.
-                    pexPlayer.CoatOfArms = (CoatOfArms)((int)CoatOfArms.p5 + (int)player.id - 1);
+                    pexPlayer.CoatOfArms = (CoatOfArms)((int)CoatOfArms.dragon_ai + (int)player.id - 1);
                 }
                 else
                 if (currentStatus != null && currentStatus.status == GameStatus.invitation)
                 {
                     game.ShouldResume = false;
 
-                    InvitationDetails.Confirmation confirmation = currentStatus.invitation.confirmation.Find(c => c.player_id == player.w_w_w_id);
+                    InvitationDetails.Confirmation confirmation = currentStatus.invitation.confirmation.Find(c => c.player_id == player.id);
                     PEXPlayer pexPlayer = null;
                     if (currentStatus.invitation.invited_by == player.id)
                     {
                         bool isFriend = LobbyPersistence.IsBuddy(player.w_w_w_id);
-                        pexPlayer = game.AddPlayer(player.w_w_w_id, player.name, GameInstance.PlayerType.human, player.id, isFriend);
+                        pexPlayer = game.AddPlayer(player.w_w_w_id, player.name, PlayerType.Human_Online, player.id, isFriend);
                         pexPlayer.CoatOfArms = CoatOfArms.placeholder;
                     }
                     else
@@ -638,20 +639,20 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
                         if (confirmation.accepted)
                         {
                             bool isFriend = LobbyPersistence.IsBuddy(player.w_w_w_id);
-                            pexPlayer = game.AddPlayer(player.w_w_w_id, player.name, GameInstance.PlayerType.human, player.id, isFriend);
+                            pexPlayer = game.AddPlayer(player.w_w_w_id, player.name, PlayerType.Human_Online, player.id, isFriend);
                             pexPlayer.CoatOfArms = CoatOfArms.placeholder;
                         }
                         else
                         {
                             bool isFriend = LobbyPersistence.IsBuddy(player.w_w_w_id);
-                            pexPlayer = game.AddPlayer(player.w_w_w_id, player.name, GameInstance.PlayerType.human_reserved, player.id, isFriend);
+                            pexPlayer = game.AddPlayer(player.w_w_w_id, player.name, PlayerType.Pending_invite, player.id, isFriend);
                             pexPlayer.CoatOfArms = CoatOfArms.placeholder;
                         }
                     }
                     else
                     {
                         bool isFriend = LobbyPersistence.IsBuddy(player.w_w_w_id);
-                        pexPlayer = game.AddPlayer(player.w_w_w_id, player.name, GameInstance.PlayerType.human_reserved, player.id, isFriend);
+                        pexPlayer = game.AddPlayer(player.w_w_w_id, player.name, PlayerType.Pending_invite, player.id, isFriend);
                         pexPlayer.CoatOfArms = CoatOfArms.placeholder;
                     }
 
@@ -664,7 +665,7 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
                 else
                 {
                     bool isFriend = LobbyPersistence.IsBuddy(player.w_w_w_id);
-                    PEXPlayer pexPlayer = game.AddPlayer(player.w_w_w_id, player.name, GameInstance.PlayerType.human, player.id, isFriend);
+                    PEXPlayer pexPlayer = game.AddPlayer(player.w_w_w_id, player.name, PlayerType.Human_Online, player.id, isFriend);
                     
                     if (player.avatar != null)
                     {
@@ -680,7 +681,7 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
             else
             {
                 // An open slot uses dow id -1 and seat id 0, so no real player matches it.
-                PEXPlayer openSlot = game.AddPlayer(-1, LocalizationManager.LocalizedString("ONLINE_OPEN_TEXT_WAITINGPLAYER"), GameInstance.PlayerType.human_waiting, 0, false);
+                PEXPlayer openSlot = game.AddPlayer(-1, LocalizationManager.LocalizedString("ONLINE_OPEN_TEXT_WAITINGPLAYER"), PlayerType.Placeholder, 0, false);
                 openSlot.CoatOfArms = CoatOfArms.openSlot;
             }
         }
@@ -1233,7 +1234,7 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
 
         // Any invitation tied to this game is dropped and the badge is updated before leaving the
         // lobby.
-        LobbyPersistence.RemoveInvitation(lobbyLogic.CurrentGameLocalPlayerId);
+        LobbyPersistence.RemoveInvitation(flowLogic.onlineGameDetails.GameDetails.game_id);
         graphic.SetInvitesNotification(LobbyPersistence.InvitationsQueueLength);
 
         lobbyLogic.UpdatePersistence(flowLogic.onlineGameDetails.GameDetails);
@@ -1268,7 +1269,7 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
         {
             Player player = details.players[i];
 
-            int playerType = player.w_w_w_id == currentPlayerDowId ? GameInstance.PlayerType.local_player : GameInstance.PlayerType.human;
+            int playerType = player.w_w_w_id == currentPlayerDowId ? PlayerType.Human_Local : PlayerType.Human_Online;
             bool isFriend = (LobbyPersistence.IsBuddy(player.w_w_w_id) || player.w_w_w_id == currentPlayerDowId);
 
             PEXPlayer pexPlayer;
@@ -1397,7 +1398,7 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
     /// </summary>
     private void loadGameplay(GameInstance game)
     {
-        PEXAmplitudeSession.RegisterNextScreen(PEXAmplitude.Screens.GAMEPLAY, game.ShouldResume ? PEXAmplitude.ScreenEntry.ONLINE_RESUME_FROM_LOBBY : PEXAmplitude.ScreenEntry.ONLINE_ROOM);
+        PEXAmplitudeSession.RegisterNextScreen(PEXAmplitude.Screens.GAMEPLAY, game.ShouldResume ? PEXAmplitude.ScreenEntry.ONLINE_CONTINUE_GAME : PEXAmplitude.ScreenEntry.ONLINE_START_GAME);
         LobbyPersistence.LoadGame(game);
         Deregister();
         Exit(PEXOnlineLobbyFSSM.ExitCondition_StartGame);

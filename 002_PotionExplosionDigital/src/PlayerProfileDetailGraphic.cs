@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
+using PEX.Extentions;
 using System.Collections;
 
 public class PlayerProfileDetailGraphic : MonoBehaviour {
@@ -47,6 +48,7 @@ public class PlayerProfileDetailGraphic : MonoBehaviour {
 		set {
 			// Local players have no presence icon. The setter never stores value, so Status keeps
 			// returning the default.
+			currentStatus = value;
 			playerStatus.gameObject.SetActive(value != PlayerProfileSlotGraphic.OnlineStatus.Local);
 			if (playerStatus.gameObject.activeSelf) {
 				playerStatus.sprite = DataManager.GraphicResources.GetPlayerPresenceStatusImage(value);

@@ -153,7 +153,7 @@ public class PopupOnlineGameDetailsLogic : PopupNewGameLogic
         }
         else
         {
-            Graphic.ui.signGraphic.SetDisplayedCoatOfArms(IsInvitationGame ? CoatOfArms.invitation : CoatOfArms.board);
+            Graphic.ui.signGraphic.SetDisplayedCoatOfArms(IsInvitationGame ? CoatOfArms.invitation : CoatOfArms.placeholder, null);
         }
 
         dGraphic.PrepareDetailsAdditionalFeatures(gameProperties.isRanked, 
@@ -170,19 +170,19 @@ public class PopupOnlineGameDetailsLogic : PopupNewGameLogic
                 // A null player becomes a local player slot.
                 addSlot(Graphic.AddSlot(AddPlayerSlotGraphic.Configuration.LocalPlayer));
             }
-            else if (player.Type == PEXPlayer.Type.LocalRemote)
+            else if (player.Type == PlayerType.Human_Local)
             {
                 configureLoggedPlayerSlot(player, addSlot(Graphic.AddSlot(AddPlayerSlotGraphic.Configuration.LocalLoggedPlayer)));
             } 
-            else if (player.Type == PEXPlayer.Type.ComputerRemote || player.Type == PEXPlayer.Type.Computer) 
+            else if (player.Type == PlayerType.AI_HARD || player.Type == PlayerType.AI_EASY) 
             {
                 configureAIPlayerSlot(player, addSlot(Graphic.AddSlot(AddPlayerSlotGraphic.Configuration.LocalAI)));
             }
-            else if (player.Type == PEXPlayer.Type.OnlineOpenGame)
+            else if (player.Type == PlayerType.Placeholder)
             {
                 configureOnlinePlayerSlot(player, addSlot(Graphic.AddSlot(AddPlayerSlotGraphic.Configuration.OnlineOpponent)));
             }
-            else if (player.Type == PEXPlayer.Type.GuestProfile_NotConfirmed || player.Type == PEXPlayer.Type.InvitedBuddy)
+            else if (player.Type == PlayerType.Human_Online || player.Type == PlayerType.Pending_invite)
             {
                 configureOnlinePlayerSlot(player, addSlot(Graphic.AddSlot(AddPlayerSlotGraphic.Configuration.OnlineOpponent)));
             }
@@ -228,6 +228,7 @@ public class PopupOnlineGameDetailsLogic : PopupNewGameLogic
 
             gameConfig.randomSeed = randomSeed;
             gameConfig.availablePotions = availablePotions;
+            GameInstance.Configuration = gameConfig;
 
             dGraphic.SetRemainingTime(details.configuration.timeout);
         }
@@ -265,7 +266,7 @@ public class PopupOnlineGameDetailsLogic : PopupNewGameLogic
             {
                 if (IsInvitationGame && !CanStart)
                 {
-                    Graphic.ui.signGraphic.SetDisplayedCoatOfArms(CoatOfArms.invitation);
+                    Graphic.ui.signGraphic.SetDisplayedCoatOfArms(CoatOfArms.invitation, null);
                 }
                 else
                 {
@@ -435,12 +436,12 @@ public class PopupOnlineGameDetailsLogic : PopupNewGameLogic
     void configureOnlinePlayerSlot(PEXPlayer guest, int index)
     {
         // An open-game seat has no player id and shows the waiting placeholder.
-        if (guest.Type == PEXPlayer.Type.OnlineOpenGame)
+        if (guest.Type == PlayerType.Placeholder)
         {
             slots[index].PlayerName = LocalizationManager.LocalizedString("ONLINE_OPEN_TEXT_WAITINGPLAYER");
             slots[index].CoatOfArms = CoatOfArms.openSlot;
         }
-        else if (guest.Type == PEXPlayer.Type.InvitedBuddy)
+        else if (guest.Type == PlayerType.Pending_invite)
         {
             // The invitation text is a format string that takes the invited player's name.
             slots[index].PlayerName = string.Format(
@@ -528,7 +529,7 @@ public class PopupOnlineGameDetailsLogic : PopupNewGameLogic
                 {
                     // An invited buddy who has joined gets the real name from the server list and,
                     // if present, their avatar.
-                    if (matchingPlayer.Type == PEXPlayer.Type.InvitedBuddy && !slots[i].PlayerName.Equals(players[playerMatchIndex].name))
+                    if (matchingPlayer.Type == PlayerType.Pending_invite && !slots[i].PlayerName.Equals(players[playerMatchIndex].name))
                     {
                         slots[i].PlayerName = players[playerMatchIndex].name;
 
@@ -593,7 +594,7 @@ public class PopupOnlineGameDetailsLogic : PopupNewGameLogic
         }
     }
 
-    PEXPlayer pexPlayer(Player dowPlayer, int playerType = PEXPlayer.Type.GuestProfile_NotConfirmed)
+    PEXPlayer pexPlayer(Player dowPlayer, int playerType = PlayerType.Human_Online)
     {
         // The local player is treated as a buddy of themself.
         bool buddy = LobbyPersistence.IsBuddy(dowPlayer.w_w_w_id) || dowPlayer.w_w_w_id == localPlayerDoWId;
@@ -634,7 +635,7 @@ public class PopupOnlineGameDetailsLogic : PopupNewGameLogic
             if (p != null && p.DOW_UID == dowPlayer.w_w_w_id)
             {
                 // A confirmed buddy stops being InvitedBuddy and becomes an unconfirmed guest.
-                p.Type = PEXPlayer.Type.GuestProfile_NotConfirmed;
+                p.Type = PlayerType.Human_Online;
                 p.Name = dowPlayer.name;
 
                 for (int i = 0; i < slots.Length; i++)
