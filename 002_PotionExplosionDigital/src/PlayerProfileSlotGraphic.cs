@@ -10,8 +10,8 @@ public class PlayerProfileSlotGraphic : MonoBehaviour {
 	/// </summary>
 	public enum OnlineStatus {
 		Local = 0,
-		Inactive = 1,
-		AFK = 2,
+		AFK = 1,
+		Inactive = 2,
 		Online = 3
 	}
 

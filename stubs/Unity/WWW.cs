@@ -18,7 +18,7 @@ namespace UnityEngine
             Uri uri;
             download = Uri.TryCreate(url, UriKind.Absolute, out uri) && uri.IsFile
                 ? Task.Run(() => File.ReadAllBytes(uri.LocalPath))
-                : client.GetByteArrayAsync(url);
+                : Task.Run(() => client.GetByteArrayAsync(url));   // a malformed address fails the download, as in the engine
         }
 
         public string url { get; }
