@@ -176,6 +176,12 @@ public class OnlineScreensTests : IDisposable
 		return id;
 	}
 
+	/// <summary>The open-games row of this game (the stand-in's store keeps other tests' open games).</summary>
+	static OnlineGameListSlot OpenGame(PEXOnlineLobbyFSSM lobby, IGameDetails game)
+	{
+		return Shown<OnlineGameListSlot>(lobby.graphic.ui.openGamesScrollContent).Find(s => s.GameDetails.game_id == game.game_id);
+	}
+
 	// ---- login
 	[Fact]
 	public void LogInFromTheFormIsRememberedNextTimeThenLogOut()
@@ -328,11 +334,13 @@ public class OnlineScreensTests : IDisposable
 	{
 		LogIn(NewName());
 		PEXLobbyNetworkLogic other = Buddy(out Player host);
+		IGameDetails created = null;
+		other.GameCreatedEvent += d => created = d;
 		other.CreateOnlineGame(new GameConfiguration { name = host.name, min_players = 3, max_players = 3, timeout = 3600, first_player = 1, data = new byte[24] }, "");
 		Frames();
 		PEXOnlineLobbyFSSM lobby = Lobby(new List<int>());
 
-		Assert.Single(Shown<OnlineGameListSlot>(lobby.graphic.ui.openGamesScrollContent)).OnSelectInteractionOccurred();
+		OpenGame(lobby, created).OnSelectInteractionOccurred();
 		PopupOnlineGameDetailsGraphic details = lobby.ui.onlineGameDetails;
 		Assert.Equal(LocalizationManager.LocalizedString("ONLINE_OPENGAME_BTN_JOIN"), details.detailsUi.confirmLabel.text);
 		Assert.True(details.detailsUi.confirmButton.interactable);
@@ -350,7 +358,7 @@ public class OnlineScreensTests : IDisposable
 		host.CreateOnlineGame(new GameConfiguration { name = hostPlayer.name, min_players = 2, max_players = 2, timeout = 900, first_player = 1, data = new byte[16] }, "");
 		Frames();
 		PEXOnlineLobbyFSSM lobby = Lobby(new List<int>());
-		Assert.Single(Shown<OnlineGameListSlot>(lobby.graphic.ui.openGamesScrollContent)).OnSelectInteractionOccurred();
+		OpenGame(lobby, created).OnSelectInteractionOccurred();
 		Buddy(out Player _).JoinGame(created);
 
 		lobby.ui.onlineGameDetails.OnConfirm();
