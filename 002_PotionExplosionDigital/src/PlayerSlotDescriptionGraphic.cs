@@ -76,7 +76,7 @@ public class PlayerSlotDescriptionGraphic : MonoBehaviour
 			coatOfArmsImage.sprite = DataManager.GraphicResources.GetCoatOfArmsImage(coa == CoatOfArms.custom ? CoatOfArms.placeholder : coa, null);
 			return;
 		}
-		Sprite cached = DataManager.GraphicResources.GetCustomCoatOfArmsImage(cacheId, true);
+		Sprite cached = DataManager.GraphicResources.GetCustomCoatOfArmsImage(cacheId, false);
 		if (cached != null)
 			coatOfArmsImage.sprite = cached;
 		else if (gameObject.activeInHierarchy)

@@ -260,6 +260,7 @@ public class OnlineScreensTests : IDisposable
 		Assert.Equal("1/1", lobby.graphic.ui.inProgressGamesNotifications.badgeValue.text);
 		Assert.Equal("1", lobby.graphic.ui.inviteNotifications.badgeValue.text);
 		Assert.True(lobby.graphic.ui.invitationButton.interactable);
+		Assert.NotEmpty(lobby.graphic.ui.currentGames.text);
 
 		lobby.InteractionOccurredOpenInvites(true);
 		Assert.Contains(buddyPlayer.name, lobby.ui.invitationReceivedPopup.playersLabel.text);
