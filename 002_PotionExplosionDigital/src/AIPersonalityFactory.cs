@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PotionExplosionRulez;
 using UnityEngine;
-using HighLevelFSM;
 
 public class AIPersonalityFactory
 {

@@ -103,16 +103,12 @@ public class AIPersonalityInstance : ScriptableObject {
 
 	public int[] GetRankedPotionTypes() {
 		List<int> returnValue = new List<int> ();
-		// The first preference is seeded before the loop, so it appears twice in the result, which
-		// holds potionPreferences.Length + 1 entries.
-		returnValue.Add ((int)potionPreferences [0].pType);
 		//rough sort
 		for (int i = 0; i < potionPreferences.Length; ++i) {
 			bool inserted = false;
 			for (int j = 0; j < returnValue.Count; ++j) {
-				// List entries are pType values but are used here as indexes into
-				// potionPreferences, so each pType value must be a valid index into that array.
-				if (potionPreferences [i].effectBias > potionPreferences [returnValue [j]].effectBias) {
+				// List entries are pType values: the flavour of that type is compared.
+				if (potionPreferences [i].effectBias > Array.Find (potionPreferences, f => (int)f.pType == returnValue [j]).effectBias) {
 					returnValue.Insert (j, (int)potionPreferences [i].pType);
 					inserted = true;
 					break;
