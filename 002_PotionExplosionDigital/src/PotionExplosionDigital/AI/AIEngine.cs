@@ -146,38 +146,53 @@ namespace PotionExplosionDigital.AI
 			return l.causes;
 		}
 
-		/// <summary>The regular pick (compulsory): every visible marble, or only those that explode.</summary>
+		/// <summary>
+		/// The regular pick (compulsory), brewed and stored. With stopSearchWhenWeReachGoal the search
+		/// ends at the first pick that completes a potion; aiTargetGoal sets how close to the best
+		/// value the (randomly) chosen pick must be.
+		/// </summary>
 		private Line RegularPick(Line l)
 		{
 			if (Array.IndexOf(Allowed(l.state), PICK) < 0)
 				return l;
 			var picks = VisiblePicks(l.state, PICK, VISIBLE_ROWS);
+			Shuffle(picks);
+			// With simulateRegularsOnlyIfExploding the picks likely to explode come first, and the
+			// others are tried only when none of those gains anything.
+			var groups = new List<List<Cause>> { picks };
 			if (P.simulateRegularsOnlyIfExploding)
 			{
-				var exploding = picks.FindAll(c => ExplodeChance(l.state, c.parameters[1], c.parameters[2]) >= P.ignoredActionThreshold);
-				if (exploding.Count > 0)
-					picks = exploding;
+				groups.Insert(0, picks.FindAll(c => ExplodeChance(l.state, c.parameters[1], c.parameters[2]) >= P.ignoredActionThreshold));
+				picks.RemoveAll(groups[0].Contains);
 			}
-			Shuffle(picks);
+			float baseline = Value(Finish(l).state), max = float.MinValue;
 			int completedBefore = Count(l.state.Players[me].CompletedPotions);
 			var lines = new List<Line>();
 			var values = new List<float>();
-			foreach (var pick in picks)
+			bool goal = false;
+			foreach (var group in groups)
 			{
-				var n = Play(l, pick);
-				if (n == null)
-					continue;
-				n = Finish(n);
-				lines.Add(n);
-				values.Add(Value(n.state));
-				if (P.stopSearchWhenWeReachGoal && Count(n.state.Players[me].CompletedPotions) > completedBefore)
+				if (goal || max > baseline)
 					break;
+				foreach (var pick in group)
+				{
+					var n = Play(l, pick);
+					if (n == null)
+						continue;
+					n = Finish(n);
+					lines.Add(n);
+					values.Add(Value(n.state));
+					max = Math.Max(max, values[values.Count - 1]);
+					goal = P.stopSearchWhenWeReachGoal && Count(n.state.Players[me].CompletedPotions) > completedBefore;
+					if (goal)
+						break;
+				}
 			}
 			if (lines.Count == 0)
 				return l;
 			// The difficulty: any pick within aiTargetGoal of the best one (1 = only the best).
-			float min = float.MaxValue, max = float.MinValue;
-			foreach (float v in values) { min = Math.Min(min, v); max = Math.Max(max, v); }
+			float min = float.MaxValue;
+			foreach (float v in values) min = Math.Min(min, v);
 			float threshold = max - (1f - P.aiTargetGoal) * (max - min);
 			var good = new List<Line>();
 			for (int i = 0; i < lines.Count; i++)
@@ -435,8 +450,10 @@ namespace PotionExplosionDigital.AI
 				var p = draw.Current;
 				var f = Flavour(p.type);
 				int marbles = p.Recipe[0] + p.Recipe[1] + p.Recipe[2] + p.Recipe[3];
-				float v = sw * PotionInstance.GetScore(p.InstanceID) / 8f + ew * (f != null ? f.effectBias : 1) / (float)AIPersonalityInstance.PotionFlavour.MAX_EFFECT_WEIGHT
-					+ same * Math.Min(owned[p.type], 2) / 2f + diff * (owned[p.type] == 0 ? 1f : 0f) - 0.05f * marbles;
+				// Points per marble; toward three of a type, or toward five types.
+				float v = 2f * sw * PotionInstance.GetScore(p.InstanceID) / Math.Max(1, marbles)
+					+ ew * (f != null ? f.effectBias : 1) / AIPersonalityInstance.PotionFlavour.MAX_EFFECT_WEIGHT
+					+ same * (owned[p.type] < 3 ? owned[p.type] / 2f : 0f) + diff * (owned[p.type] == 0 ? 1f : 0f);
 				if (f != null && f.alwaysPick) v += 100f;
 				if (f != null && f.neverPick) v -= 100f;
 				if (v > bestValue)
