@@ -616,8 +616,8 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
                     }
 
                     PEXPlayer pexPlayer = game.AddPlayer(player.w_w_w_id, name, aiLevel, player.id, true);
-                    // Bots get coats starting from `p5`, offset by seat id. For example, seat id 1
-                    // gives `p5` and seat id 2 gives the coat after it.
+                    // Bots get coats starting from `dragon_ai`, offset by seat id. For example, seat id 1
+                    // gives `dragon_ai` and seat id 2 gives the coat after it.
                     pexPlayer.CoatOfArms = (CoatOfArms)((int)CoatOfArms.dragon_ai + (int)player.id - 1);
                 }
                 else

@@ -1,8 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using PEX.Extentions;
 using System.Collections;
+using PEX.Extentions;
 
 public class PlayerProfileDetailGraphic : MonoBehaviour {
 	public System.Action AddAsBuddyRequest;
@@ -46,8 +46,7 @@ public class PlayerProfileDetailGraphic : MonoBehaviour {
 			return currentStatus;
 		}
 		set {
-			// Local players have no presence icon. The setter never stores value, so Status keeps
-			// returning the default.
+			// Local players have no presence icon.
 			currentStatus = value;
 			playerStatus.gameObject.SetActive(value != PlayerProfileSlotGraphic.OnlineStatus.Local);
 			if (playerStatus.gameObject.activeSelf) {
