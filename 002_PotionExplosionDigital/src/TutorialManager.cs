@@ -27,19 +27,20 @@ public class TutorialManager : MonoBehaviour {
 		get {
 			if ((!idle && chapterIndex < tutorial.Length) ||
 				(idle && (chapterIndex-1) < tutorial.Length && (chapterIndex-1) >= 0 && chapterIndex < tutorial.Length)) {
-				return tutorial[chapterIndex].AICanPlay;
+				return tutorial[idle ? chapterIndex-1 : chapterIndex].AICanPlay;
 			}
 			return true;
 		}
 	}
 	public bool IsCompleted { get { return chapterIndex >= tutorial.Length; } }
 	public void Initialize() {
+		if (tutorial == null || tutorial.Length == 0)
+			tutorial = loadChapters();
 		chapterIndex = 0;
 		idle = true;
-		// Input is blocked while idle unless the last closed chapter has an inhibitor exit;
-		// chapter 0 is not checked, because the test is > 0.
+		// Input is blocked while idle unless the last closed chapter has an inhibitor exit.
 		interactionHub.TutorialInhibitor += ()=> {
-			if ((chapterIndex-1) > 0 && (chapterIndex-1) < tutorial.Length &&
+			if ((chapterIndex-1) >= 0 && (chapterIndex-1) < tutorial.Length &&
 				tutorial[chapterIndex-1].HasInibithorExit)
 			{
 				return false;
@@ -65,6 +66,26 @@ public class TutorialManager : MonoBehaviour {
 			chapter.DisplayInteractionBeacon += displayChapterInteractionBeacon;
 			chapter.RemoveAllInteractionBeacons += removeAllInteractionBeacons;
 		}
+	}
+	/// <summary>
+	/// In the engine the chapters hang on the gameplay scene. Here chapter i is read from
+	/// Resources/Tutorial/Chapter{i}, its AI responses from Chapter{i}_AI and its custom closure from
+	/// Chapter{i}_{closure class}; beacon prefabs, which data files cannot name, are Tutorial/Beacon.
+	/// </summary>
+	private static TutorialChapter[] loadChapters() {
+		var chapters = new List<TutorialChapter>();
+		for (TutorialChapterData data; (data = Resources.Load<TutorialChapterData>("Tutorial/Chapter" + chapters.Count)) != null; ) {
+			string path = "Tutorial/Chapter" + chapters.Count + "_";
+			data.aiResponses = Resources.Load<TutorialAIResponses>(path + "AI");
+			foreach (var type in new[] { typeof(AutofillClosure), typeof(MagneticalResolutionClosure), typeof(ProfessorActivatedClosure) })
+				data.customClosure = data.customClosure ?? (TutorialChapterCustomClosure)Resources.Load(path + type.Name, type);
+			var magnetical = data.customClosure as MagneticalResolutionClosure;
+			if (magnetical != null)
+				foreach (var beacon in magnetical.marbleBeacons.Append(magnetical.potionBeacon))
+					beacon.beacon = Resources.Load<RectTransform>("Tutorial/Beacon");
+			chapters.Add(new TutorialChapter { data = data });
+		}
+		return chapters.ToArray();
 	}
 	private void displayChapterInteractionBeacon(TutorialChapterData.InteractionBeacon beaconInfo) {
 		RectTransform beacon = Instantiate<RectTransform>(beaconInfo.beacon);
