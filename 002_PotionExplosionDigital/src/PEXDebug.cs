@@ -206,7 +206,10 @@ public static class PEXDebug
 			arrayLog.AppendFormat("{0},", t);
 		
 		// Last "," replaced by end of array char.
-		arrayLog.Replace(',', ']', arrayLog.Length - 1, 1);
+		if (array.Length == 0)
+			arrayLog.Append(']');
+		else
+			arrayLog.Replace(',', ']', arrayLog.Length - 1, 1);
 		
 		return arrayLog.ToString(); 
 	}

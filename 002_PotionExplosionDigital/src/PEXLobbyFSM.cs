@@ -10,7 +10,6 @@ using PEX;
 using PEX.Extentions;
 using UnityEngine.SceneManagement;
 using PotionExplosionDigital.Rules;
-using PotionExplosionDigital.StateMachine;
 using PotionExplosionDigital.Nordadex.PlayReal;
 using RentaBex.Common.Plugin.Utils.Extensions;
 using RentaBex.PlayReal.Plugin.Data.Avatars;
@@ -212,7 +211,9 @@ public class PEXLobbyFSM : MonoBehaviour {
 			// The hidden slots beyond five are destroyed from the end of the list, so at most five
 			// spare slots stay pooled for reuse. With eight unused slots, three are destroyed and
 			// five kept hidden.
-			Destroy (itemsToDisable.GetAndRemoveLast().gameObject);
+			SavedGameSlotGraphic extra = itemsToDisable.GetAndRemoveLast();
+			ui.inProgressGames.Remove(extra);
+			Destroy (extra.gameObject);
 		}
 
 	}
@@ -447,6 +448,7 @@ public class PEXLobbyFSM : MonoBehaviour {
 			gconf.matchPotionList = DataManager.PotionDB();
 			// The seed is the current tick count, so every local game deals differently.
 			gconf.randomSeed = Environment.TickCount;
+			game.Configuration = gconf;
 			foreach (IPlayerSeat seat in seat_list) {
                 // add player to game serialized in preferences
                 // ++ AVATAR
@@ -464,16 +466,15 @@ public class PEXLobbyFSM : MonoBehaviour {
 		// for all to see how many are within, in the game
 		else {
 			// hardcoded - later use UI panel to display spots used
-			int[] timeouts = new int[]{1800, 3600, 86400, 259200, 604800, 1209600, 2419200};
+			int[] timeouts = new int[]{1800, 3600, 7200, 86400, 259200, 604800, 1209600, 2419200};
 			GameConfiguration conf = new GameConfiguration();
 			conf.name = PlayRealManager.Instance.Persistence.ConnectedPlayer.name + "'s Quick game";
 	        conf.rated = false;
 	        conf.min_players = dev_onlineGamePlayerNum;
 	        conf.max_players = dev_onlineGamePlayerNum;
 			conf.game_mode = GameConfiguration.GameMode.play;
-	        // The index picks a timeout in seconds: 1800 is 30 minutes and 2419200 is 4 weeks. The
-	        // array has seven entries, so only indices 0 to 6 are valid, although the inspector
-	        // range allows 7, which would throw IndexOutOfRangeException.
+	        // The index picks a timeout in seconds, one per entry of the inspector's tooltip: 1800 is
+	        // 30 minutes and 2419200 is 4 weeks.
 	        conf.timeout = timeouts[dev_onlineGameDurationIndex];
             conf.first_player = 0;
 			// The payload is the four bytes of the tick-count seed followed by the four bytes of

@@ -148,11 +148,11 @@ public class PEXMenuFSM : MonoBehaviour {
         DeviceInfo.RatioCategory ratio = DeviceInfo.ScreenRatioCategory;
         // 9:16 and 10:16 screens load Gameplay_v2. Every other ratio loads Gameplay.
         if (ratio == DeviceInfo.RatioCategory.r916 || ratio == DeviceInfo.RatioCategory.r1016) {
-            SceneManager.LoadSceneAsync((int)SceneN.Gameplay_v2);
+            SceneManager.LoadSceneAsync((int)PEXScenes.GameplayLoading_916);
 
         }
         else {
-            SceneManager.LoadSceneAsync((int)SceneN.Gameplay);
+            SceneManager.LoadSceneAsync((int)PEXScenes.GameplayLoading);
 
         }
     }
@@ -310,7 +310,7 @@ public class PEXMenuFSM : MonoBehaviour {
             // the Online or Offline section.
             if ((state != State.Online && state != State.Offline) && RentaBex.PlayReal.Plugin.Manager.PlayRealManager.Instance != null) {
                 PlayRealManagerStaticExt.ClearAndPrepareForReload();
-                SceneManager.LoadSceneAsync((int)SceneN.MainMenu);
+                SceneManager.LoadSceneAsync((int)PEXScenes.MainMenu);
             }
             return;
         };

@@ -35,24 +35,21 @@ public class SoundQueue
             queue.AddRange(this.soundPool);
             if (randomReproduction)
             {
-                // The comparer is random and not consistent, so the order it gives is loosely
-                // shuffled rather than uniform. Sounds still in the gap are ranked higher and
-                // drift to the end of the list.
-                queue.Sort(delegate(string ps1, string ps2)
+                // Fisher-Yates shuffle; the sounds still in the gap are then moved to the front,
+                // since GetNext takes from the end, so they come out last.
+                for (int i = queue.Count - 1; i > 0; i--)
                 {
-                    if (gap == null)
-                    {
-                        return Random.Range(0, 2);
-                    }
-                    else if (!gap.CanPlay(ps2))
-                    {
-                        return 1;
-                    }
-                    else
-                    {
-                        return Random.Range(0, 2);
-                    }
-                });
+                    int j = Random.Range(0, i + 1);
+                    string swap = queue[i];
+                    queue[i] = queue[j];
+                    queue[j] = swap;
+                }
+                if (gap != null)
+                {
+                    List<string> held = queue.FindAll(s => !gap.CanPlay(s));
+                    queue.RemoveAll(s => !gap.CanPlay(s));
+                    queue.InsertRange(0, held);
+                }
             }
         }
     }
@@ -60,8 +57,8 @@ public class SoundQueue
 
     #region GETTERS
     /// <summary>
-    /// The queue is refilled only when empty, and items are taken from the end, so sounds pushed to
-    /// the end by the gap come out first.
+    /// The queue is refilled only when empty, and items are taken from the end, so the sounds still
+    /// in the gap, put at the front by the refill, come out last.
     /// </summary>
     public string GetNext()
     {

@@ -18,10 +18,13 @@ namespace PotionExplosionDigital.Rules
 		/// <summary>Skill tokens are given as soon as they are earned.</summary>
 		public bool assignTokenOnTheFly;
 
-		/// <summary>One save-file record: "$R,seed,startingPlayer,playerNum,availablePotions,tokensOnTheFly".</summary>
+		/// <summary>
+		/// One save-file record: "R,seed,startingPlayer,playerNum,availablePotions,tokensOnTheFly". It follows the
+		/// instance record, whose closing '$' the reader gives back as its first character.
+		/// </summary>
 		public string Serialize()
 		{
-			return string.Format("$R,{0},{1},{2},{3},{4}", randomSeed, startingPlayer, playerNum, availablePotions, assignTokenOnTheFly ? 1 : 0);
+			return string.Format("R,{0},{1},{2},{3},{4}", randomSeed, startingPlayer, playerNum, availablePotions, assignTokenOnTheFly ? 1 : 0);
 		}
 	}
 }
