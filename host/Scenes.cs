@@ -1,4 +1,7 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 /// <summary>
 /// The scenes that the host builds: 0, the splash (`PEXInitialLoading`), and 1, the menu. The gameplay scenes
@@ -13,8 +16,28 @@ public static partial class Scenes
 		SceneManager.RegisterSceneBuilder(1, BuildMenu, "MainMenu");
 	}
 
+	/// <summary>
+	/// Scene 0, the splash: its camera, its animator (bools skipSplashScreen and loading), its canvas raycaster and
+	/// its event system, and PEXInitialLoading on the root, which boots analytics and hands over to scene 1.
+	/// </summary>
 	static void BuildInitialLoading()
 	{
+		var root = new GameObject("AppLoading");
+		var camera = Child(root, "Loading Camera").AddComponent<Camera>();
+		var animator = Child(root, "Splash", typeof(Canvas), typeof(GraphicRaycaster)).AddComponent<Animator>();
+		var eventSystem = Child(root, "EventSystem", typeof(EventSystem));
+		var loading = root.AddComponent<PEXInitialLoading>();
+		loading.loadingCamera = camera;
+		loading.loadingAnimator = animator;
+		loading.canvasRaycaster = animator.GetComponent<GraphicRaycaster>();
+		loading.eventSystemGameObject = eventSystem;
+	}
+
+	static GameObject Child(GameObject parent, string name, params System.Type[] components)
+	{
+		var child = new GameObject(name, components);
+		child.transform.SetParent(parent.transform, false);
+		return child;
 	}
 
 	static void BuildMenu()

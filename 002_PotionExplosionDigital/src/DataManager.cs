@@ -123,8 +123,8 @@ public class DataManager
 			sw.Close();
 		}
 
-		// Every path reaches this line, so the result is false even when the file was written.
-		return false;
+		// True once the file is written.
+		return matchId != null;
 	}
 
 	private static PEXGameDetails createGameMetadata(PEMatchStateSnapshot snapshot)

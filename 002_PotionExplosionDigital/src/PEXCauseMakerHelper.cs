@@ -80,6 +80,7 @@ public class PEXCauseMakerHelper
             if( firstPick.row == 0 )
             {
                 picks.Add( firstPick );
+                IsValid = true;
                 var ing = dSnap.GetMarble( firstPick );
                 takenIngredients.Add( ing );
                 // Drops every highlight whose marble has the colour just taken, so later picks
@@ -227,6 +228,7 @@ public class PEXCauseMakerHelper
                     if( picks[0].track == pick.track && firstPickType != rulebook.Snapshot.DispenserSnapshot.GetMarble( pick ) )
                     {
                         picks.Add( pick );
+                        IsValid = true;
                         // Sorting puts the lower row first, so Finalize can report picks[0] as the
                         // pair's start whichever end was picked first.
                         picks.Sort( ( p1, p2 ) => p1.row.CompareTo( p2.row ) );
@@ -434,6 +436,7 @@ public class PEXCauseMakerHelper
 		public bool StartBuild(SlotIndex firstPick)
 		{
 	        picks.Add( firstPick );
+	        IsValid = true;
 
             var dSnap = this.rulebook.Snapshot.DispenserSnapshot;
             pickType = dSnap.GetMarble( firstPick );

@@ -286,7 +286,7 @@ public class PEXGraphicEventPotionCompleted : PEXGraphicEvent {
 public class PEXGraphicEventWaitPlayerPotionChoice : PEXGraphicEvent {
 
     public PEXGraphicEventWaitPlayerPotionChoice(int tableOwner, bool asNotification, GraphicPotionInstance[] potions, GraphicPotionInstance[] currentTableSnap) 
-        :base(22, tableOwner, 11) {
+        :base(22, tableOwner, PotionExplosionDigital.Rules.PEConsequenceBook.IXGame.ChoosePotion) {
         Potions = potions;
 		ShowAsNotification = asNotification;
         BrewingTableSnapshot = currentTableSnap;

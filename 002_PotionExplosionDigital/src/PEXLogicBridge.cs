@@ -608,7 +608,7 @@ public class PEXLogicBridge
 		    bool currentIsAI = aiIdList.Contains(rulebook.Snapshot.ActivePlayer );
 
 		    bool waitsForData = ( firstFutureEffect.id == (int) PECause.GameId.WaitInteractionTurn ||
-		        firstFutureEffect.id == (int) PECause.InteractionId.ActivatePotion );
+		        firstFutureEffect.id == (int) PECause.InteractionId.ActivatePotion || firstFutureEffect.id == (int) TechId.INVALID );
 
 			if( waitsForData )
 			{
@@ -821,9 +821,11 @@ public class PEXLogicBridge
 
 					// A duplicate is recorded so that later changes to the cause do not alter the
 					// history. The UI maps are updated before the rulebook applies the cause.
-					recordCause( currentCause.Duplicate() );
+					Cause recorded = currentCause.Duplicate();
 					playersBridgeMaps[ currentCause.parameters[0] ].ApplyMaps( currentCause );
 					newFuture = rulebook.GenerateCauseConsequences( currentCause );//analizziamo la risposta del rulebook alla Cause
+					if( newFuture[0].id != (int) TechId.INVALID )
+						recordCause( recorded );
 
 					if( bridgeSequence != null )
 					{
@@ -2488,8 +2490,8 @@ public class PEXLogicBridge
         PEPlayerSnapshot[] p = snap.Players;
         PlayerFinalScore[] scores = snap.DetailedScores;
 
-        // Starts at 0, so when every score is 0 or less every player counts as a winner.
-        var maxScore = 0;
+        // Starts below any score, so the players with the top score win even when it is negative.
+        var maxScore = int.MinValue;
 		for ( int i = 0; i < game.GamePlayers.Length; i++ )
 		{
 			PEXPlayer gPlayer = game.GamePlayers[ i ];

@@ -17,6 +17,6 @@ public struct PlayerType {
 		Human_Online,
 		AI_EASY,
 		AI_HARD,
-		AI_TUTORIAL
+		AI_TUTORIAL = 10
 	}
 }

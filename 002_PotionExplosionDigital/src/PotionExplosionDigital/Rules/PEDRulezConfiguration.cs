@@ -18,10 +18,13 @@ namespace PotionExplosionDigital.Rules
 		/// <summary>Skill tokens are given as soon as they are earned.</summary>
 		public bool assignTokenOnTheFly;
 
-		/// <summary>One save-file record: "$R,seed,startingPlayer,playerNum,availablePotions,tokensOnTheFly".</summary>
+		/// <summary>
+		/// One save-file record: "R,seed,startingPlayer,playerNum,availablePotions,tokensOnTheFly". It follows the
+		/// '$' that closes the game instance's record, so it starts with no '$' of its own.
+		/// </summary>
 		public string Serialize()
 		{
-			return string.Format("$R,{0},{1},{2},{3},{4}", randomSeed, startingPlayer, playerNum, availablePotions, assignTokenOnTheFly ? 1 : 0);
+			return string.Format("R,{0},{1},{2},{3},{4}", randomSeed, startingPlayer, playerNum, availablePotions, assignTokenOnTheFly ? 1 : 0);
 		}
 	}
 }

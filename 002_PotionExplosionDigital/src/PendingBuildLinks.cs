@@ -1,0 +1,31 @@
+using PotionExplosionDigital.Rules;
+using UnityEngine;
+
+// TEMPORARY build links (issue 6). PEXLogicBridge names three classes whose files are not in the build yet:
+// PEXGameplayFSM (its PreloadedGame; gameplay screen, issue 8), TutorialManager (tutorial, issue 9) and
+// TutorialAI (issue 5; it needs TutorialManager). Each part below carries only what the bridge touches and
+// is deleted when the class's own file compiles. None of them is used by an offline match that is not a tutorial.
+
+public class PEXGameplayFSM : MonoBehaviour
+{
+	public struct PreloadedGame
+	{
+		public GameInstance instance;
+		public TutorialManager tutorial;
+	}
+}
+
+public class TutorialManager : MonoBehaviour
+{
+}
+
+namespace PotionExplosionDigital.AI
+{
+	public class TutorialAI : AIEngine
+	{
+		public TutorialAI(PEDigitalRulesSimulator simulator, int randomSeed, TutorialManager tutorialManager) : base(simulator)
+		{
+			RandomSeed = randomSeed;
+		}
+	}
+}

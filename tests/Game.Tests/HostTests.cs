@@ -1,0 +1,44 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>The start as the host runs it: its scene builders and the engine loop.</summary>
+public class HostTests : IDisposable
+{
+	public HostTests()
+	{
+		EngineLoop.Reset();
+		EngineLoop.RethrowExceptions = true;
+	}
+
+	public void Dispose()
+	{
+		PlayerPrefs.DeleteKey("PEXAC_USR");
+		PlayerPrefs.DeleteKey("PEXAC_PSW");
+		EngineLoop.Reset();
+		EngineLoop.RethrowExceptions = false;
+	}
+
+	[Fact]
+	public void TheSplashBootsAnalyticsWithTheRememberedUserAndHandsOverToTheMenu()
+	{
+		DataManager.Instance.SaveCredentials("marta", "0CC175B9C0F1B6A831C399E269772661");
+		Scenes.Register();
+		SceneManager.LoadSceneAsync(0);
+		EngineLoop.Step();
+
+		Assert.Equal("app_boot", Amplitude.Instance.Events.Last().Key);
+		Assert.Equal("marta", Amplitude.Instance.UserId);
+		var splash = UnityEngine.Object.FindObjectOfType<PEXInitialLoading>();
+		Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByBuildIndex(1).isLoaded, 600));
+
+		var entry = UnityEngine.Object.FindObjectOfType<PEXMenuEntry>();
+		Assert.False(entry.menuMainCamera.gameObject.activeSelf);
+		Assert.True(EngineLoop.RunUntil(() => splash == null, 200));
+		Assert.True(entry.menuMainCamera.gameObject.activeSelf);
+		Assert.True(entry.gRaycaster.enabled);
+		Assert.Equal("screen_display", Amplitude.Instance.Events.Last().Key);
+	}
+}
