@@ -143,6 +143,8 @@ public class DataManager
 		if (Directory.Exists(SavedGamesFolder))
 		{
 			string[] all = Directory.GetFiles(SavedGamesFolder, ("*." + DataManager.saveExt));
+			// Oldest first: names start with the save time, and the file system gives no order.
+			Array.Sort(all, StringComparer.Ordinal);
 			return all;
 		}
 
