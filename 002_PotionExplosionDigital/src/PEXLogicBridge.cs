@@ -596,6 +596,7 @@ public class PEXLogicBridge
 		    if ( firstFutureEffect.id == (int) TechId.INVALID )
 		    {
 		        pexgeMaker.GeneratesPEXGraphicEventsForInvalid( firstFutureEffect );
+		        bridgeSequence = null; // a refused pick or potion started a sequence with nothing to show
 
 		    }
 		    else
@@ -607,6 +608,7 @@ public class PEXLogicBridge
 		    // consequence can change the phase but not the active player.
 		    bool currentIsAI = aiIdList.Contains(rulebook.Snapshot.ActivePlayer );
 
+		    // A refused cause (INVALID) leaves the match at the wait point it was sent to.
 		    bool waitsForData = ( firstFutureEffect.id == (int) PECause.GameId.WaitInteractionTurn ||
 		        firstFutureEffect.id == (int) PECause.InteractionId.ActivatePotion || firstFutureEffect.id == (int) TechId.INVALID );
 
@@ -819,8 +821,9 @@ public class PEXLogicBridge
 						generatesPEXGraphicEvents( currentCause );
 					}
 
-					// A duplicate is recorded so that later changes to the cause do not alter the
-					// history. The UI maps are updated before the rulebook applies the cause.
+					// A duplicate is recorded, once the rules accept the cause, so that later changes
+					// to it do not alter the history and a refused cause is not saved. The UI maps are
+					// updated before the rulebook applies the cause.
 					Cause recorded = currentCause.Duplicate();
 					playersBridgeMaps[ currentCause.parameters[0] ].ApplyMaps( currentCause );
 					newFuture = rulebook.GenerateCauseConsequences( currentCause );//analizziamo la risposta del rulebook alla Cause

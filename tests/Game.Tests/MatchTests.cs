@@ -190,13 +190,15 @@ public class MatchTests : IDisposable
 		string before = File.ReadAllText(SavePath);
 		int player = ((PEXGraphicEventWaitPlayerInteraction)events.Last(e => e.id == 20)).parameters[0];
 
-		Send(new Cause(23, player, 1, 0, 0, 0));    // brewing with nothing picked
+		Send(new Cause(21, player, 0, 12));    // a marble out of reach
 		EngineLoop.Run(2);
 
 		Assert.Contains(events, e => e.id == 1);
 		Assert.Equal(before, File.ReadAllText(SavePath));
-		Send(Pick(player));    // the match still waits for the player
+		int picks = events.Count(e => e.id == 30);
+		Send(new Cause(21, player, 1, 0));    // the match still waits for the player
 		EngineLoop.Run(2);
+		Assert.Equal(picks + 1, events.Count(e => e.id == 30));
 		Assert.NotEqual(before, File.ReadAllText(SavePath));
 	}
 }
