@@ -53,7 +53,15 @@ public class PEXNetworkLogic : LogicBase, IDisposable
 	}
 
 	public int UserLocalId { get { return UserDoWLocalId - 1; } }
-	public int UserDoWLocalId { get { return Persistence.ConnectedPlayer == null ? 0 : Persistence.ConnectedPlayer.id; } }
+	/// <summary>The user's seat (from 1): the one the game's report gives the user's account, else the connected player's.</summary>
+	public int UserDoWLocalId
+	{
+		get
+		{
+			Player me = report == null ? null : report.players.Find(p => p.w_w_w_id == UserDoWUniqueId);
+			return me != null ? me.id : Persistence.ConnectedPlayer == null ? 0 : Persistence.ConnectedPlayer.id;
+		}
+	}
 	public int UserDoWUniqueId { get { return Persistence.ConnectedPlayer == null ? -1 : Persistence.ConnectedPlayer.w_w_w_id; } }
 	/// <summary>The client that plays the bots and the seats left empty: the human at the lowest seat still in the game.</summary>
 	public bool ImActiveClient
