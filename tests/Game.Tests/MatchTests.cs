@@ -51,7 +51,7 @@ public class MatchTests : IDisposable
 		game = g;
 		bridge = new PEXLogicBridge(new PEXGameplayFSM.PreloadedGame { instance = g }, e => { events.Add(e); if (e.id == 60) over = true; });
 		bridge.DirectGraphicInput += events.Add;
-		var helper = bridge.CauseMakerHelper;
+		_ = bridge.CauseMakerHelper;    // the gameplay screen reads it before Play(), which uses it
 		new GameObject("gameplay").AddComponent<Runner>().StartCoroutine(bridge.Play());
 	}
 
