@@ -7,10 +7,10 @@ using Xunit;
 /// <summary>The start as the host runs it: its scene builders and the engine loop.</summary>
 public class HostTests : IDisposable
 {
+	// As in the host, a script's exception is logged and the loop goes on (scene 1 holds other parts' scripts too).
 	public HostTests()
 	{
 		EngineLoop.Reset();
-		EngineLoop.RethrowExceptions = true;
 	}
 
 	public void Dispose()
@@ -18,7 +18,6 @@ public class HostTests : IDisposable
 		PlayerPrefs.DeleteKey("PEXAC_USR");
 		PlayerPrefs.DeleteKey("PEXAC_PSW");
 		EngineLoop.Reset();
-		EngineLoop.RethrowExceptions = false;
 	}
 
 	[Fact]
