@@ -18,10 +18,12 @@ public static partial class Scenes
 
 	/// <summary>
 	/// Scene 0, the splash: its camera, its animator (bools skipSplashScreen and loading), its canvas raycaster and
-	/// its event system, and PEXInitialLoading on the root, which boots analytics and hands over to scene 1.
+	/// its event system, and PEXInitialLoading on the root, which boots analytics and hands over to scene 1. Beside
+	/// it, the analytics' pause watcher (AmplitudeBootChecker), which stays when the splash is destroyed.
 	/// </summary>
 	static void BuildInitialLoading()
 	{
+		new GameObject("Analytics", typeof(AmplitudeBootChecker));
 		var root = new GameObject("AppLoading");
 		var camera = Child(root, "Loading Camera").AddComponent<Camera>();
 		var animator = Child(root, "Splash", typeof(Canvas), typeof(GraphicRaycaster)).AddComponent<Animator>();

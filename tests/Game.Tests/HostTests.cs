@@ -39,5 +39,9 @@ public class HostTests : IDisposable
 		Assert.True(entry.menuMainCamera.gameObject.activeSelf);
 		Assert.True(entry.gRaycaster.enabled);
 		Assert.Equal("screen_display", Amplitude.Instance.Events.Last().Key);
+
+		EngineLoop.ApplicationPause(true);
+		EngineLoop.ApplicationPause(false);
+		Assert.Equal("resume", Amplitude.Instance.Events.Last(e => e.Key == "app_boot").Value["launch_method"]);
 	}
 }
