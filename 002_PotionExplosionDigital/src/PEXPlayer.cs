@@ -302,11 +302,10 @@ public class GameInstance {
         // game type; a trailing empty field is cut first.
         int playerComponents = 4; //For serialization not containing CoA
         int playerCount = (serComponents.Length - 1) / playerComponents;
-        int cur;
-        // Field 6 is the first player's name in the five-field layout (type, then name, uid, type,
-        // localId, coat, then the next name), so a non-numeric value there selects five fields.
-        // Example: 11 fields give (11-1)/5 = 2 players.
-        if (!int.TryParse(serComponents[6], out cur)) {
+        // After the game type, 2 to 4 players take 8, 12 or 16 fields in the four-field layout and
+        // 10, 15 or 20 in the five-field one, so the count tells them apart (a player's name may be
+        // a number). Example: 11 fields give (11-1)/5 = 2 players.
+        if ((serComponents.Length - 1) % 5 == 0) {
             playerComponents = 5;
             playerCount = (serComponents.Length - 1) / playerComponents;
         }

@@ -165,6 +165,18 @@ public class MatchTests : IDisposable
 	}
 
 	[Fact]
+	public void ASavedMatchKeepsItsSeatsWhenANameIsANumber()
+	{
+		GameInstance game = NewGame(1, 2, 2, 2);
+		game.GamePlayers[1].Name = "12";
+
+		GameInstance read = GameInstance.DEV_Deserialize(game.DEV_Serialize().TrimEnd('$'));    // as the save's reader cuts it
+
+		Assert.Equal(new[] { "P0", "12", "P2" }, read.GamePlayers.Select(p => p.Name));
+		Assert.Equal(new[] { 0, 1, 2 }, read.GamePlayers.Select(p => p.LocalId));
+	}
+
+	[Fact]
 	public void AutofillGivesBrewCausesTheRulesAccept()
 	{
 		Start(NewGame(5, 2, 2));
