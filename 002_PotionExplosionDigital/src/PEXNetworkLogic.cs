@@ -187,15 +187,19 @@ public class PEXNetworkLogic : LogicBase, IDisposable
 			PlayerClockRefreshAvailable();
 	}
 
-	/// <summary>Seconds left in the turn of the seat that plays now; the others have the whole time. Null with no time limit.</summary>
+	/// <summary>
+	/// Milliseconds left in the turn (the game's time limit is in seconds) of the seat that plays now; the others
+	/// have the whole time. Null with no time limit.
+	/// </summary>
 	public GameClock GetPlayerClock(int seat)
 	{
 		if (report == null || report.configuration.timeout <= 0)
 			return null;
+		int limit = report.configuration.timeout * 1000;
 		if (seat != activeSeat)
-			return new GameClock { remaining = report.configuration.timeout };
-		int elapsed = (int)TimeSpan.FromTicks(DateTime.UtcNow.Ticks - turnStartTime).TotalSeconds;
-		return new GameClock { remaining = Math.Max(0, report.configuration.timeout - elapsed) };
+			return new GameClock { remaining = limit };
+		int elapsed = (int)TimeSpan.FromTicks(DateTime.UtcNow.Ticks - turnStartTime).TotalMilliseconds;
+		return new GameClock { remaining = Math.Max(0, limit - elapsed) };
 	}
 
 	/// <summary>0 for this device's seat, otherwise the presence monitor's state of the seat's account (3 present, 1 absent).</summary>
