@@ -146,22 +146,7 @@ public static partial class Scenes
 		OnlineButton("Next ranked", filters.transform, filters.OnNextRanked);
 		OnlineButton("Next time limit", filters.transform, filters.OnNextTimeSpan);
 
-		PopupPotionSubsetConfigGraphic potions = OnlineNode("Potion subset", node, typeof(PopupPotionSubsetConfigGraphic)).GetComponent<PopupPotionSubsetConfigGraphic>();
-		potions.ui = new PopupPotionSubsetConfigGraphic.UI
-		{
-			potionSelectors = new Animator[8],
-			selectedPotionTitle = OnlineLabel("Title", potions.transform),
-			selectedPotionDescription = OnlineLabel("Description", potions.transform),
-			randomizeButton = OnlineButton("Randomize", potions.transform, potions.OnRandomizeSubsetInteraction),
-			confirmButton = OnlineButton("Confirm", potions.transform, potions.ConfirmSubsetRequest),
-			potionIcon = OnlineNode("Icon", potions.transform, typeof(Image)).GetComponent<Image>(),
-			boxBorders = OnlineNode("Box", potions.transform, typeof(Image)).GetComponent<Image>(),
-			backgroundTriangles = new Image[0],
-			colorMap = Resources.Load<PEXColorMap>("ScriptableObjects/PEXColorMap"),
-		};
-		for (int i = 0; i < 8; i++)
-			potions.ui.potionSelectors[i] = OnlineNode("Potion " + (i + 1), potions.transform, typeof(Animator)).GetComponent<Animator>();
-		OnlineButton("Cancel", potions.transform, potions.CancelSubsetRequest);
+		PopupPotionSubsetConfigGraphic potions = MenuPotionSubset(node);
 
 		lobby.ui = new PEXOnlineLobbyFSSM.UI
 		{

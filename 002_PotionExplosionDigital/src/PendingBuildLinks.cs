@@ -1,10 +1,10 @@
 using PotionExplosionDigital.Rules;
 using UnityEngine;
 
-// TEMPORARY build links (issue 6). PEXLogicBridge names three classes whose files are not in the build yet:
-// PEXGameplayFSM (its PreloadedGame; gameplay screen, issue 8), TutorialManager (tutorial, issue 9) and
-// TutorialAI (issue 5; it needs TutorialManager). Each part below carries only what the bridge touches and
-// is deleted when the class's own file compiles. None of them is used by an offline match that is not a tutorial.
+// TEMPORARY build links (issue 6). PEXLogicBridge names two classes whose files are not in the build yet:
+// PEXGameplayFSM (its PreloadedGame; gameplay screen, issue 8) and TutorialAI (issue 5; it needs the rest of
+// TutorialManager, issue 9). Each part below carries only what the bridge touches and is deleted when the class's
+// own file compiles. Neither is used by an offline match that is not a tutorial.
 
 public class PEXGameplayFSM : MonoBehaviour
 {
@@ -13,10 +13,6 @@ public class PEXGameplayFSM : MonoBehaviour
 		public GameInstance instance;
 		public TutorialManager tutorial;
 	}
-}
-
-public class TutorialManager : MonoBehaviour
-{
 }
 
 namespace PotionExplosionDigital.AI

@@ -20,7 +20,7 @@ namespace PotionExplosionDigital.Rules
 
 		/// <summary>
 		/// One save-file record: "R,seed,startingPlayer,playerNum,availablePotions,tokensOnTheFly". It follows the
-		/// '$' that closes the game instance's record, so it starts with no '$' of its own.
+		/// instance record, whose closing '$' the reader gives back as its first character.
 		/// </summary>
 		public string Serialize()
 		{
