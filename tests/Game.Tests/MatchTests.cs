@@ -180,7 +180,8 @@ public class MatchTests : IDisposable
 	public void AutofillGivesBrewCausesTheRulesAccept()
 	{
 		Start(NewGame(5, 2, 2));
-		PlayHumans(2);    // the first player's regular pick
+		PlayHumans(1);    // the first player's regular pick
+		EngineLoop.Run(2);
 		Cause[] autofill = bridge.CauseMakerHelper.GenerateAutofill();
 
 		Assert.Contains(autofill, c => c.id == 23);
