@@ -596,6 +596,7 @@ public class PEXLogicBridge
 		    if ( firstFutureEffect.id == (int) TechId.INVALID )
 		    {
 		        pexgeMaker.GeneratesPEXGraphicEventsForInvalid( firstFutureEffect );
+		        bridgeSequence = null; // a refused pick or potion started a sequence with nothing to show
 
 		    }
 		    else
@@ -607,8 +608,9 @@ public class PEXLogicBridge
 		    // consequence can change the phase but not the active player.
 		    bool currentIsAI = aiIdList.Contains(rulebook.Snapshot.ActivePlayer );
 
+		    // A refused cause (INVALID) leaves the match at the wait point it was sent to.
 		    bool waitsForData = ( firstFutureEffect.id == (int) PECause.GameId.WaitInteractionTurn ||
-		        firstFutureEffect.id == (int) PECause.InteractionId.ActivatePotion );
+		        firstFutureEffect.id == (int) PECause.InteractionId.ActivatePotion || firstFutureEffect.id == (int) TechId.INVALID );
 
 			if( waitsForData )
 			{
@@ -819,11 +821,14 @@ public class PEXLogicBridge
 						generatesPEXGraphicEvents( currentCause );
 					}
 
-					// A duplicate is recorded so that later changes to the cause do not alter the
-					// history. The UI maps are updated before the rulebook applies the cause.
-					recordCause( currentCause.Duplicate() );
+					// A duplicate is recorded, once the rules accept the cause, so that later changes
+					// to it do not alter the history and a refused cause is not saved. The UI maps are
+					// updated before the rulebook applies the cause.
+					Cause recorded = currentCause.Duplicate();
 					playersBridgeMaps[ currentCause.parameters[0] ].ApplyMaps( currentCause );
 					newFuture = rulebook.GenerateCauseConsequences( currentCause );//analizziamo la risposta del rulebook alla Cause
+					if( newFuture[0].id != (int) TechId.INVALID )
+						recordCause( recorded );
 
 					if( bridgeSequence != null )
 					{
@@ -2488,8 +2493,8 @@ public class PEXLogicBridge
         PEPlayerSnapshot[] p = snap.Players;
         PlayerFinalScore[] scores = snap.DetailedScores;
 
-        // Starts at 0, so when every score is 0 or less every player counts as a winner.
-        var maxScore = 0;
+        // Starts below any score, so the players with the top score win even when it is negative.
+        var maxScore = int.MinValue;
 		for ( int i = 0; i < game.GamePlayers.Length; i++ )
 		{
 			PEXPlayer gPlayer = game.GamePlayers[ i ];
