@@ -233,7 +233,7 @@ public class GameplayLightMixerController : MonoBehaviour
         lightSummaryType = pType;
     }
 
-    public void PotionIsActive(bool isActive, int potionType, bool isSands)
+    public void PotionIsActive(bool isActive, int potionType = -1, bool isSands = false)
     {
         if (currentState == PEXFSMState.InProgressInteractable)
         {

@@ -457,7 +457,7 @@ public class PEXGameplayGraphic : MonoBehaviour
 			yield return new WaitForSeconds(0.8f);
 		}
 		else if (pickType != SpecialPicks.Professor &&
-				 pickType != SpecialPicks.Paw)
+				 pickType != SpecialPicks.None)
 		{
 			if (lightController.IsSummaryLightState)
 			{

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using System.Collections;
+using PEX.Extentions;
 
 public class PlayerProfileDetailGraphic : MonoBehaviour {
 	public System.Action AddAsBuddyRequest;

@@ -1,4 +1,6 @@
 using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
 
 /// <summary>
 /// One player profile card, with a notification bubble that can host any content (the Blind Love
@@ -15,11 +17,55 @@ public class PlayerProfileSlotGraphic : MonoBehaviour {
 		Online = 3
 	}
 
+	public TextMeshProUGUI nameLabel;
+	public TextMeshProUGUI scoreLabel;
+	public Image avatarImage;
+	public Image presenceImage;
+	public GameObject currentPlayerMarker;
+	public Transform ribbonLanding;
+	public PlayerClockGraphic clock;
 	public RectTransform profileNotificationRoot;
 	public RectTransform profileNotificationContentRoot;
 	public Behaviour notificationMask;
 
 	public RectTransform NotificationCurrentContent { get; set; }
+
+	public OnlineStatus Status { get; private set; }
+
+	public PlayerClockGraphic Clock {
+		get { return clock; }
+	}
+
+	public int LocalId { get; private set; }
+
+	public void Load(PlayerInfoGraphic info) {
+		LocalId = info.localId;
+		nameLabel.text = info.name;
+		avatarImage.sprite = DataManager.GraphicResources.GetCoatOfArmsImage(info.avatar, null);
+		gameObject.SetActive(true);
+	}
+
+	public Sprite GetAvatar() {
+		return avatarImage.sprite;
+	}
+
+	public void UpdateGraphic(PlayerGraphicUpdate update) {
+		if (update.shouldSkipUpdate)
+			return;
+		scoreLabel.text = update.score.ToString();
+		currentPlayerMarker.SetActive(update.isCurrent);
+		UpdatePresence((OnlineStatus)update.onlineStatus);
+	}
+
+	/// <summary>
+	/// Local players show no presence icon.
+	/// </summary>
+	public void UpdatePresence(OnlineStatus status) {
+		Status = status;
+		presenceImage.gameObject.SetActive(status != OnlineStatus.Local);
+		if (status != OnlineStatus.Local)
+			presenceImage.sprite = DataManager.GraphicResources.PresenceIndicatorSprite(status);
+	}
 
 	public bool NotificationHasContent {
 		get { return NotificationCurrentContent != null; }
@@ -36,5 +82,9 @@ public class PlayerProfileSlotGraphic : MonoBehaviour {
 
 	public Vector2 NotificationArea {
 		set { profileNotificationRoot.sizeDelta = value; }
+	}
+
+	public float NotificationAreaHeight {
+		set { profileNotificationRoot.sizeDelta = new Vector2(profileNotificationRoot.sizeDelta.x, value); }
 	}
 }

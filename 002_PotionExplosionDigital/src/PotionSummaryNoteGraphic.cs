@@ -9,7 +9,12 @@ public class PotionSummaryNoteGraphic : MonoBehaviour {
 
 	public int Index { get; set; }
 
-	public RectTransform Content {
-		get { return potionInstanceRoot; }
+	/// <summary>
+	/// The potion graphic hanging from potionInstanceRoot, null once it has been taken away.
+	/// </summary>
+	public RectTransform Content { get; set; }
+
+	public void ContentRemoved() {
+		Content = null;
 	}
 }

@@ -42,6 +42,10 @@ public class StoragesGraphic : MonoBehaviour {
 		return readyParticles (storageIndex);
 	}
 
+	public void StockIngredient(int storageIndex, RectTransform ingredient) {
+		StartCoroutine(moveParticlesToStorage(ingredient, storageIndex));
+	}
+
 	public void StockIngredient(int storageIndex) {
 		if(storageIndex < 0 || storageIndex >= storages.Length) {
 			return;
