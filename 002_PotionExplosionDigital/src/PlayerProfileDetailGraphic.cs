@@ -46,8 +46,8 @@ public class PlayerProfileDetailGraphic : MonoBehaviour {
 			return currentStatus;
 		}
 		set {
-			// Local players have no presence icon. The setter never stores value, so Status keeps
-			// returning the default.
+			// Local players have no presence icon.
+			currentStatus = value;
 			playerStatus.gameObject.SetActive(value != PlayerProfileSlotGraphic.OnlineStatus.Local);
 			if (playerStatus.gameObject.activeSelf) {
 				playerStatus.sprite = DataManager.GraphicResources.GetPlayerPresenceStatusImage(value);
