@@ -274,6 +274,7 @@ public class PEXGameplayInteractions : MonoBehaviour
             // failure closes an open summary.
             depotSlot.InteractionFailed += delegate(DepotSlotInteractions slotRef, int slotIndex) {
 				if(graphic.IsPotionSummaryVisible) {
+					potionSummary.IsInteractable = false;
 					StartCoroutine(graphic.HidePotionSummary(true));
 				    professorInteractions.IsInteractable = !potionSummary.IsInteractable;
         		        }
