@@ -123,8 +123,8 @@ public class DataManager
 			sw.Close();
 		}
 
-		// Every path reaches this line, so the result is false even when the file was written.
-		return false;
+		// True once the file is written.
+		return matchId != null;
 	}
 
 	private static PEXGameDetails createGameMetadata(PEMatchStateSnapshot snapshot)
@@ -143,6 +143,8 @@ public class DataManager
 		if (Directory.Exists(SavedGamesFolder))
 		{
 			string[] all = Directory.GetFiles(SavedGamesFolder, ("*." + DataManager.saveExt));
+			// Oldest first: names start with the save time, and the file system gives no order.
+			Array.Sort(all, StringComparer.Ordinal);
 			return all;
 		}
 
