@@ -24,6 +24,7 @@ public class GameplayScreenTests : IDisposable
 	PEXGameplayGraphic graphic;
 	PEXGameplayInteractions interactions;
 	GameInstance game;
+	int seed = 11;
 
 	public GameplayScreenTests()
 	{
@@ -154,6 +155,13 @@ public class GameplayScreenTests : IDisposable
 		return null;
 	}
 
+	static void Place(Component c, float x, float y)
+	{
+		var rt = (RectTransform)c.transform;
+		rt.sizeDelta = new Vector2(100, 100);
+		rt.position = new Vector3(x, y, 0);
+	}
+
 	static RectTransform Tagged(Transform parent, int index)
 	{
 		RectTransform part = Child("part" + index, parent);
@@ -236,8 +244,15 @@ public class GameplayScreenTests : IDisposable
 		d.gravity = 3000;
 		d.dimensions = new DispenserGraphic.DispenserBlueprintSpecifications { trackNum = 5, rowNum = 9, spawnRowGap = 1 };
 		d.interactions = interactions.dispenserInteractions;
-		graphic.splineBuilder.splineInstanceRef = SplinePrefab();
+		RectTransform spline = SplinePrefab();
+		graphic.splineBuilder.splineInstanceRef = spline;
 		graphic.splineBuilder.context = context;
+		foreach (SingleStorageGraphic storage in graphic.storages.storages)
+		{
+			storage.splineDrawer.splineInstanceRef = spline;
+			storage.splineDrawer.context = context;
+			storage.splineDrawer.drawMode = IngredientSplineDrawer.DrawMode.Free;
+		}
 
 		// The board's inputs are its pieces' drop targets and drag sources: storages (source 0) and flask slots (1).
 		interactions.brewingTableInteractions.slots = graphic.brewingTable.slots.Select(s => s.GetComponent<DropDestination>()).ToArray();
@@ -254,6 +269,11 @@ public class GameplayScreenTests : IDisposable
 		}
 		foreach (FlaskSlotGraphic f in graphic.flask.slots)
 			f.GetComponent<DefaultDragSource>().sourceId = 1;
+		// Where they lie on the screen: storages along the bottom, the two potions above them.
+		for (int i = 0; i < graphic.storages.storages.Length; i++)
+			Place(graphic.storages.storages[i], 100 + 100 * i, 100);
+		for (int i = 0; i < graphic.brewingTable.slots.Length; i++)
+			Place(graphic.brewingTable.slots[i], 300 + 200 * i, 500);
 
 		Fill(graphic.blindLove.gameObject.AddComponent<BlindLoveResolutionGraphic>(), graphic.blindLove);
 		Fill(graphic.prismaticBrew.gameObject.AddComponent<PrismaticBrewResolutionGraphic>(), graphic.prismaticBrew);
@@ -284,7 +304,7 @@ public class GameplayScreenTests : IDisposable
 	/// <summary>Builds the screen, preloads it and starts the match (player 1 first); returns once the first player may act.</summary>
 	void StartMatch(params int[] playerTypes)
 	{
-		game = LobbyPersistence.LoadGame(NewGame(11, playerTypes));
+		game = LobbyPersistence.LoadGame(NewGame(seed, playerTypes));
 		new GameObject("Play Real Manager").AddComponent<PlayRealManager>();
 		new GameObject("camera", typeof(Camera)) { tag = "MainCamera" };
 		scene.Clear();
@@ -334,6 +354,22 @@ public class GameplayScreenTests : IDisposable
 		return marble.ingredient;
 	}
 
+	/// <summary>A pointer drag from a piece of the board to a point of the screen, through the middle of the way.</summary>
+	static void Drag(Component source, Vector3 to)
+	{
+		var drag = source.GetComponent<DefaultDragSource>();
+		var pointer = new PointerEventData(EventSystem.current) { delta = new Vector2(10, 0), pressPosition = source.transform.position };
+		Input.mousePosition = pointer.pressPosition;
+		drag.OnBeginDrag(pointer);
+		for (float way = 0.5f; way <= 1f; way += 0.5f)
+		{
+			EngineLoop.Step();
+			Input.mousePosition = Vector3.Lerp(pointer.pressPosition, to, way);
+			drag.OnDrag(pointer);
+		}
+		drag.OnEndDrag(pointer);
+	}
+
 	/// <summary>
 	/// Lets the screen play what the last input caused (600 frames, 10 s). The token post's animation reaches its
 	/// mark (where the avatar is swapped) once it has taken its trigger.
@@ -368,19 +404,17 @@ public class GameplayScreenTests : IDisposable
 	}
 
 	[Fact]
-	public void DroppingAStoredIngredientOnAPotionThatNeedsItBrewsIt()
+	public void DraggingAStoredIngredientOntoAPotionThatNeedsItBrewsIt()
 	{
+		// This seed deals no potion of four colours: the brewing-table slot has recipe steps for three only.
+		seed = 12;
 		StartMatch(2, 2);
 		int ingredient = TapNeededMarble();
 		Settle();
 		int stored = graphic.storages.storages[ingredient].ActualFill;
 		int slot = Enumerable.Range(0, 2).First(s => graphic.brewingTable.IsValidIngredientForSlot(s, ingredient));
 
-		var dragged = new GameObject("dragged").AddComponent<DraggableIngredient>();
-		dragged.sourceId = 0;
-		dragged.elementId = ingredient;
-		DropDestination landing = interactions.brewingTableInteractions.slots[slot];
-		landing.OnDropReceived(landing, dragged);
+		Drag(graphic.storages.storages[ingredient], graphic.brewingTable.slots[slot].transform.position);
 		Settle();
 
 		Assert.Equal(new[] { 1, 1, ingredient, 0, slot }, Causes.Single(c => c.id == 23).parameters);
