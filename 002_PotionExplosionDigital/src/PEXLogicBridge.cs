@@ -2680,6 +2680,8 @@ public class PEXLogicBridge
 
 					botsMap.Add( p.LocalId, botConfig[ fakeBotCount ] );
 					fakeBotCount++;
+					// Online, a bot's turns are played by the active client, on the fly, and sent to the others.
+					aiIdList.Remove( p.LocalId ); ais.Remove( p.LocalId );
 
 				}
 				else
@@ -2832,7 +2834,7 @@ public class PEXLogicBridge
 			{
 				// gestita nel backbone di logicbridge
 			}
-			else if ( rulebook == null )
+			else if ( rulebook == null || rulebook.Snapshot.ActivePlayer != playerLocalID ) // the causes before the turn are still to apply
 			{
 				prepareOnTheFlyAITurn( playerLocalID );
 			}

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 
 using com.zenmerix;
 using com.zenmerix.async;
 
 using RentaBex.PlayReal.Plugin.Domain.GameState;
+using RentaBex.PlayReal.Plugin.Domain.Message;
 using RentaBex.PlayReal.Plugin.Domain.Players;
 using RentaBex.PlayReal.Plugin.Logic;
 using RentaBex.PlayReal.Plugin.Manager.Persistence;
@@ -17,9 +19,10 @@ using PotionExplosionDigital.Protobuf;
 using LSA.Logic.GenericInfrastructure;
 
 /// <summary>
-/// The online side of one match, for PEXLogicBridge: the seats and history of the current game
-/// (Persistence.CurrentGameDetails), whose turn it is, the players' presence and clocks, the moves played
-/// here (kept as the game's history, GameState) and the server's answers turned into the bridge's events.
+/// The online side of one match, for PEXLogicBridge: the seats of the current game (Persistence.CurrentGameDetails),
+/// whose turn it is, the players' presence and clocks, and the match's causes kept as the game's history (GameState),
+/// which goes to the server with each move. The server's answers are turned into the bridge's events; a lost
+/// connection is followed by GameplayPlayRealReconnectionManager.
 /// Seats are 1-based on the server (Player.id) and 0-based in the match (UserLocalId).
 /// </summary>
 public class PEXNetworkLogic : LogicBase, IDisposable
@@ -41,35 +44,41 @@ public class PEXNetworkLogic : LogicBase, IDisposable
 	private GameplayPlayRealReconnectionManager reconnection;
 	private PlayerPresenceMonitor presence;
 	private StatusReport report;
+	private int account;
 	private int activeSeat;
-	private long turnStartTime;
-	private int[] lastSummary;
+	private List<GameClock> clocks;
+	private byte[] summary;
 
 	public PEXNetworkLogic(ServerConnection serverConnection, Persistence persistence)
 		: base(serverConnection, persistence)
 	{
 		PlayersSeats = new List<IPlayerSeat>();
-		GameState = new GameStateBase { Events = new List<IEvent>(), NextPlayers = new List<int>(), PlayerSeats = new List<IPlayerSeat>() };
+		GameState = new GameStateBase { Events = new List<IEvent>(), NextPlayers = new List<int>(), PlayerSeats = PlayersSeats };
 	}
 
 	public int UserLocalId { get { return UserDoWLocalId - 1; } }
-	/// <summary>The user's seat (from 1): the one the game's report gives the user's account, else the connected player's.</summary>
+	/// <summary>The user's seat (from 1) in the game's report; 0 before the report.</summary>
 	public int UserDoWLocalId
 	{
 		get
 		{
-			Player me = report == null ? null : report.players.Find(p => p.w_w_w_id == UserDoWUniqueId);
-			return me != null ? me.id : Persistence.ConnectedPlayer == null ? 0 : Persistence.ConnectedPlayer.id;
+			Player me = report == null ? null : report.players.Find(p => p.w_w_w_id == account);
+			return me == null ? 0 : me.id;
 		}
 	}
-	public int UserDoWUniqueId { get { return Persistence.ConnectedPlayer == null ? -1 : Persistence.ConnectedPlayer.w_w_w_id; } }
-	/// <summary>The client that plays the bots and the seats left empty: the human at the lowest seat still in the game.</summary>
+	/// <summary>The user's account, as it was when the match began (a lost connection clears Persistence's).</summary>
+	public int UserDoWUniqueId { get { return account; } }
+	/// <summary>
+	/// True when this client plays the turn now running for a seat nobody plays (a bot, or a player who left or
+	/// forfeited): the client of the lowest seat of the humans still in the game.
+	/// </summary>
 	public bool ImActiveClient
 	{
 		get
 		{
-			var humans = PlayersSeats.Where(s => s.DoWPlayer != null && !s.DoWPlayer.is_bot && s.Online).Select(s => s.LocalId);
-			return humans.Any() && humans.Min() == UserDoWLocalId;
+			IPlayerSeat turn = seat(activeSeat);
+			var humans = PlayersSeats.Where(played).Select(s => s.LocalId);
+			return turn != null && !played(turn) && humans.Any() && humans.Min() == UserDoWLocalId;
 		}
 	}
 	public bool IsGameOver { get; set; }
@@ -82,19 +91,22 @@ public class PEXNetworkLogic : LogicBase, IDisposable
 
 	public void Init()
 	{
+		account = Persistence.ConnectedPlayer.w_w_w_id;
 		reconnection = new GameplayPlayRealReconnectionManager(ServerConnection, Persistence);
 		reconnection.GameHistory = GameState;
-		reconnection.GameDisconnected += () => { if (LostConnection != null) LostConnection(); };
 		reconnection.GameReconnecting += () => { if (RestoringConnection != null) RestoringConnection(); };
 		reconnection.GameReconnected += reconnected;
 		reconnection.Register();
 
 		presence = new PlayerPresenceMonitor(ServerConnection, Persistence);
-		presence.PresenceUpdated += () => { if (PlayerPresenceUpdatedEvent != null) PlayerPresenceUpdatedEvent(presenceStates()); };
+		presence.PresenceUpdated += () => { if (PlayerPresenceUpdatedEvent != null) PlayerPresenceUpdatedEvent(PlayersSeats.Select(s => GetPlayerPresenceState(s.LocalId - 1)).ToArray()); };
 		presence.Register();
 
 		ServerConnection.GameAbortedEvent += serverGameAborted;
 		ServerConnection.LobbyPlayerLeftGameEvent += serverPlayerLeft;
+		ServerConnection.GameMessageEvent += serverGameMessage;
+		ServerConnection.PlayerTurnEvent += serverPlayerTurn;
+		ServerConnection.GameClocksEvent += serverGameClocks;
 	}
 
 	/// <summary>Asks the server for the game's report; its answer sets the seats, the history and the turn.</summary>
@@ -110,6 +122,9 @@ public class PEXNetworkLogic : LogicBase, IDisposable
 		ServerConnection.GameStatusReportEvent -= serverGameStatusReport;
 		ServerConnection.GameAbortedEvent -= serverGameAborted;
 		ServerConnection.LobbyPlayerLeftGameEvent -= serverPlayerLeft;
+		ServerConnection.GameMessageEvent -= serverGameMessage;
+		ServerConnection.PlayerTurnEvent -= serverPlayerTurn;
+		ServerConnection.GameClocksEvent -= serverGameClocks;
 		if (reconnection != null)
 			reconnection.Dispose();
 		if (presence != null)
@@ -120,13 +135,13 @@ public class PEXNetworkLogic : LogicBase, IDisposable
 	{
 		activeSeat = activePlayer;
 		GameState.NextPlayers = Enumerable.Range(0, playerNum).Select(i => (activePlayer + i) % playerNum + 1).ToList();
-		turnStartTime = DateTime.UtcNow.Ticks;
 	}
 
-	/// <summary>The history is made equal to the match's causes, in order.</summary>
+	/// <summary>The history is made the match's causes, in order, then the server is asked for the ones missing here.</summary>
 	public void TrySync(List<GameEvent> history)
 	{
-		GameState.Events = history.Where(e => e is Cause).Select(e => (IEvent)networkEvent(e)).ToList();
+		setHistory(history);
+		reconnection.ReSync();
 	}
 
 	/// <summary>A cause played on another device, added to the history.</summary>
@@ -135,35 +150,39 @@ public class PEXNetworkLogic : LogicBase, IDisposable
 		GameState.Events.Add(networkEvent(cause));
 	}
 
-	/// <summary>A cause played here: added to the history with the summary (skill tokens left, then the scores).</summary>
+	/// <summary>
+	/// A cause played here goes to the others, numbered <paramref name="serial"/>, with the history (the causes
+	/// applied before it, then it) and the summary (skill tokens left, then the scores).
+	/// </summary>
 	public void SendCause(Cause cause, int serial, List<GameEvent> history, int[] tokensThenScores)
 	{
-		if (GameState.Events.Count < serial)
-			GameState.Events.Add(networkEvent(cause));
-		lastSummary = tokensThenScores;
+		setHistory(history);
+		GameState.Events.Add(networkEvent(cause));
+		summary = bytes(tokensThenScores);
+		ServerConnection.SendGameMessage(GameId, new NetworkMessage(payload(cause), serial), historyData(), summary);
 	}
 
-	/// <summary>The turn passes to the next seat in order; a bot's turn or an empty seat's is played by the active client.</summary>
+	/// <summary>The turn ends; the server gives it to the next seat and tells every player (PlayerTurnStart).</summary>
 	public void EndTurn(int[] tokensThenScores)
 	{
-		lastSummary = tokensThenScores;
-		int seats = Math.Max(1, PlayersSeats.Count);
-		activeSeat = (activeSeat + 1) % seats;
-		turnStartTime = DateTime.UtcNow.Ticks;
-		IPlayerSeat next = PlayersSeats.Find(s => s.LocalId == activeSeat + 1);
-		bool playAI = ImActiveClient && next != null && (next.DoWPlayer == null || next.DoWPlayer.is_bot || !next.Online);
-		if (PlayerTurnStart != null)
-			PlayerTurnStart(activeSeat, playAI);
+		summary = bytes(tokensThenScores);
+		ServerConnection.EndTurnRequest(GameId, historyData(), summary);
 	}
 
+	/// <summary>The server records the end: the history and the summary, skill tokens left then the final scores.</summary>
 	public void GameOver(PEXGraphicEventGameOver gameOver)
 	{
 		IsGameOver = true;
+		int tokens = summary == null ? 0 : BitConverter.ToInt32(summary, 0);
+		int[] scores = gameOver.Results.OrderBy(r => r.localId).Select(r => r.finalScore).ToArray();
+		ServerConnection.GameOverRequest(GameId, historyData(), bytes(new[] { tokens }.Concat(scores).ToArray()));
 	}
 
+	/// <summary>The user has seen the result.</summary>
 	public void ConfirmGameOver()
 	{
 		IsGameOver = true;
+		ServerConnection.GameOutcomeSeenRequest(GameId);
 	}
 
 	public void Forfeit()
@@ -181,32 +200,23 @@ public class PEXNetworkLogic : LogicBase, IDisposable
 		ServerConnection.AddBuddy(dowUid);
 	}
 
+	/// <summary>Asks the server for the clocks; PlayerClockRefreshAvailable tells when they are in.</summary>
 	public void RefreshPlayersClock()
 	{
-		if (PlayerClockRefreshAvailable != null)
-			PlayerClockRefreshAvailable();
+		ServerConnection.GameClocksRequest(GameId);
 	}
 
-	/// <summary>
-	/// Milliseconds left in the turn (the game's time limit is in seconds) of the seat that plays now; the others
-	/// have the whole time. Null with no time limit.
-	/// </summary>
+	/// <summary>Milliseconds left to the seat, as the server last told; null with no time limit.</summary>
 	public GameClock GetPlayerClock(int seat)
 	{
-		if (report == null || report.configuration.timeout <= 0)
-			return null;
-		int limit = report.configuration.timeout * 1000;
-		if (seat != activeSeat)
-			return new GameClock { remaining = limit };
-		int elapsed = (int)TimeSpan.FromTicks(DateTime.UtcNow.Ticks - turnStartTime).TotalMilliseconds;
-		return new GameClock { remaining = Math.Max(0, limit - elapsed) };
+		return clocks != null && seat >= 0 && seat < clocks.Count ? clocks[seat] : null;
 	}
 
 	/// <summary>0 for this device's seat, otherwise the presence monitor's state of the seat's account (3 present, 1 absent).</summary>
 	public int GetPlayerPresenceState(int seat)
 	{
-		IPlayerSeat s = PlayersSeats.Find(p => p.LocalId == seat + 1);
-		if (seat == UserLocalId || s == null || s.DoWPlayer == null || presence == null)
+		IPlayerSeat s = this.seat(seat);
+		if (seat == UserLocalId || s == null || presence == null)
 			return 0;
 		return presence.GetPlayerPresenceState(s.DoWPlayer.w_w_w_id);
 	}
@@ -216,44 +226,104 @@ public class PEXNetworkLogic : LogicBase, IDisposable
 		return GameState.Events.OfType<NetworkEvent>().Select(e => (GameEvent)new Cause(e.payload.id, (int[])e.payload.parameters.Clone())).ToList();
 	}
 
-	private NetworkEvent networkEvent(GameEvent e)
+	private IPlayerSeat seat(int index)
 	{
-		return new NetworkEvent {
-			PlayerLocalID = e.parameters.Length > 0 ? e.parameters[0] : UserLocalId,
-			Time = DateTime.UtcNow.Ticks,
-			payload = new GeneralPurposeEvent { id = e.id, parameters = (int[])e.parameters.Clone(), purpose = EventPurpose.INGAME }
-		};
+		return PlayersSeats.Find(s => s.LocalId == index + 1);
 	}
 
-	private int[] presenceStates()
+	private static bool played(IPlayerSeat s)
 	{
-		return PlayersSeats.Select(s => GetPlayerPresenceState(s.LocalId - 1)).ToArray();
+		return !s.DoWPlayer.is_bot && s.Online;
 	}
 
+	private void setHistory(List<GameEvent> history)
+	{
+		GameState.Events.Clear();
+		GameState.Events.AddRange(history.OfType<Cause>().Select(c => (IEvent)networkEvent(c)));
+	}
+
+	private static GeneralPurposeEvent payload(GameEvent e)
+	{
+		return new GeneralPurposeEvent { id = e.id, parameters = (int[])e.parameters.Clone(), purpose = EventPurpose.INGAME };
+	}
+
+	private static NetworkEvent networkEvent(GameEvent e)
+	{
+		return new NetworkEvent { PlayerLocalID = e.parameters[0], Time = DateTime.UtcNow.Ticks, payload = payload(e) };
+	}
+
+	private byte[] historyData()
+	{
+		var stream = new MemoryStream();
+		ServerConnection.GameDataModel.Serialize(stream, GameState);
+		return stream.ToArray();
+	}
+
+	private static byte[] bytes(int[] values)
+	{
+		return values.SelectMany(BitConverter.GetBytes).ToArray();
+	}
+
+	/// <summary>The seats of the report; the first report of the game also gives the history and the turn.</summary>
 	private void serverGameStatusReport(StatusReport r)
 	{
 		if (r.game_id != GameId)
 			return;
-		report = r;
-		Persistence.CurrentGameDetails = r;
-		PlayersSeats = r.players.ConvertAll(p => p.w_w_w_id == UserDoWUniqueId
-			? (IPlayerSeat)new LocalPlayerSeat(p) : new DistantPlayerSeat(p, p.is_active && !r.left_players.Contains(p.id)));
-		GameState.PlayerSeats = PlayersSeats;
+		bool first = report == null;
+		readReport(r);
+		if (!first)
+			return;
 		if (r.data != null && r.data.Length > 0)
-			using (var stream = new System.IO.MemoryStream(r.data))
+			using (var stream = new MemoryStream(r.data))
 				GameState = (GameStateBase)ServerConnection.GameDataModel.Deserialize(stream, null, typeof(GameStateBase));
+		GameState.PlayerSeats = PlayersSeats;
 		reconnection.GameHistory = GameState;
-		activeSeat = r.active_player - 1;
-		turnStartTime = DateTime.UtcNow.Ticks;
-
-		presence.AddToMonitorList(r.players.Where(p => !p.is_bot && p.w_w_w_id != UserDoWUniqueId).Select(p => p.w_w_w_id).ToList());
-		presence.StartMonitoring();
+		monitorPresence();
 
 		if (RefreshGameStatusEvent != null)
 			RefreshGameStatusEvent(r);
-		IPlayerSeat active = PlayersSeats.Find(s => s.LocalId == r.active_player);
 		if (PlayerTurnStart != null)
-			PlayerTurnStart(activeSeat, ImActiveClient && active != null && (active.DoWPlayer.is_bot || !active.Online));
+			PlayerTurnStart(activeSeat, ImActiveClient);
+	}
+
+	private void readReport(StatusReport r)
+	{
+		report = r;
+		Persistence.CurrentGameDetails = r;
+		PlayersSeats.Clear();
+		PlayersSeats.AddRange(r.players.ConvertAll(p => p.w_w_w_id == account
+			? (IPlayerSeat)new LocalPlayerSeat(p) : new DistantPlayerSeat(p, p.is_active && !r.left_players.Contains(p.id) && !r.forfeiters.Contains(p.id))));
+		activeSeat = r.active_player - 1;
+	}
+
+	private void monitorPresence()
+	{
+		presence.AddToMonitorList(report.players.Where(p => !p.is_bot && p.w_w_w_id != account).Select(p => p.w_w_w_id).ToList());
+		presence.StartMonitoring();
+	}
+
+	private void serverGameMessage(long gameId, IMessage message)
+	{
+		if (gameId == GameId && message is NetworkMessage && GameEventReceived != null)
+			GameEventReceived((NetworkMessage)message);
+	}
+
+	private void serverPlayerTurn(long gameId, int seatId)
+	{
+		if (gameId != GameId)
+			return;
+		activeSeat = seatId - 1;
+		if (PlayerTurnStart != null)
+			PlayerTurnStart(activeSeat, ImActiveClient);
+	}
+
+	private void serverGameClocks(long gameId, List<GameClock> seatClocks)
+	{
+		if (gameId != GameId)
+			return;
+		clocks = seatClocks;
+		if (PlayerClockRefreshAvailable != null)
+			PlayerClockRefreshAvailable();
 	}
 
 	private void serverGameAborted(GameAbortedRequest request)
@@ -262,25 +332,37 @@ public class PEXNetworkLogic : LogicBase, IDisposable
 			GameAbortedEvent(request);
 	}
 
+	/// <summary>A player who left (or forfeited) no longer plays the seat: the active client's AI does.</summary>
 	private void serverPlayerLeft(LobbyPlayerLeftGameRequest request)
 	{
 		if (request.game.game_id != GameId)
 			return;
-		IPlayerSeat seat = PlayersSeats.Find(s => s.LocalId == request.leaving_player.id);
-		if (seat == null)
+		IPlayerSeat left = seat(request.leaving_player.id - 1);
+		if (left == null)
 			return;
-		seat.Online = false;
-		var quit = seat.LocalId == UserDoWLocalId ? LocalPlayerQuitGameEvent : OtherPlayerQuitGameEvent;
+		left.Online = false;
+		var quit = left.LocalId == UserDoWLocalId ? LocalPlayerQuitGameEvent : OtherPlayerQuitGameEvent;
 		if (quit != null)
-			quit(seat, PlayerTimeoutRequest.PlayerStatus.playerStatus_offline);
+			quit(left, PlayerTimeoutRequest.PlayerStatus.playerStatus_offline);
 	}
 
+	/// <summary>
+	/// After a drop (or a TrySync): the seats, the turn, the history and the causes missed meanwhile; or the user's
+	/// time ran out; or no connection (LostConnection: the match cannot go on). A drop itself only says
+	/// RestoringConnection, as the SDK reconnects by itself.
+	/// </summary>
 	private void reconnected(ReconnectionResult result, GameStateBase history, Cause[] missed, StatusReport r)
 	{
 		if (result == ReconnectionResult.Successfull)
 		{
+			if (r != null)
+				readReport(r);
 			if (history != null)
+			{
 				GameState = history;
+				GameState.PlayerSeats = PlayersSeats;
+			}
+			monitorPresence();
 			if (ConnectionRestored != null)
 				ConnectionRestored(missed);
 		}

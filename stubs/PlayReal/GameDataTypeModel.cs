@@ -1,5 +1,5 @@
 // Stand-in for the backend SDK's protobuf model of game data (ServerConnection.GameDataModel): the contracts
-// of parts 001 and 003 (GameStateBase, its seats and events) read with protobuf-net.
+// of parts 001 and 003 (GameStateBase, its seats and events) written and read with protobuf-net.
 using System;
 using System.IO;
 using ProtoBuf.Meta;
@@ -11,6 +11,11 @@ namespace RentaBex.PlayReal.Plugin.Network
         public object Deserialize(Stream source, object value, Type type)
         {
             return RuntimeTypeModel.Default.Deserialize(source, value, type);
+        }
+
+        public void Serialize(Stream destination, object value)
+        {
+            RuntimeTypeModel.Default.Serialize(destination, value);
         }
     }
 }

@@ -5,6 +5,8 @@ using System;
 using System.Collections.Generic;
 using com.zenmerix;
 using com.zenmerix.async;
+using ProtoBuf;
+using RentaBex.PlayReal.Plugin.Domain.Message;
 
 namespace RentaBex.PlayReal.Plugin.Network
 {
@@ -25,8 +27,9 @@ namespace RentaBex.PlayReal.Plugin.Network
                 public bool invitation;
                 public GameStatus status;
                 public List<Seat> seats = new List<Seat>();                 // seat id = index + 1
-                public List<int> forfeiters = new List<int>(), left = new List<int>();
+                public List<int> forfeiters = new List<int>(), left = new List<int>(), outcomeNotSeen = new List<int>();
                 public byte[] data, summary;
+                public DateTime turnStart;                                  // when the active seat's turn began
             }
 
             internal readonly List<ServerConnection> clients = new List<ServerConnection>();
@@ -73,7 +76,7 @@ namespace RentaBex.PlayReal.Plugin.Network
             internal void Logout(ServerConnection c)
             {
                 int id = c.accountId;
-                c.accountId = 0; c.inLobby = false; c.presenceSubscribed = false; c.watched.Clear();
+                c.accountId = 0; c.inGame = 0; c.inLobby = false; c.presenceSubscribed = false; c.watched.Clear();
                 if (id != 0 && !Online(id)) PresenceChanged(id, false);
             }
 
@@ -185,7 +188,8 @@ namespace RentaBex.PlayReal.Plugin.Network
                 var r = new StatusReport { game_id = g.id, configuration = g.conf, players = d.players, status = g.status,
                                            active_player = g.active,
                                            game_created_at = g.createdAt, data = g.data, summary_data = g.summary,
-                                           forfeiters = new List<int>(g.forfeiters), left_players = new List<int>(g.left) };
+                                           forfeiters = new List<int>(g.forfeiters), left_players = new List<int>(g.left),
+                                           outcome_not_seen = new List<int>(g.outcomeNotSeen) };
                 r.next_player_ids.Add(r.active_player);
                 if (g.invitation)
                 {
@@ -318,7 +322,11 @@ namespace RentaBex.PlayReal.Plugin.Network
             internal void Start(ServerConnection c, long gameId)
             {
                 Game g = FindGame(gameId);
-                if (g != null && SeatOf(g, c.accountId) != -1 && g.status == GameStatus.ACCEPTED) g.status = GameStatus.PLAYING;
+                if (g == null || SeatOf(g, c.accountId) == -1) return;
+                c.inGame = g.id;
+                if (g.status != GameStatus.ACCEPTED) return;
+                g.status = GameStatus.PLAYING;
+                g.turnStart = DateTime.UtcNow;
             }
 
             internal void Forfeit(ServerConnection c, long gameId)
@@ -327,6 +335,19 @@ namespace RentaBex.PlayReal.Plugin.Network
                 int seat = g == null ? -1 : SeatOf(g, c.accountId);
                 if (seat == -1 || g.forfeiters.Contains(seat + 1)) return;
                 g.forfeiters.Add(seat + 1);
+                // In a running game with other humans still in, the seat is left to the others (its turns played
+                // by the AI); the last human left wins: the game is over and their game is aborted for want of players.
+                List<int> others = HumansIn(g).FindAll(s => s != seat + 1);
+                if (g.status == GameStatus.PLAYING && others.Count > 0)
+                {
+                    Leave(c, gameId);
+                    if (others.Count > 1) return;
+                    g.status = GameStatus.FINISHED;
+                    g.outcomeNotSeen.AddRange(others);
+                    foreach (ServerConnection p in Participants(g))
+                        p.Post(() => p.GameAbortedEvent?.Invoke(new GameAbortedRequest { game_id = g.id, aborting_player_ids = new List<int>(others) }));
+                    return;
+                }
                 g.status = GameStatus.abort_requested;
                 foreach (ServerConnection p in Participants(g))
                 {
@@ -345,6 +366,77 @@ namespace RentaBex.PlayReal.Plugin.Network
                 if (g.seats.TrueForAll(s => s.bot || s.confirmedAbort)) g.status = GameStatus.CANCELLED;
             }
 
+            /// <summary>The seat ids of the humans who have neither left nor forfeited.</summary>
+            static List<int> HumansIn(Game g)
+            {
+                var seats = new List<int>();
+                for (int i = 1; i <= g.seats.Count; i++)
+                    if (!g.seats[i - 1].bot && !g.left.Contains(i) && !g.forfeiters.Contains(i)) seats.Add(i);
+                return seats;
+            }
+
+            // ---- a running game
+            /// <summary>The running game the client plays in, or null.</summary>
+            Game Running(ServerConnection c, long gameId)
+            {
+                Game g = FindGame(gameId);
+                return g != null && g.status == GameStatus.PLAYING && SeatOf(g, c.accountId) != -1 ? g : null;
+            }
+
+            /// <summary>The history is kept; the message goes, as bytes on the wire, to the game's other players in it.</summary>
+            internal void Move(ServerConnection c, long gameId, IMessage message, byte[] data, byte[] summary)
+            {
+                Game g = Running(c, gameId);
+                if (g == null) return;
+                g.data = data; g.summary = summary;
+                var wire = new System.IO.MemoryStream();
+                Serializer.Serialize(wire, message);
+                foreach (ServerConnection p in Participants(g))
+                    if (p != c && p.inGame == g.id)
+                    {
+                        IMessage copy = Serializer.Deserialize<IMessage>(new System.IO.MemoryStream(wire.ToArray()));
+                        p.Post(() => p.GameMessageEvent?.Invoke(gameId, copy));
+                    }
+            }
+
+            /// <summary>The turn passes to the next seat, whatever plays it; every player is told.</summary>
+            internal void EndTurn(ServerConnection c, long gameId, byte[] data, byte[] summary)
+            {
+                Game g = Running(c, gameId);
+                if (g == null) return;
+                g.data = data; g.summary = summary;
+                g.active = g.active % g.seats.Count + 1;
+                g.turnStart = DateTime.UtcNow;
+                foreach (ServerConnection p in Participants(g))
+                    p.Post(() => p.PlayerTurnEvent?.Invoke(g.id, g.active));
+            }
+
+            /// <summary>Milliseconds left: the active seat's turn runs down from the game's time limit (in seconds).</summary>
+            internal void Clocks(ServerConnection c, long gameId)
+            {
+                Game g = Running(c, gameId);
+                if (g == null || g.conf.timeout <= 0) return;
+                int limit = g.conf.timeout * 1000, elapsed = (int)(DateTime.UtcNow - g.turnStart).TotalMilliseconds;
+                var clocks = new List<GameClock>();
+                for (int i = 1; i <= g.seats.Count; i++) clocks.Add(new GameClock { remaining = i == g.active ? Math.Max(0, limit - elapsed) : limit });
+                c.Post(() => c.GameClocksEvent?.Invoke(g.id, clocks));
+            }
+
+            internal void GameOver(ServerConnection c, long gameId, byte[] data, byte[] summary)
+            {
+                Game g = Running(c, gameId);
+                if (g == null) return;
+                g.data = data; g.summary = summary;
+                g.status = GameStatus.FINISHED;
+                g.outcomeNotSeen.AddRange(HumansIn(g));
+            }
+
+            internal void OutcomeSeen(ServerConnection c, long gameId)
+            {
+                Game g = FindGame(gameId);
+                if (g != null) g.outcomeNotSeen.Remove(SeatOf(g, c.accountId) + 1);
+            }
+
             internal void Reports(ServerConnection c)
             {
                 if (c.accountId == 0) return;
@@ -357,8 +449,7 @@ namespace RentaBex.PlayReal.Plugin.Network
             {
                 Game g = FindGame(gameId);
                 if (g == null || SeatOf(g, c.accountId) == -1) { c.Post(() => c.EmptyGameStatusReportEvent?.Invoke()); return; }
-                StatusReport r = ReportOf(g);
-                c.Post(() => c.GameStatusReportEvent?.Invoke(r));
+                c.Post(() => c.GameStatusReportEvent?.Invoke(ReportOf(g)));    // as the game stands when it arrives
             }
         }
     }

@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using System.Text;
 using com.zenmerix;
 using com.zenmerix.async;
+using RentaBex.PlayReal.Plugin.Domain.Message;
 
 namespace RentaBex.PlayReal.Plugin.Network
 {
@@ -19,7 +20,9 @@ namespace RentaBex.PlayReal.Plugin.Network
         internal string login, passHash;              // kept to re-authenticate after a lost connection
         internal bool inLobby, presenceSubscribed;
         internal long lastGameId;
+        internal long inGame;                         // the game switched to since login: its moves reach this client
         internal readonly HashSet<int> watched = new HashSet<int>();
+        int outage;                                   // updates left before a lost link is back (0: none pending)
 
         public ServerConnection() { Server.Shared.clients.Add(this); }
 
@@ -49,6 +52,12 @@ namespace RentaBex.PlayReal.Plugin.Network
         public event Action<AsyncBuddyListContentRequest> AsyncBuddyListContentEvent;
         public event Action<AsyncBuddyAddedRequest> AsyncBuddyAddedEvent;
         public event Action<AsyncBuddyPresencePartialUpdateRequest> AsyncBuddyPresencePartialUpdateEvent;
+        /// <summary>A move another player of the game sent (game id, message).</summary>
+        public event Action<long, IMessage> GameMessageEvent;
+        /// <summary>A turn starts (game id, seat id from 1), for every player of the game.</summary>
+        public event Action<long, int> PlayerTurnEvent;
+        /// <summary>The time left to each seat (game id, one clock a seat in seat order), answering GameClocksRequest.</summary>
+        public event Action<long, List<GameClock>> GameClocksEvent;
 
         // ---- connection and accounts
         public void Connect()
@@ -75,6 +84,7 @@ namespace RentaBex.PlayReal.Plugin.Network
         public void Disconnect()
         {
             if (ConnectionState == State.disconnected) return;
+            outage = 0;
             Server.Shared.Logout(this);
             ConnectionState = State.disconnected;
             Post(() => DisconnectedFromServerEvent?.Invoke());
@@ -92,21 +102,23 @@ namespace RentaBex.PlayReal.Plugin.Network
         }
 
         /// <summary>
-        /// Stand-in member (the network's part): the link drops. With <paramref name="reconnect"/> the SDK
-        /// logs in again by itself (AsyncConnectedEvent, then ReconnectedToServerEvent); otherwise it gives up
-        /// (CantReconnectToServerEvent, then DisconnectedFromDowServer).
+        /// Stand-in member (the network's part): the link drops and the server forgets the login. With
+        /// <paramref name="reconnect"/> the SDK logs in again by itself after <paramref name="updates"/> updates
+        /// (AsyncConnectedEvent, then ReconnectedToServerEvent); what the server sent meanwhile is lost. Otherwise it
+        /// gives up (CantReconnectToServerEvent, then DisconnectedFromDowServer).
         /// </summary>
-        public void LoseConnection(bool reconnect)
+        public void LoseConnection(bool reconnect, int updates = 1)
         {
             if (ConnectionState < State.connected) return;
+            bool loggedIn = accountId != 0;
+            Server.Shared.Logout(this);
+            ConnectionState = State.connecting;
             Post(() => DisconnectedFromServerEvent?.Invoke());
-            if (reconnect && accountId != 0)
+            if (reconnect && loggedIn)
             {
-                Server.Shared.Login(this, login, passHash);
-                Post(() => ReconnectedToServerEvent?.Invoke());
+                outage = Math.Max(1, updates);
                 return;
             }
-            Server.Shared.Logout(this);
             ConnectionState = State.disconnected;
             Post(() => CantReconnectToServerEvent?.Invoke());
             Post(() => DisconnectedFromDowServer?.Invoke());
@@ -131,6 +143,15 @@ namespace RentaBex.PlayReal.Plugin.Network
         public void GameForfeitRequest(long gameId) { Server.Shared.Forfeit(this, gameId); }
         public void GameAbortedConfirmationRequest(long gameId, int seatId) { Server.Shared.ConfirmAbort(this, gameId, seatId); }
 
+        // ---- a running game: moves, turns, clocks, its end. gameData is the game's history (the protobuf of a
+        // GameStateBase, given back as StatusReport.data), summaryData its summary ints (StatusReport.summary_data).
+        public void SendGameMessage(long gameId, IMessage message, byte[] gameData, byte[] summaryData) { Server.Shared.Move(this, gameId, message, gameData, summaryData); }
+        public void EndTurnRequest(long gameId, byte[] gameData, byte[] summaryData) { Server.Shared.EndTurn(this, gameId, gameData, summaryData); }
+        public void GameClocksRequest(long gameId) { Server.Shared.Clocks(this, gameId); }
+        public void GameOverRequest(long gameId, byte[] gameData, byte[] summaryData) { Server.Shared.GameOver(this, gameId, gameData, summaryData); }
+        /// <summary>The player has seen the game's result (it leaves StatusReport.outcome_not_seen).</summary>
+        public void GameOutcomeSeenRequest(long gameId) { Server.Shared.OutcomeSeen(this, gameId); }
+
         // ---- buddies and presence
         public void AsyncBuddyListRequest() { Server.Shared.Buddies(this); }
         public void AddBuddy(int accountId) { Server.Shared.AddBuddy(this, accountId); }
@@ -147,6 +168,12 @@ namespace RentaBex.PlayReal.Plugin.Network
         internal void Pump()
         {
             for (int n = inbox.Count; n > 0 && inbox.Count > 0; n--) inbox.Dequeue()();
+            if (outage > 0 && --outage == 0 && !IsDisposed)
+            {
+                ConnectionState = State.connected;
+                Server.Shared.Login(this, login, passHash);
+                Post(() => ReconnectedToServerEvent?.Invoke());
+            }
         }
     }
 }
