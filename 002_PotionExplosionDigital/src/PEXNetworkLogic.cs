@@ -332,7 +332,7 @@ public class PEXNetworkLogic : LogicBase, IDisposable
 			GameAbortedEvent(request);
 	}
 
-	/// <summary>A player who left (or forfeited) no longer plays the seat: the active client's AI does.</summary>
+	/// <summary>A player who left (or forfeited) no longer plays the seat: the active client's AI does, from now if it has the turn.</summary>
 	private void serverPlayerLeft(LobbyPlayerLeftGameRequest request)
 	{
 		if (request.game.game_id != GameId)
@@ -344,6 +344,8 @@ public class PEXNetworkLogic : LogicBase, IDisposable
 		var quit = left.LocalId == UserDoWLocalId ? LocalPlayerQuitGameEvent : OtherPlayerQuitGameEvent;
 		if (quit != null)
 			quit(left, PlayerTimeoutRequest.PlayerStatus.playerStatus_offline);
+		if (left.LocalId == activeSeat + 1 && PlayerTurnStart != null)
+			PlayerTurnStart(activeSeat, ImActiveClient);
 	}
 
 	/// <summary>

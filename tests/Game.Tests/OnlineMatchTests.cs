@@ -164,6 +164,12 @@ public class OnlineMatchTests : IDisposable
 		return over.Results.OrderBy(r => r.localId).Select(r => r.finalScore).ToArray();
 	}
 
+	/// <summary>The device's player is asked to play.</summary>
+	static bool Prompted(Device d)
+	{
+		return ((PEXGraphicEventWaitPlayerInteraction)d.events.Last(e => e.id == 20)).IsInteractable;
+	}
+
 	static bool Picked(Device d, int seat)
 	{
 		return d.events.Any(e => e.id == 30 && e.parameters[0] == seat);
@@ -179,6 +185,7 @@ public class OnlineMatchTests : IDisposable
 
 		Assert.True(Picked(ann, bob.seat) && Picked(bob, ann.seat));
 		Assert.Equal(Scores(ann.Over), Scores(bob.Over));
+		Assert.Contains(bob.events, e => e.id == 101 && e.parameters[0] == ann.seat && ((PEXDirectGraphicEventPlayerClock)e).ClockMilliseconds <= 900000);
 		StatusReport report = Report();
 		Assert.Equal(GameStatus.FINISHED, report.status);
 		Assert.Equal(Scores(ann.Over), Enumerable.Range(1, 2).Select(i => BitConverter.ToInt32(report.summary_data, 4 * i)));
@@ -190,6 +197,8 @@ public class OnlineMatchTests : IDisposable
 	{
 		NewMatch(12, "ann", "bob", "0");
 		Device ann = devices[0], bob = devices[1];
+		Assert.True(Play(() => Picked(ann, 2) && Prompted(ann)));
+		Assert.Equal(ann.seat + 1, Report().active_player);    // the bot's turn passed through the server too
 
 		Assert.True(Play(() => ann.Over != null && bob.Over != null));
 
@@ -203,7 +212,7 @@ public class OnlineMatchTests : IDisposable
 	{
 		NewMatch(13, "ann", "bob");
 		Device ann = devices[0], bob = devices[1];
-		Assert.True(Play(() => Picked(ann, bob.seat) && ((PEXGraphicEventWaitPlayerInteraction)ann.events.Last(e => e.id == 20)).IsInteractable));
+		Assert.True(Play(() => Picked(ann, bob.seat) && Prompted(ann)));
 		int seen = bob.events.Count(e => e.id == 30);
 
 		bob.client.ServerConnection.LoseConnection(true, 300);
@@ -234,5 +243,22 @@ public class OnlineMatchTests : IDisposable
 		Assert.Equal(GameStatus.FINISHED, report.status);
 		Assert.Equal(new[] { bob.seat + 1 }, report.forfeiters);
 		Assert.Equal(new[] { ann.seat + 1 }, report.outcome_not_seen);
+	}
+
+	[Fact]
+	public void TheSeatOfAPlayerWhoLeavesIsPlayedByTheActiveDevice()
+	{
+		NewMatch(15, "ann", "bob", "cid");
+		Device ann = devices[0], bob = devices[1], cid = devices[2];
+		Assert.True(Play(() => Picked(ann, cid.seat)));
+
+		cid.bridge.Leave();
+		UnityEngine.Object.DestroyImmediate(cid.screen);
+		devices.Remove(cid);
+		int picks = bob.events.Count(e => e.id == 30 && e.parameters[0] == cid.seat);
+		Assert.True(Play(() => ann.Over != null && bob.Over != null));
+
+		Assert.True(bob.events.Count(e => e.id == 30 && e.parameters[0] == cid.seat) > picks);
+		Assert.Equal(Scores(ann.Over), Scores(bob.Over));
 	}
 }
