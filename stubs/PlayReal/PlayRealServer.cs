@@ -405,10 +405,10 @@ namespace RentaBex.PlayReal.Plugin.Network
                 Game g = Running(c, gameId);
                 if (g == null) return;
                 g.data = data; g.summary = summary;
-                g.active = g.active % g.seats.Count + 1;
+                int next = g.active = g.active % g.seats.Count + 1;
                 g.turnStart = DateTime.UtcNow;
                 foreach (ServerConnection p in Participants(g))
-                    p.Post(() => p.PlayerTurnEvent?.Invoke(g.id, g.active));
+                    p.Post(() => p.PlayerTurnEvent?.Invoke(g.id, next));
             }
 
             /// <summary>Milliseconds left: the active seat's turn runs down from the game's time limit (in seconds).</summary>

@@ -88,10 +88,10 @@ public class OnlineMatchTests : IDisposable
 	}
 
 	/// <summary>As the online lobby starts a game (PEXOnlineLobbyFSSM.createGameInstance) and the gameplay screen its bridge.</summary>
-	Device Join(PlayRealManager client, StatusReport report, int seed)
+	Device Join(PlayRealManager client, StatusReport report, int seed, bool resume = false)
 	{
 		int me = client.Persistence.ConnectedPlayer.w_w_w_id;
-		var game = new GameInstance(report.players.Count) { Type = GameInstance.GameType.multiplayer_waiting_configuration };
+		var game = new GameInstance(report.players.Count) { Type = GameInstance.GameType.multiplayer_waiting_configuration, ShouldResume = resume };
 		foreach (com.zenmerix.Player p in report.players)
 			game.AddPlayer(p.w_w_w_id, p.name, p.is_bot ? PlayerType.AI_EASY : p.w_w_w_id == me ? PlayerType.Human_Local : PlayerType.Human_Online, p.id, true);
 		client.Persistence.CurrentGameDetails = report;
@@ -260,5 +260,24 @@ public class OnlineMatchTests : IDisposable
 
 		Assert.True(bob.events.Count(e => e.id == 30 && e.parameters[0] == cid.seat) > picks);
 		Assert.Equal(Scores(ann.Over), Scores(bob.Over));
+	}
+
+	[Fact]
+	public void ADeviceBackToTheGameResumesItFromTheServersHistory()
+	{
+		NewMatch(16, "ann", "bob");
+		Device ann = devices[0], bob = devices[1];
+		Assert.True(Play(() => Picked(ann, bob.seat) && Prompted(ann)));
+		int seen = bob.events.Count(e => e.id == 30);
+		bob.bridge.Dispose();
+		UnityEngine.Object.DestroyImmediate(bob.screen);
+		devices.Remove(bob);
+		Assert.True(Play(() => ann.events.Count(e => e.id == 30) > seen && !Prompted(ann)));
+
+		Device back = Join(bob.client, Report(), 16, true);
+		devices.Add(back);
+		Assert.True(Play(() => ann.Over != null && back.Over != null));
+
+		Assert.Equal(Scores(ann.Over), Scores(back.Over));
 	}
 }
