@@ -164,6 +164,14 @@ public class OnlineMatchTests : IDisposable
 		return over.Results.OrderBy(r => r.localId).Select(r => r.finalScore).ToArray();
 	}
 
+	/// <summary>The player quits the match (forfeit, leave, or the game just closes); the gameplay screen goes.</summary>
+	void Close(Device d, Action quit)
+	{
+		quit();
+		UnityEngine.Object.DestroyImmediate(d.screen);
+		devices.Remove(d);
+	}
+
 	/// <summary>The device's player is asked to play.</summary>
 	static bool Prompted(Device d)
 	{
@@ -233,9 +241,7 @@ public class OnlineMatchTests : IDisposable
 		Device ann = devices[0], bob = devices[1];
 		Assert.True(Play(() => Picked(ann, bob.seat)));
 
-		bob.bridge.Forfeit();
-		UnityEngine.Object.DestroyImmediate(bob.screen);    // the gameplay screen goes back to the menu
-		devices.Remove(bob);
+		Close(bob, bob.bridge.Forfeit);
 		Assert.True(Play(() => ann.states.Count > 0, 10));
 
 		Assert.Equal(new object[] { PEXLogicBridge.AbortReason.NoMorePlayers }, ann.states);
@@ -252,9 +258,7 @@ public class OnlineMatchTests : IDisposable
 		Device ann = devices[0], bob = devices[1], cid = devices[2];
 		Assert.True(Play(() => Picked(ann, cid.seat)));
 
-		cid.bridge.Leave();
-		UnityEngine.Object.DestroyImmediate(cid.screen);
-		devices.Remove(cid);
+		Close(cid, cid.bridge.Leave);
 		int picks = bob.events.Count(e => e.id == 30 && e.parameters[0] == cid.seat);
 		Assert.True(Play(() => ann.Over != null && bob.Over != null));
 
@@ -269,9 +273,7 @@ public class OnlineMatchTests : IDisposable
 		Device ann = devices[0], bob = devices[1];
 		Assert.True(Play(() => Picked(ann, bob.seat) && Prompted(ann)));
 		int seen = bob.events.Count(e => e.id == 30);
-		bob.bridge.Dispose();
-		UnityEngine.Object.DestroyImmediate(bob.screen);
-		devices.Remove(bob);
+		Close(bob, bob.bridge.Dispose);
 		Assert.True(Play(() => ann.events.Count(e => e.id == 30) > seen && !Prompted(ann)));
 
 		Device back = Join(bob.client, Report(), 16, true);
