@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using com.zenmerix.async;
 using LSA.Logic.GenericInfrastructure;
@@ -198,6 +197,12 @@ public class OnlineMatchTests : IDisposable
 		Assert.Equal(GameStatus.FINISHED, report.status);
 		Assert.Equal(Scores(ann.Over), Enumerable.Range(1, 2).Select(i => BitConverter.ToInt32(report.summary_data, 4 * i)));
 		Assert.Empty(ann.states.Concat(bob.states));
+
+		Close(bob, bob.bridge.Dispose);    // bob opens the finished game again: the result is shown, and seen
+		Device back = Join(bob.client, report, 11, true);
+		Assert.True(Play(() => back.Over != null, 10));
+		Assert.Equal(Scores(ann.Over), Scores(back.Over));
+		Assert.Equal(new[] { ann.seat + 1 }, Report().outcome_not_seen);
 	}
 
 	[Fact]
