@@ -82,6 +82,19 @@ public class RulesTests
 	}
 
 	[Fact]
+	public void RecipesAskForAtMostThreeIngredientColours()
+	{
+		var rules = new PEDigitalRulez(new PEDRulezConfiguration { randomSeed = 7, startingPlayer = -1, playerNum = 4, availablePotions = 255 });
+		rules.StartGame();
+		foreach (var player in rules.Snapshot.Players)
+			foreach (var potion in player.BrewingTable)
+			{
+				Assert.InRange(potion.Recipe.Count(n => n > 0), 1, 3);
+				Assert.InRange(potion.Recipe.Sum(), 4, 7);
+			}
+	}
+
+	[Fact]
 	public void RegularPickExplodesMeetingMarblesInAChain()
 	{
 		var rules = Match(2, 0, new[] { 1, 2 }, new List<int> { 1, 2, 3, 2, 1, 0, 3 }, Filler(9));

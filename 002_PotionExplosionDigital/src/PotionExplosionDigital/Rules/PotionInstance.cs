@@ -3,9 +3,9 @@ using System.Globalization;
 namespace PotionExplosionDigital.Rules
 {
 	/// <summary>
-	/// A potion of the match. Recipe strings ("TxxYBKRS", hex) give the type (T), the number of
-	/// yellow, blue, black and red ingredients (Y B K R) and the points (S); the two digits after
-	/// the type are not read by the rules. The instance id holds type, points, recipe index and
+	/// A potion of the match. Recipe strings ("TcccnnnS", hex) give the type (T), the ingredient colours of
+	/// the recipe's three steps (c: 0-3 yellow, blue, black, red; F for no step), the count of each step (n)
+	/// and the points (S). The instance id holds type, points, recipe index and
 	/// copy: type &lt;&lt; 24 | points &lt;&lt; 16 | recipe &lt;&lt; 4 | copy + 1, never 0.
 	/// </summary>
 	public class PotionInstance
@@ -43,7 +43,10 @@ namespace PotionExplosionDigital.Rules
 		{
 			string s = db[recipeIndex];
 			int type = Hex(s, 0);
-			int[] recipe = new int[] { Hex(s, 3), Hex(s, 4), Hex(s, 5), Hex(s, 6) };
+			int[] recipe = new int[4];
+			for (int step = 0; step < 3; step++)
+				if (Hex(s, 1 + step) != 0xF)
+					recipe[Hex(s, 1 + step)] += Hex(s, 4 + step);
 			uint id = (uint)(type << 24 | Hex(s, 7) << 16 | recipeIndex << 4 | (copy + 1));
 			return new PotionInstance { InstanceID = id, Recipe = recipe, type = type };
 		}
