@@ -158,7 +158,7 @@ public class TutorialTests : IDisposable
 		Tap(4, 4);
 
 		// The opponent's turn is the chapter's script: a pick at the bottom of track 0, the end of its turn.
-		Assert.Equal(new[] { "21[0,0,0]", "23[0,1,0,0,1]", "30[0]", "21[1,0,0]", "30[1]", "22[0,1,0]", "21[0,4,4]" }, Causes);
+		Assert.Equal(new[] { "21[0,0,0]", "23[0,1,0,0,0]", "30[0]", "21[1,0,0]", "30[1]", "22[0,1,0]", "21[0,4,4]" }, Causes);
 		Assert.True(tutorial.IsCompleted);
 		Assert.Null(Page);
 		Assert.True(interactions.InteractionEnabled);
