@@ -77,9 +77,28 @@ public class TutorialTests : IDisposable
 		Assert.True(Settle(() => Page != null, 6000));
 	}
 
+	/// <summary>
+	/// The screen's Settle, a frame at a time; a brewing-table potion's completion animation also reaches its marks (0:
+	/// the score ribbon leaves, 1: the end) once it has taken its trigger.
+	/// </summary>
 	bool Settle(Func<bool> until = null, int frames = 600)
 	{
-		return (bool)Call("Settle", until, frames);
+		for (int i = 0; i < frames; i++)
+		{
+			if (until != null && until())
+				return true;
+			Call("Settle", null, 1);
+			foreach (Animator potion in fsm.graphic.brewingTable.GetComponentsInChildren<Animator>())
+			{
+				if (potion.GetBool("complete"))
+				{
+					potion.ResetTrigger("complete");
+					potion.GetComponent<AnimationCallbackListener>().OnMarkInt(0);
+					potion.GetComponent<AnimationCallbackListener>().OnMarkInt(1);
+				}
+			}
+		}
+		return until == null || until();
 	}
 
 	/// <summary>The message of the chapter's popup on screen, null when none is.</summary>
@@ -127,8 +146,9 @@ public class TutorialTests : IDisposable
 	}
 
 	/// <summary>
-	/// Each chapter is given first an input the rules would take but the chapter does not ask for (a professor, an
+	/// Each chapter is first given an input the rules would take but the chapter does not ask for (a professor, an
 	/// end of turn, a regular pick), then its own; the causes taken show that only the asked ones went through.
+	/// Between the professor's chapter and the potion's, the board is the player's.
 	/// </summary>
 	[Fact]
 	public void EachChapterLetsOnlyItsInputThroughAndTheLastOneRecordsTheTutorialAsCompleted()
@@ -138,7 +158,7 @@ public class TutorialTests : IDisposable
 		Next();
 		Assert.Equal(Text("TUTORIAL_CH0_P1"), Page);
 		Do(interactions.NotifyInteractionProfessor);
-		Tap(0, 0);
+		Tap(4, 4);
 
 		Assert.Equal(Text("TUTORIAL_CH1_P0"), Page);
 		Do(interactions.NotifyInteractionEndTurn);
@@ -151,14 +171,20 @@ public class TutorialTests : IDisposable
 		Assert.Equal(Text("TUTORIAL_CH3_P0"), Page);
 		Tap(1, 0);
 		Do(interactions.NotifyInteractionProfessor);
+		Assert.Null(Page);
+		Tap(0, 1);
+		Tap(1, 0);
+		Do(interactions.NotifyInteractionAutofill);
 
 		Assert.Equal(Text("TUTORIAL_CH4_P0"), Page);
-		Tap(1, 0);
+		Do(interactions.NotifyInteractionEndTurn);
+		Do(interactions.depotInteractions.slots[0].button.onClick.Invoke);
+		Do(() => interactions.potionSummary.OnActivatePotion(fsm.graphic.potionSummary.summary));
 		Assert.False(tutorial.IsCompleted);
-		Tap(4, 4);
+		Tap(2, 0);
 
 		// The opponent's turn is the chapter's script: a pick at the bottom of track 0, the end of its turn.
-		Assert.Equal(new[] { "21[0,0,0]", "23[0,1,0,0,0]", "30[0]", "21[1,0,0]", "30[1]", "22[0,1,0]", "21[0,4,4]" }, Causes);
+		Assert.Equal(new[] { "21[0,4,4]", "23[0,4,0,0,0]", "23[0,2,1,0,1]", "30[0]", "21[1,0,0]", "30[1]", "22[0,0,1]", "21[0,1,0]", "23[0,2,2,0,0]", "24[0,0]", "27[0,1,2,0]" }, Causes);
 		Assert.True(tutorial.IsCompleted);
 		Assert.Null(Page);
 		Assert.True(interactions.InteractionEnabled);
@@ -170,13 +196,13 @@ public class TutorialTests : IDisposable
 	public void TheFirstChapterStaysOpenUntilTheMarkedMarbleIsTakenOnItsLastPage()
 	{
 		Start();
-		Tap(0, 0);
+		Tap(4, 4);
 		Next();
 		Tap(1, 0);
 
 		Assert.Empty(Causes);
 		Assert.Equal(Text("TUTORIAL_CH0_P1"), Page);
-		Tap(0, 0);
+		Tap(4, 4);
 		Assert.Equal(Text("TUTORIAL_CH1_P0"), Page);
 	}
 }
