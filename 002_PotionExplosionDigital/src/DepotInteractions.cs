@@ -14,14 +14,13 @@ public class DepotInteractions : MonoBehaviour, IPEXInteractable {
 	public bool NotifyInteractionFailure { get; set; }
 
 	/// <summary>
-	/// Any assignment sets every chest to the same value and drops the filter, which a tutorial
-	/// page sets after enabling the depot.
+	/// Any assignment sets every chest to the same value; the filter stays until it is set again
+	/// (the tutorial clears it when its chapter closes).
 	/// </summary>
 	public bool IsInteractable {
 		get { return interactionEnabled; }
 		set {
 			interactionEnabled = value;
-			filter = null;
 			foreach (DepotSlotInteractions s in slots)
 				s.IsInteractable = value;
 		}

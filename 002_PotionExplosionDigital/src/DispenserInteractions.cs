@@ -16,15 +16,11 @@ public class DispenserInteractions : MonoBehaviour, IPEXInteractable {
 	private SlotIndex[] filter;
 
 	/// <summary>
-	/// Any assignment drops the filter, so a tutorial page sets its filter after enabling the
-	/// dispenser and a page without one does not inherit the previous filter.
+	/// The filter stays until it is set again (the tutorial clears it when its chapter closes).
 	/// </summary>
 	public bool IsInteractable {
 		get { return interactionEnabled; }
-		set {
-			interactionEnabled = value;
-			filter = null;
-		}
+		set { interactionEnabled = value; }
 	}
 
 	/// <summary>

@@ -181,6 +181,7 @@ public class TutorialTests : IDisposable
 		Do(interactions.depotInteractions.slots[0].button.onClick.Invoke);
 		Do(() => interactions.potionSummary.OnActivatePotion(fsm.graphic.potionSummary.summary));
 		Assert.False(tutorial.IsCompleted);
+		Tap(1, 0);
 		Tap(2, 0);
 
 		// The opponent's turn is the chapter's script: a pick at the bottom of track 0, the end of its turn.
