@@ -406,8 +406,6 @@ public class GameplayScreenTests : IDisposable
 	[Fact]
 	public void DraggingAStoredIngredientOntoAPotionThatNeedsItBrewsIt()
 	{
-		// This seed deals no potion of four colours: the brewing-table slot has recipe steps for three only.
-		seed = 12;
 		StartMatch(2, 2);
 		int ingredient = TapNeededMarble();
 		Settle();
