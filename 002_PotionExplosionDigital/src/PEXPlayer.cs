@@ -2,19 +2,6 @@ using PEX.Extentions;
 
 public class GameInstance {
     public enum GameType { singleplayer = 0, multiplayer_pass = 1, multiplayer_waiting_configuration = 2, multiplayer_online_host = 3, multiplayer_online_guest = 4 };
-    /// <summary>
-    /// The player types (global PlayerType) under the names the online lobby uses: an open seat is a placeholder,
-    /// a seat kept for an invited player who has not accepted is a pending invite.
-    /// </summary>
-    public struct PlayerType {
-        public const int Placeholder = global::PlayerType.Placeholder;
-        public const int human_waiting = global::PlayerType.Placeholder;
-        public const int human_reserved = global::PlayerType.Pending_invite;
-        public const int local_player = global::PlayerType.Human_Local;
-        public const int human = global::PlayerType.Human_Online;
-        public const int ai_easy = global::PlayerType.AI_EASY;
-        public const int ai_hard = global::PlayerType.AI_HARD;
-    }
     PEXPlayer[] activePlayers;
     public GameInstance(int playerNum, GameType matchType = GameType.singleplayer) {
         Type = matchType;
