@@ -16,7 +16,7 @@ public static partial class Scenes
 		foreach (string kind in new[] { "binary_warning", "simple_warning", "binary_info", "simple_info" })
 			Resources.RegisterPrefab("LobbyPrefabs/Popup_" + kind, root => OnlinePopup(root.transform, kind.StartsWith("binary") ? 2 : 1));
 
-		RectTransform canvas = OnlineNode("Main menu", null, typeof(Animator));
+		RectTransform canvas = OnlineNode("Main menu", OnlineNode("PEXDefaultCanvas", null, typeof(Canvas)), typeof(Animator));
 		Animator flow = canvas.GetComponent<Animator>();
 		PEXMenuFSM menu = canvas.gameObject.AddComponent<PEXMenuFSM>();
 		menu.flow = flow;

@@ -87,7 +87,7 @@ public class DataManager
 
 		if (String.IsNullOrEmpty(matchId))
 		{
-			matchId = DataManager.GenerateOfflineMatchId(config);
+			matchId = gInstance.OfflineMatchId = DataManager.GenerateOfflineMatchId(config);
 		}
 
 		if (matchId != null)

@@ -49,6 +49,7 @@ public class PEXDevBehaviourEntry : MonoBehaviour
 
 	void Start()
 	{
+		PEXDebug.productionLogReceived += handleProductionLog;
 	}
 
 	/// <summary>

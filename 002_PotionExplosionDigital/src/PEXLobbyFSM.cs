@@ -625,7 +625,7 @@ public class PEXLobbyFSM : MonoBehaviour {
 		var playerEnum = playersLogic.BuddyList;
 		int i = 0;
 		while(playerEnum.MoveNext ()){
-			playerGIArray[i] = new PlayerGraphicInfo (){name = playerEnum.Current.name, rank = playerEnum.Current.rank };
+			playerGIArray[i] = new PlayerGraphicInfo (){name = playerEnum.Current.name, rank = playerEnum.Current.rank, playerDoWId = playerEnum.Current.w_w_w_id };
 			i++;
 		}
 

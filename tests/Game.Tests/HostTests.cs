@@ -44,4 +44,22 @@ public class HostTests : IDisposable
 		EngineLoop.ApplicationPause(false);
 		Assert.Equal("resume", Amplitude.Instance.Events.Last(e => e.Key == "app_boot").Value["launch_method"]);
 	}
+
+	[Fact]
+	public void ADroppedConnectionInTheMenuShowsTheWarningAndItsButtonReloadsTheMenu()
+	{
+		Scenes.Register();
+		SceneManager.LoadSceneAsync(PEXScenes.MainMenu);
+		EngineLoop.Run(3);
+		var menu = UnityEngine.Object.FindObjectOfType<PEXMenuFSM>();
+
+		menu.Debug_DoWDisconnectionSimulation();
+
+		var popup = GameObject.Find("PEXDefaultCanvas/Popup_simple_warning(Clone)/Popup").GetComponent<GenericPopup>();
+		Assert.Equal(LocalizationManager.LocalizedString("POPUP_ERROR_TITLE"), popup.Title);
+		popup.ButtonCallback(0);
+		EngineLoop.Run(3);
+		var reloaded = UnityEngine.Object.FindObjectOfType<PEXMenuFSM>();
+		Assert.True(reloaded != null && reloaded != menu);
+	}
 }

@@ -213,4 +213,20 @@ public class MatchTests : IDisposable
 		Assert.Equal(picks + 1, events.Count(e => e.id == 30));
 		Assert.NotEqual(before, File.ReadAllText(SavePath));
 	}
+
+	[Fact]
+	public void ADevConfiguredMatchSavedInTwoClockSecondsIsOneFile()
+	{
+		var dev = ScriptableObject.CreateInstance<DEVGameplayeConfiguration>();
+		var human = new DEVGameplayeConfiguration.PlayerConfiguration { typeDescription = PlayerType.Description.Human_Local };
+		dev.players = new[] { human, human };
+		Start(dev.GenerateGameInstance());
+		EngineLoop.Run(2);
+		System.Threading.Thread.Sleep(1000 - DateTime.Now.Millisecond);
+
+		PlayHumans(1);
+		EngineLoop.Run(2);
+
+		Assert.Equal(new[] { SavePath }, DataManager.SavedGamesList().Select(Path.GetFullPath));
+	}
 }
