@@ -5,20 +5,21 @@ using UnityEngine.UI;
 /// <summary>
 /// Scene 1's menu: `PEXMenuFSM` with its five sub-flows (the login, online lobby and buddy list that OnlineFlows.cs
 /// builds first, the offline lobby and more features built here), the offline lobby's popups and row prefabs (assets
-/// under "Menu/"), the options panel and the popups DataManager loads. No art: only the objects and references the
-/// components use. Buttons without an argument are wired as the inspector does; the handlers that take one (a seat's
-/// buttons, a potion selector, a popup's buttons) are called by whoever drives the menu.
+/// under "Menu/"), the options panel, the popups DataManager loads, the click sounds and the dev overlay. No art: only
+/// the objects and references the components use. Every control is wired as the inspector does, with a constant
+/// argument where the handler takes one (a seat's buttons, a potion selector, a popup's buttons).
 /// </summary>
 public static partial class Scenes
 {
 	static partial void BuildMenuFlows()
 	{
 		foreach (string kind in new[] { "binary_warning", "simple_warning", "binary_info", "simple_info" })
-			Resources.RegisterPrefab("LobbyPrefabs/Popup_" + kind, root => OnlinePopup(root.transform, kind.StartsWith("binary") ? 2 : 1));
+			Resources.RegisterPrefab("LobbyPrefabs/Popup_" + kind, root => MenuPopup(root.transform, kind.StartsWith("binary") ? 2 : 1));
 
 		RectTransform canvas = OnlineNode("Main menu", null, typeof(Animator));
 		Animator flow = canvas.GetComponent<Animator>();
 		PEXMenuFSM menu = canvas.gameObject.AddComponent<PEXMenuFSM>();
+		AudioManagerEntry sounds = canvas.gameObject.AddComponent<AudioManagerEntry>();
 		menu.flow = flow;
 		menu.additionalGraphic = new PEXMenuGraphic
 		{
@@ -38,18 +39,48 @@ public static partial class Scenes
 				MenuButton("More", canvas, "MENU_MORE_FEATURES", menu.OpenAdditionalFeaturesSection),
 			},
 			optionsToggle = OnlineNode("Options button", canvas, typeof(Toggle)).GetComponent<Toggle>(),
+			devControlsAnima = MenuDevControls(canvas, menu),
 		};
 		menu.ui.optionsToggle.onValueChanged.AddPersistentListener(menu.OpenOptions);
+		foreach (PEXDefaultAnimatedButton b in menu.ui.animatedButtons)
+			b.anima.GetComponent<Button>().onClick.AddPersistentListener(sounds.PlayClickConfirm);
+		OnlineButton("Open buddy list", canvas, menu.OpenBuddyLobby);
 
 		PEXLoginFSSM login = Object.FindObjectOfType<PEXLoginFSSM>();
 		menu.subFSM = new PEXFSSM[]
 		{
 			login,
-			MenuOfflineLobby(canvas, flow),
+			MenuOfflineLobby(canvas, flow, sounds),
 			Object.FindObjectOfType<PEXOnlineLobbyFSSM>(),
 			Object.FindObjectOfType<PEXBuddyLobbyFSSM>(),
-			MenuMoreFeatures(canvas, flow, login),
+			MenuMoreFeatures(canvas, flow, login, sounds),
 		};
+	}
+
+	/// <summary>The dev overlay: its switch, the disconnection simulation and the log printers.</summary>
+	static Animator MenuDevControls(Transform canvas, PEXMenuFSM menu)
+	{
+		RectTransform dev = OnlineNode("Dev", canvas, typeof(PEXDevBehaviourEntry));
+		OnlineButton("Dev controls switch", dev, menu.DEV_SwitchDevControlsVisibility);
+		RectTransform panel = OnlineNode("Dev controls", dev, typeof(Animator), typeof(DevControls));
+		DevControls controls = panel.GetComponent<DevControls>();
+		controls.exceptionPrinter = OnlineLabel("Exceptions", panel);
+		controls.productionLogPrinter = OnlineLabel("Production log", panel);
+		OnlineNode("Show production log", panel, typeof(Toggle)).GetComponent<Toggle>().onValueChanged.AddPersistentListener(controls.OnShowProductionLogToggleValueChanged);
+		OnlineButton("Disconnection", panel, menu.Debug_DoWDisconnectionSimulation);
+		PEXDevBehaviourEntry entry = dev.GetComponent<PEXDevBehaviourEntry>();
+		entry.devObjects = new[] { panel.gameObject };
+		entry.productionLogPrinter = controls.productionLogPrinter;
+		return panel.GetComponent<Animator>();
+	}
+
+	/// <summary>A popup as OnlinePopup builds it, whose buttons call ButtonCallback with their index.</summary>
+	static void MenuPopup(Transform root, int buttons)
+	{
+		OnlinePopup(root, buttons);
+		GenericPopup popup = root.Find("Popup").GetComponent<GenericPopup>();
+		for (int i = 0; i < buttons; i++)
+			popup.popupButtons[i].onClick.AddPersistentListener(popup.ButtonCallback, i);
 	}
 
 	static Image MenuImage(string name, Transform parent)
@@ -81,7 +112,7 @@ public static partial class Scenes
 		return options;
 	}
 
-	static PEXOfflineLobbyFSSM MenuOfflineLobby(Transform canvas, Animator flow)
+	static PEXOfflineLobbyFSSM MenuOfflineLobby(Transform canvas, Animator flow, AudioManagerEntry sounds)
 	{
 		RectTransform lobby = OnlineNode("Offline lobby", canvas, typeof(PEXOfflineLobbyFSSM), typeof(PEXOfflineLobbyGraphic));
 		PEXOfflineLobbyFSSM fssm = lobby.GetComponent<PEXOfflineLobbyFSSM>();
@@ -104,17 +135,17 @@ public static partial class Scenes
 		g.ui.noOfflineGameInfoLabel = OnlineNode("No saved games", g.ui.scrollContent, typeof(LocalizedTextMeshUI)).GetComponent<LocalizedTextMeshUI>();
 		g.ui.noOfflineGameInfoLabel.localizationKey = "OFFLINE_NO_GAMES";
 		OnlineButton("Create new game", lobby, fssm.CreateNewGame);
-		OnlineButton("Back", lobby, fssm.Back);
+		OnlineButton("Back", lobby, fssm.Back).onClick.AddPersistentListener(sounds.PlayClickBack);
 		fssm.ui = new PEXOfflineLobbyFSSM.UI
 		{
-			gameDetails = MenuGameDetails(lobby),
+			gameDetails = MenuGameDetails(lobby, sounds),
 			newGameConfiguration = MenuNewGame(lobby),
 			potionSubsetConfiguration = MenuPotionSubset(lobby),
 		};
 		return fssm;
 	}
 
-	static PopupGameDetails MenuGameDetails(Transform lobby)
+	static PopupGameDetails MenuGameDetails(Transform lobby, AudioManagerEntry sounds)
 	{
 		PopupGameDetails details = OnlineNode("Match details", lobby, typeof(PopupGameDetails)).GetComponent<PopupGameDetails>();
 		int n = PopupNewGameLogic.MaxSlotCount;
@@ -134,7 +165,7 @@ public static partial class Scenes
 			details.ui.activePlayerMarks[i] = MenuImage("Turn", row);
 		}
 		OnlineButton("Play", details.transform, details.OnPlayInteractionOccurred);
-		OnlineButton("Delete", details.transform, details.OnDeleteInteractionOccurred);
+		OnlineButton("Delete", details.transform, details.OnDeleteInteractionOccurred).onClick.AddPersistentListener(sounds.PlayClickDelete);
 		OnlineButton("Close", details.transform, details.OnCloseInteractionOccurred);
 		return details;
 	}
@@ -154,7 +185,11 @@ public static partial class Scenes
 				OnlineButton("Change crest", g.ui.avatarVisibilityRoot, g.InteractionOccurredOnAvatarChange);
 				g.ui.addPlayerConfigRef = OnlinePrefab("Menu/Add", c => MenuSeatConfiguration(c, 2, false));
 				g.ui.localPlayerConfigRef = OnlinePrefab("Menu/Local player", c => MenuSeatConfiguration(c, 1, true));
-				g.ui.localAIConfigRef = OnlinePrefab("Menu/Computer", c => OnlineSeatConfiguration(c, 2));
+				g.ui.localAIConfigRef = OnlinePrefab("Menu/Computer", c =>
+				{
+					OnlineSeatConfiguration(c, 2);
+					MenuSeatButtons(c.GetComponent<SlotConfigurationUI>());
+				});
 			}),
 			potionSubsetSnap = OnlinePotions(popup.transform),
 			playButton = OnlineButton("Play", popup.transform, popup.StartGameRequest),
@@ -176,9 +211,18 @@ public static partial class Scenes
 		if (nameField)
 		{
 			ui.inputField = OnlineNode("Name", root.transform, typeof(InputField)).GetComponent<InputField>();
+			ui.inputField.onEndEdit.AddPersistentListener(ui.OnInputFieldInteractionOccurred, ui.inputField);
 			// The local player's remove button shows from the second seat on.
 			ui.buttons[0].gameObject.SetActive(false);
 		}
+		MenuSeatButtons(ui);
+	}
+
+	/// <summary>A seat's buttons call OnButtonInteractionOccurred with their index.</summary>
+	static void MenuSeatButtons(SlotConfigurationUI ui)
+	{
+		for (int i = 0; i < ui.buttons.Length; i++)
+			ui.buttons[i].onClick.AddPersistentListener(ui.OnButtonInteractionOccurred, i);
 	}
 
 	/// <summary>The potion subset popup, in the offline lobby and in the online one.</summary>
@@ -198,12 +242,16 @@ public static partial class Scenes
 			colorMap = Resources.Load<PEXColorMap>("ScriptableObjects/PEXColorMap"),
 		};
 		for (int i = 0; i < 8; i++)
-			popup.ui.potionSelectors[i] = OnlineNode("Potion " + (i + 1), popup.transform, typeof(Animator)).GetComponent<Animator>();
+		{
+			popup.ui.potionSelectors[i] = OnlineNode("Potion " + (i + 1), popup.transform, typeof(Animator), typeof(Button)).GetComponent<Animator>();
+			popup.ui.potionSelectors[i].GetComponent<Button>().onClick.AddPersistentListener(popup.OnPotionSelectedInteraction, i + 1);
+		}
 		OnlineButton("Cancel", popup.transform, popup.CancelSubsetRequest);
+		OnlineButton("Close", popup.transform, popup.CloseRequest);
 		return popup;
 	}
 
-	static PEXAdditionalFeaturesFSSM MenuMoreFeatures(Transform canvas, Animator flow, PEXLoginFSSM login)
+	static PEXAdditionalFeaturesFSSM MenuMoreFeatures(Transform canvas, Animator flow, PEXLoginFSSM login, AudioManagerEntry sounds)
 	{
 		RectTransform more = OnlineNode("More features", canvas, typeof(PEXAdditionalFeaturesFSSM), typeof(Animator));
 		PEXAdditionalFeaturesFSSM fssm = more.GetComponent<PEXAdditionalFeaturesFSSM>();
@@ -212,6 +260,10 @@ public static partial class Scenes
 		LeaderboardGraphic leaderboard = OnlineNode("Leaderboard", more, typeof(LeaderboardGraphic)).GetComponent<LeaderboardGraphic>();
 		leaderboard.playerNameLabel = OnlineLabel("Player", leaderboard.transform);
 		leaderboard.rankLabel = OnlineLabel("Rank", leaderboard.transform);
+		// The logout confirmation's text, shown by the login flow's logout state (the stand-in's animator shows nothing).
+		RectTransform logout = OnlineNode("Logout confirmation", login.transform);
+		logout.gameObject.SetActive(false);
+		logout.gameObject.AddComponent<LogoutDescription>().description = OnlineLabel("Description", logout);
 		fssm.ui = new PEXAdditionalFeaturesFSSM.UI
 		{
 			loginButton = (RectTransform)OnlineButton("Login", more, fssm.Login).transform,
@@ -222,7 +274,12 @@ public static partial class Scenes
 		};
 		OnlineButton("Leaderboards", more, fssm.OpenLeaderboards);
 		OnlineButton("Tutorial", more, fssm.StartTutorial);
-		OnlineButton("Back", more, fssm.Back);
+		OnlineButton("Credits", more, fssm.OpenCredits);
+		OnlineButton("Handbook", more, fssm.OpenRulebook);
+		OnlineButton("Achievements", more, fssm.OpenAchievements);
+		OnlineButton("Publisher page", more, fssm.OpenBrowserBoardGameWebpage);
+		// The way back from each section (credits, handbook, achievements, leaderboard) and from the section itself.
+		OnlineButton("Back", more, fssm.Back).onClick.AddPersistentListener(sounds.PlayClickBack);
 		return fssm;
 	}
 }

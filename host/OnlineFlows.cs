@@ -60,6 +60,10 @@ public static partial class Scenes
 			waitingLabel = OnlineLabel("Waiting", login.transform),
 		};
 		login.ui.errorUI.feedLabel = OnlineLabel("Feed", login.ui.errorUI.panel.transform);
+		login.ui.loginNameInputField.onValueChanged.AddPersistentListener(login.OnInputFieldValueChanged, login.ui.loginNameInputField);
+		login.ui.loginPasswordInputField.onValueChanged.AddPersistentListener(login.OnInputFieldValueChanged, login.ui.loginPasswordInputField);
+		OnlineButton("Forgot password", login.transform, login.OpenBrowserForgotPassword);
+		OnlineButton("Register", login.transform, login.OpenBrowserRegister);
 		OnlineButton("Logout", login.transform, login.Logout);
 	}
 

@@ -18,8 +18,9 @@ public static partial class Scenes
 
 	/// <summary>
 	/// Scene 0, the splash: its camera, its animator (bools skipSplashScreen and loading), its canvas raycaster and
-	/// its event system, and PEXInitialLoading on the root, which boots analytics and hands over to scene 1. Beside
-	/// it, the analytics' pause watcher (AmplitudeBootChecker), which stays when the splash is destroyed.
+	/// its event system, and PEXInitialLoading on the root, which boots analytics and hands over to scene 1 (at once
+	/// when the splash's skip button is clicked). Beside it, the analytics' pause watcher (AmplitudeBootChecker), which
+	/// stays when the splash is destroyed.
 	/// </summary>
 	static void BuildInitialLoading()
 	{
@@ -33,6 +34,7 @@ public static partial class Scenes
 		loading.loadingAnimator = animator;
 		loading.canvasRaycaster = animator.GetComponent<GraphicRaycaster>();
 		loading.eventSystemGameObject = eventSystem;
+		Child(animator.gameObject, "Skip").AddComponent<Button>().onClick.AddPersistentListener(loading.SkipSplashScreen);
 	}
 
 	static GameObject Child(GameObject parent, string name, params System.Type[] components)

@@ -375,9 +375,7 @@ public class PEXPlayer {
     /// Serializes this instance. Use Deserialize() to get back an object.
     /// </summary>
     public string DEV_Serialize() {
-        // Fields are comma-separated with no escaping, so a name containing a comma breaks
-        // deserialization.
-        return Name + "," + DOW_UID + "," + Type + "," + LocalId + "," + ((int)CoatOfArms) + ",";
+        return System.Uri.EscapeDataString(Name ?? "") + "," + DOW_UID + "," + Type + "," + LocalId + "," + ((int)CoatOfArms) + ",";
     }
 
     public static PEXPlayer DEV_Deserialize(string serialized) {
@@ -390,7 +388,7 @@ public class PEXPlayer {
             return null;
         }
 
-        PEXPlayer newPlayer = new PEXPlayer(int.Parse(serializedComponents[1]), serializedComponents[0],
+        PEXPlayer newPlayer = new PEXPlayer(int.Parse(serializedComponents[1]), System.Uri.UnescapeDataString(serializedComponents[0]),
             int.Parse(serializedComponents[2])) {
             LocalId = int.Parse(serializedComponents[3])
         };

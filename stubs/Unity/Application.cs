@@ -75,12 +75,18 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>No keyboard or touch: keys are never down; the pointer position is a value the host or a test sets.</summary>
+    /// <summary>No keyboard or touch: a key is down only in the frame after the host or a test presses it (PressKey); the
+    /// pointer position is a value the host or a test sets.</summary>
     public static class Input
     {
+        static KeyCode pressedKey;
+        internal static int pressedFrame = -1;
+
         public static bool multiTouchEnabled { get; set; } = true;
         public static Vector3 mousePosition { get; set; }
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        public static bool GetKeyDown(KeyCode key) { return key == pressedKey && Time.frameCount == pressedFrame; }
+        /// <summary>The stand-in's own member for the host and the tests: the key is down during the next frame only.</summary>
+        public static void PressKey(KeyCode key) { pressedKey = key; pressedFrame = Time.frameCount + 1; }
     }
 
     public enum KeyCode { None = 0, Escape = 27 }

@@ -11,8 +11,8 @@ namespace UnityEngine.Events
 
     /// <summary>
     /// Listeners of an event. "Persistent" listeners stand for the ones wired in the editor (the host adds them when it
-    /// builds a scene or a prefab): Instantiate copies them, aimed at the copied objects. Runtime listeners (AddListener)
-    /// are not copied, like in Unity.
+    /// builds a scene or a prefab), with or without a constant argument: Instantiate copies them, aimed at the copied
+    /// objects. Runtime listeners (AddListener) are not copied, like in Unity.
     /// </summary>
     [Serializable]
     public abstract class UnityEventBase
@@ -37,12 +37,38 @@ namespace UnityEngine.Events
         {
             UnityEventBase copy = (UnityEventBase)Activator.CreateInstance(GetType(), true);
             foreach (Delegate d in persistent)
-            {
-                Delegate c = d;
-                if (d.Target != null && map.TryGetValue(d.Target, out object target)) c = Delegate.CreateDelegate(d.GetType(), target, d.Method);
-                copy.persistent.Add(c);
-            }
+                copy.persistent.Add(Retarget(d, map));
             return copy;
+        }
+
+        // A call on a copied object is aimed at the copy; a call with an argument is copied with its call and argument.
+        internal static Delegate Retarget(Delegate d, Dictionary<object, object> map)
+        {
+            object target = d.Target is ArgumentCall a ? a.CopyFor(map) : d.Target != null && map.TryGetValue(d.Target, out object t) ? t : null;
+            return target == null ? d : Delegate.CreateDelegate(d.GetType(), target, d.Method);
+        }
+    }
+
+    abstract class ArgumentCall
+    {
+        internal abstract object CopyFor(Dictionary<object, object> map);
+    }
+
+    /// <summary>A persistent listener with a constant argument, as the inspector wires one: it calls its method with that
+    /// argument, whatever the event passes.</summary>
+    sealed class ArgumentCall<T> : ArgumentCall
+    {
+        readonly UnityAction<T> call;
+        readonly T argument;
+
+        internal ArgumentCall(UnityAction<T> call, T argument) { this.call = call; this.argument = argument; }
+        public void Invoke() { call(argument); }
+        public void Invoke<TValue>(TValue value) { call(argument); }
+
+        internal override object CopyFor(Dictionary<object, object> map)
+        {
+            T copied = argument != null && map.TryGetValue(argument, out object c) ? (T)c : argument;
+            return new ArgumentCall<T>((UnityAction<T>)UnityEventBase.Retarget(call, map), copied);
         }
     }
 
@@ -52,6 +78,7 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call) { Add(call); }
         public void RemoveListener(UnityAction call) { Remove(call); }
         public void AddPersistentListener(UnityAction call) { AddPersistent(call); }
+        public void AddPersistentListener<T>(UnityAction<T> call, T argument) { AddPersistent((UnityAction)new ArgumentCall<T>(call, argument).Invoke); }
         public void Invoke() { foreach (Delegate d in Listeners()) ((UnityAction)d)(); }
     }
 
@@ -61,6 +88,7 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call) { Add(call); }
         public void RemoveListener(UnityAction<T0> call) { Remove(call); }
         public void AddPersistentListener(UnityAction<T0> call) { AddPersistent(call); }
+        public void AddPersistentListener<T>(UnityAction<T> call, T argument) { AddPersistent((UnityAction<T0>)new ArgumentCall<T>(call, argument).Invoke); }
         public void Invoke(T0 arg0) { foreach (Delegate d in Listeners()) ((UnityAction<T0>)d)(arg0); }
     }
 

@@ -56,7 +56,7 @@ namespace UnityEngine
             return condition();
         }
 
-        /// <summary>Destroys every object and clears time, scenes, scene builders, registered assets and the prefs cache.</summary>
+        /// <summary>Destroys every object and clears time, scenes, scene builders, registered assets, a pressed key and the prefs cache.</summary>
         public static void Reset()
         {
             foreach (GameObject go in objects.ToArray()) if (!go.destroyed && go.transform.parent == null) DestroyNow(go);
@@ -70,6 +70,7 @@ namespace UnityEngine
             Time.Reset();
             QuitRequested = false;
             suppressAwake = 0;
+            Input.pressedFrame = -1;
         }
 
         /// <summary>Sends OnApplicationPause(paused) to every live script, like a mobile going to background.</summary>

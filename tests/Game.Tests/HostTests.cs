@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The start as the host runs it: its scene builders and the engine loop.</summary>
@@ -21,7 +22,7 @@ public class HostTests : IDisposable
 	}
 
 	[Fact]
-	public void TheSplashBootsAnalyticsWithTheRememberedUserAndHandsOverToTheMenu()
+	public void TheSplashBootsAnalyticsWithTheRememberedUserAndItsSkipButtonHandsOverToTheMenu()
 	{
 		DataManager.Instance.SaveCredentials("marta", "0CC175B9C0F1B6A831C399E269772661");
 		Scenes.Register();
@@ -31,7 +32,8 @@ public class HostTests : IDisposable
 		Assert.Equal("app_boot", Amplitude.Instance.Events.Last().Key);
 		Assert.Equal("marta", Amplitude.Instance.UserId);
 		var splash = UnityEngine.Object.FindObjectOfType<PEXInitialLoading>();
-		Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByBuildIndex(1).isLoaded, 600));
+		GameObject.Find("Splash/Skip").GetComponent<Button>().onClick.Invoke();
+		Assert.True(EngineLoop.RunUntil(() => SceneManager.GetSceneByBuildIndex(1).isLoaded, 5));
 
 		var entry = UnityEngine.Object.FindObjectOfType<PEXMenuEntry>();
 		Assert.False(entry.menuMainCamera.gameObject.activeSelf);

@@ -43,6 +43,15 @@ public class MenuTests : IDisposable
 
     static void Click(string name) { Find<Button>(name).onClick.Invoke(); }
 
+    static void Click(Component part, string name) { part.transform.Find(name).GetComponent<Button>().onClick.Invoke(); }
+
+    // As a player types a name and leaves the field.
+    static void Type(InputField field, string text)
+    {
+        field.text = text;
+        field.onEndEdit.Invoke(text);
+    }
+
     static PopupNewGameGraphic OpenOfflineLobby()
     {
         DataManager.Instance.ShowFirstUseTutorialRequest = false;
@@ -74,6 +83,38 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void The_back_key_on_the_menu_asks_to_quit_and_the_prompt_quits()
+    {
+        Boot();
+        Input.PressKey(KeyCode.Escape);
+        EngineLoop.Step();
+
+        GenericPopup prompt = UnityEngine.Object.FindObjectOfType<GenericPopup>();
+        Assert.Equal("Close the game?", prompt.Message);
+        prompt.popupButtons[0].onClick.Invoke();
+        Assert.True(EngineLoop.QuitRequested);
+    }
+
+    [Fact]
+    public void Play_online_logs_in_from_the_form_and_the_menu_opens_the_buddy_list()
+    {
+        DataManager.Instance.ShowFirstUseTutorialRequest = false;
+        Boot();
+        Click("Play online");
+        Button login = Find<Button>("Login/Login");
+        Find<InputField>("Login/Name").text = "kit" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        Assert.False(login.interactable);
+        Find<InputField>("Login/Password").text = "secret";
+        Assert.True(login.interactable);
+
+        login.onClick.Invoke();
+        Animator flow = Find<Animator>("Main menu");
+        Assert.True(EngineLoop.RunUntil(() => flow.GetBool("ACTION_playOnline"), 300));
+        Click("Open buddy list");
+        Assert.True(flow.GetBool("ACTION_openFriendsList"));
+    }
+
+    [Fact]
     public void Play_offline_opens_the_lobby_and_with_no_saved_match_the_new_game_setup()
     {
         OpenOfflineLobby();
@@ -93,23 +134,20 @@ public class MenuTests : IDisposable
         Assert.Equal(AddPlayerSlotGraphic.Configuration.Add, second.SlotConfiguration);
         Assert.False(popup.ui.playButton.interactable);
 
-        second.SlotUi.OnButtonInteractionOccurred(1);
+        Click(second.SlotUi, "Button 1");
         Assert.Equal(AddPlayerSlotGraphic.Configuration.LocalAI, second.SlotConfiguration);
         Assert.Equal("Easy AI", second.SlotUi.labels[0].text);
         Assert.Equal(AddPlayerSlotGraphic.Configuration.Add, popup.Slot(2).SlotConfiguration);
         Assert.True(popup.ui.playButton.interactable);
 
         // An empty name is refused: Play stays off until the player has a name again.
-        InputField name = player.SlotUi.inputField;
-        name.text = "";
-        player.SlotUi.OnInputFieldInteractionOccurred(name);
+        Type(player.SlotUi.inputField, "");
         Assert.False(popup.ui.playButton.interactable);
-        name.text = "Alice";
-        player.SlotUi.OnInputFieldInteractionOccurred(name);
+        Type(player.SlotUi.inputField, "Alice");
         Assert.True(popup.ui.playButton.interactable);
 
         // The crest turns to the next free one of the pool (the AI took the fairy), and the sign shows it.
-        player.InteractionOccurredOnAvatarChange();
+        Click(player.ui.avatarVisibilityRoot, "Change crest");
         Assert.Equal("coa_ogre", popup.ui.signGraphic.avatar.sprite.texture.name);
 
         Click("Offline lobby/New game/Play");
@@ -126,17 +164,17 @@ public class MenuTests : IDisposable
     public void The_potion_subset_keeps_six_potions_and_a_tall_screen_loads_the_tall_gameplay()
     {
         PopupNewGameGraphic popup = OpenOfflineLobby();
-        popup.Slot(1).SlotUi.OnButtonInteractionOccurred(0);
+        Click(popup.Slot(1).SlotUi, "Button 0");
         Click("Offline lobby/New game/Choose potions");
         EngineLoop.Step();
         PopupPotionSubsetConfigGraphic subset = Find<PopupPotionSubsetConfigGraphic>("Offline lobby/Potion subset");
         Assert.Equal(0x3f, subset.PotionConfiguration);
 
-        subset.OnPotionSelectedInteraction(7);              // a seventh potion is refused
+        Click(subset, "Potion 7");                          // a seventh potion is refused
         Assert.Equal(0x3f, subset.PotionConfiguration);
-        subset.OnPotionSelectedInteraction(1);              // five: confirm is off
+        Click(subset, "Potion 1");                          // five: confirm is off
         Assert.False(subset.ui.confirmButton.interactable);
-        subset.OnPotionSelectedInteraction(7);
+        Click(subset, "Potion 7");
         Assert.True(subset.ui.confirmButton.interactable);
         Assert.Equal("Balm of Utter Stickiness", subset.ui.selectedPotionTitle.text);
         Click("Offline lobby/Potion subset/Confirm");
@@ -158,7 +196,7 @@ public class MenuTests : IDisposable
         Assert.Equal("Play the tutorial first?", prompt.Message);
         Assert.False(DataManager.Instance.ShowFirstUseTutorialRequest);
 
-        prompt.ButtonCallback(0);
+        prompt.popupButtons[0].onClick.Invoke();
         Assert.True(LobbyPersistence.GameInstance.IsTutorial);
         Assert.Equal(PEXScenes.GameplayLoading, LoadedScene());
     }
@@ -167,7 +205,7 @@ public class MenuTests : IDisposable
     public void A_saved_match_is_listed_and_its_details_open()
     {
         GameInstance saved = new GameInstance(2);
-        saved.AddPlayer(0, "Alice", 2, 0, false).CoatOfArms = CoatOfArms.unicorn;
+        saved.AddPlayer(0, "Kit, Jr.", 2, 0, false).CoatOfArms = CoatOfArms.unicorn;
         saved.AddPlayer(1, "Hard AI", 5, 1, false).CoatOfArms = CoatOfArms.dragon_ai;
         PEDRulezConfiguration config = new PEDRulezConfiguration { randomSeed = 42, startingPlayer = 0, playerNum = 2, availablePotions = 0x3f, matchPotionList = DataManager.PotionDB() };
         saved.Configuration = config;
@@ -179,12 +217,12 @@ public class MenuTests : IDisposable
         Animator flow = Find<Animator>("Main menu");
         Assert.False(flow.GetBool("ACTION_openNewGameConfig"));
         UnfinishedOfflineGameListSlot row = UnityEngine.Object.FindObjectOfType<UnfinishedOfflineGameListSlot>();
-        Assert.Equal("Alice, Hard AI", row.playersLabel.text);
+        Assert.Equal("Kit, Jr., Hard AI", row.playersLabel.text);
 
-        row.OnSelectInteractionOccurred();
+        Click(row, "Select");
         PopupGameDetails details = Find<PopupGameDetails>("Offline lobby/Match details");
         Assert.True(flow.GetBool("ACTION_openMatchDetails"));
-        Assert.Equal("Hard AI", details.ui.playerNames[1].text);
+        Assert.Equal(new[] { "Kit, Jr.", "Hard AI" }, new[] { details.ui.playerNames[0].text, details.ui.playerNames[1].text });
         Assert.False(details.ui.playerRows[2].gameObject.activeSelf);
         Assert.Equal("coa_unicorn", details.ui.signGraphic.avatar.sprite.texture.name);
 
@@ -194,9 +232,10 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
-    public void More_features_shows_the_account_and_leaderboard_and_starts_the_tutorial()
+    public void More_features_shows_the_account_leaderboard_credits_and_handbook_and_starts_the_tutorial()
     {
         Boot();
+        Animator flow = Find<Animator>("Main menu");
         Click("More");
         Assert.Equal("Not logged in", Find<TextMeshProUGUI>("More features/Account").text);
         Assert.True(GameObject.Find("More features/Login").activeSelf);
@@ -204,6 +243,12 @@ public class MenuTests : IDisposable
         Click("More features/Leaderboards");
         EngineLoop.Step();
         Assert.True(Find<Animator>("More features").GetBool("ACTION_openLeaderboard"));
+        Click("More features/Back");
+        Click("More features/Credits");
+        Assert.True(flow.GetBool("ACTION_openCredits"));
+        Click("More features/Back");                        // back to the section, where the handbook opens
+        Click("More features/Handbook");
+        Assert.True(flow.GetBool("ACTION_openHandbook"));
         Click("More features/Back");
         Click("More features/Tutorial");
         Assert.True(LobbyPersistence.GameInstance.IsTutorial);
