@@ -110,6 +110,8 @@ public class PEXBuddyLobbyFSSM : PEXFSSM {
 				info.playerDoWId = buddy.w_w_w_id;
 				info.customCoatOfArms = DataManager.GraphicResources.GetCustomCoatOfArmsDownloadURL(buddy);
 				LobbyPersistence.BuddyListCache.Add(info);
+				if(LobbyPersistence.PresenceMonitor != null)
+					LobbyPersistence.PresenceMonitor.AddToMonitorList(new List<int> { buddy.w_w_w_id });
 				ui.buddyListGraphic.LoadBuddyList(LobbyPersistence.BuddyListCache.ToArray(), null);
 			};
 
@@ -166,16 +168,18 @@ public class PEXBuddyLobbyFSSM : PEXFSSM {
 					ConfirmAddBuddy(buddyDoWId);
 			};
 
-			if(LobbyPersistence.PresenceMonitor != null) {
-				LobbyPersistence.PresenceMonitor.PresenceUpdated += () => {
-					if(LobbyPersistence.BuddyListCache != null)
-						ui.buddyListGraphic.LoadBuddyList(LobbyPersistence.BuddyListCache.ToArray(), null);
-				};
-			}
 			initDone = true;
 		}
 		else
 			PlayRealManager.Instance.ServerConnection.AsyncBuddyListRequest();
+
+		// The online lobby makes a new presence monitor each time the section is entered.
+		if(LobbyPersistence.PresenceMonitor != null) {
+			LobbyPersistence.PresenceMonitor.PresenceUpdated += () => {
+				if(LobbyPersistence.BuddyListCache != null)
+					ui.buddyListGraphic.LoadBuddyList(LobbyPersistence.BuddyListCache.ToArray(), null);
+			};
+		}
 	}
 
 	public void Back() {

@@ -102,6 +102,7 @@ namespace RentaBex.PlayReal.Plugin.Network
             static Player PlayerOf(Account a, int seatId)
             {
                 return new Player { id = seatId, name = a.name, w_w_w_id = a.id, is_active = true,
+                                    avatar = new PlayerAvatar { image = "default.png" },    // a new account's default avatar
                                     rights = new AccessRights { rights = { AccessRights.Right.user } } };
             }
 
@@ -191,7 +192,7 @@ namespace RentaBex.PlayReal.Plugin.Network
                                            forfeiters = new List<int>(g.forfeiters), left_players = new List<int>(g.left),
                                            outcome_not_seen = new List<int>(g.outcomeNotSeen) };
                 r.next_player_ids.Add(r.active_player);
-                if (g.invitation)
+                if (g.invitation && g.status != GameStatus.PLAYING)     // a running game is reported without its invitation
                 {
                     r.invitation = new InvitationDetails { invited_by = 1 };
                     for (int i = 0; i < g.seats.Count; i++)

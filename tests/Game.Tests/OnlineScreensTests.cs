@@ -1,18 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using com.zenmerix;
 using com.zenmerix.async;
 using PotionExplosionDigital.Nordadex.PlayReal;
 using RentaBex.PlayReal.Plugin.Manager;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
 // The online screens (login, online lobby, buddy list and their popups) on their real classes, against the
-// backend stand-in. The screens' objects are built as a scene would hold them: every serialized reference is
-// filled with a blank part of its type; prefab references ("...Ref") are prefab assets of the row they stand for.
+// backend stand-in, as the host builds them in scene 1 (host/OnlineFlows.cs) and the menu enters them.
 // The player under test is PlayRealManager.Instance; a buddy is a second client of the same stand-in server.
 public class OnlineScreensTests : IDisposable
 {
@@ -20,30 +19,34 @@ public class OnlineScreensTests : IDisposable
 	{
 		EngineLoop.Reset();
 		EngineLoop.RethrowExceptions = true;
-		// Without the localization data (the menu's issue brings it) the screens read an empty map: a key reads as itself.
-		if (Resources.Load<LocalizationMap>("ScriptableObjects/LocalizationMap") == null)
-		{
-			Directory.CreateDirectory(Path.Combine(folder, "ScriptableObjects"));
-			File.WriteAllText(Path.Combine(folder, "ScriptableObjects", "LocalizationMap.json"), "{\"keys\":[],\"languages\":[],\"values\":[{\"list\":[]}]}");
-			resources = Environment.GetEnvironmentVariable(Resources.FolderVariable) ?? "";
-			Environment.SetEnvironmentVariable(Resources.FolderVariable, folder);
-		}
-		foreach (string kind in new[] { "simple_warning", "binary_warning" })
-			Resources.RegisterPrefab("LobbyPrefabs/Popup_" + kind, root => Fill(root.AddComponent<GenericPopup>(), root.transform, 1));
-		me = new GameObject("Play Real Manager").AddComponent<PlayRealManager>();
+		DataManager.Instance.ShowFirstUseTutorialRequest = false;
+		// Crests are read from a local folder, not the game's address.
+		avatars = DataManager.GraphicResources.dowAvatarsLocation;
+		DataManager.GraphicResources.dowAvatarsLocation = new Uri(folder).AbsoluteUri + "/{0}";
+		Scenes.Register();
+		SceneManager.LoadSceneAsync(1);
+		EngineLoop.Run(3);
+		menu = UnityEngine.Object.FindObjectOfType<PEXMenuFSM>();
+		login = (PEXLoginFSSM)menu.subFSM[0];
+		lobby = (PEXOnlineLobbyFSSM)menu.subFSM[2];
+		buddies = (PEXBuddyLobbyFSSM)menu.subFSM[3];
+		me = PlayRealManager.Instance;
 	}
 
 	public void Dispose()
 	{
 		EngineLoop.RethrowExceptions = false;
 		EngineLoop.Reset();
-		if (resources != null)
-			Environment.SetEnvironmentVariable(Resources.FolderVariable, resources == "" ? null : resources);
+		DataManager.GraphicResources.dowAvatarsLocation = avatars;
 	}
 
+	readonly PEXMenuFSM menu;
+	readonly PEXLoginFSSM login;
+	readonly PEXOnlineLobbyFSSM lobby;
+	readonly PEXBuddyLobbyFSSM buddies;
 	readonly PlayRealManager me;
 	readonly string folder = Path.Combine(Path.GetTempPath(), "pex-screens-" + Guid.NewGuid().ToString("N"));
-	readonly string resources;
+	readonly string avatars;
 
 	static string NewName() { return "s" + Guid.NewGuid().ToString("N").Substring(0, 10); }
 
@@ -53,67 +56,11 @@ public class OnlineScreensTests : IDisposable
 			EngineLoop.Step();
 	}
 
-	// ---- scene parts
-	static readonly Dictionary<string, Type> PrefabRows = new Dictionary<string, Type>
+	/// <summary>A user can press only a button that is shown.</summary>
+	static void Press(Button button)
 	{
-		{ "gameSlotRef", typeof(OnlineGameListSlot) },
-		{ "slotRef", typeof(PlayerSlotDescriptionGraphic) },
-		{ "addPlayerSlotRef", typeof(OnlineDetailsPlayerSlotGraphic) },
-	};
-
-	static T Build<T>() where T : Component
-	{
-		GameObject go = new GameObject(typeof(T).Name, typeof(RectTransform));
-		go.SetActive(false);
-		T c = go.AddComponent<T>();
-		Fill(c, go.transform, 0);
-		go.SetActive(true);
-		return c;
-	}
-
-	static void Fill(object target, Transform owner, int depth)
-	{
-		for (Type t = target.GetType(); t != null && t.Assembly != typeof(Component).Assembly && t != typeof(object); t = t.BaseType)
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(HideInInspector)) && !f.IsInitOnly
-					&& !f.FieldType.IsValueType && f.GetValue(target) == null)
-					f.SetValue(target, Part(f.Name, f.FieldType, owner, depth));
-	}
-
-	static object Part(string field, Type type, Transform owner, int depth)
-	{
-		if (type == typeof(RectTransform) && field.EndsWith("Ref"))
-		{
-			Type row = PrefabRows.TryGetValue(field, out Type r) ? r : typeof(SlotConfigurationUI);
-			Resources.RegisterPrefab("Tests/" + row.Name, root => Fill(root.AddComponent(row), root.transform, 1));
-			return Resources.Load<RectTransform>("Tests/" + row.Name);
-		}
-		if (depth > 6 || typeof(PEXFSSM).IsAssignableFrom(type) || type == typeof(string) || typeof(Delegate).IsAssignableFrom(type))
-			return null;
-		if (type.IsArray)
-		{
-			Array parts = Array.CreateInstance(type.GetElementType(), 8);
-			for (int i = 0; i < parts.Length; i++)
-				parts.SetValue(Part(field, type.GetElementType(), owner, depth), i);
-			return parts;
-		}
-		if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
-		{
-			GameObject go = new GameObject(field, typeof(RectTransform));
-			go.transform.SetParent(owner);
-			if (type == typeof(GameObject))
-				return go;
-			if (field.EndsWith("ScrollContent"))
-				go.AddComponent<VerticalLayoutGroup>();
-			Component c = go.GetComponent(type) ?? go.AddComponent(type);
-			Fill(c, go.transform, depth + 1);
-			return c;
-		}
-		if (!type.IsDefined(typeof(SerializableAttribute), false) || type.IsAbstract || type.IsGenericType)
-			return null;
-		object o = Activator.CreateInstance(type);
-		Fill(o, owner, depth + 1);
-		return o;
+		Assert.True(button.gameObject.activeInHierarchy && button.interactable, button.name + " is not shown");
+		button.onClick.Invoke();
 	}
 
 	static List<T> Shown<T>(Component root) where T : Component
@@ -126,8 +73,6 @@ public class OnlineScreensTests : IDisposable
 	Player LogIn(string name)
 	{
 		DataManager.Instance.SaveCredentials(name, PasswordHash("secret"));
-		PEXLoginFSSM login = Build<PEXLoginFSSM>();
-		login.extNetworkParameters = new DoWExtendedNetworkParameters();
 		login.Exit += condition => { };
 		login.Enter(PEXLoginFSSM.EnterCondition_Login);
 		Frames();
@@ -155,16 +100,20 @@ public class OnlineScreensTests : IDisposable
 		return lobby;
 	}
 
-	PEXOnlineLobbyFSSM Lobby(List<int> exits)
+	static Button PlayOnline() { return GameObject.Find("Play online").GetComponent<Button>(); }
+
+	static Button Child(Component screen, string button) { return screen.transform.Find(button).GetComponent<Button>(); }
+
+	/// <summary>The menu's "Play online": the logged player enters the lobby, and the buddy list behind it.</summary>
+	void Lobby(List<int> exits = null)
 	{
-		PEXOnlineLobbyFSSM lobby = Build<PEXOnlineLobbyFSSM>();
-		lobby.Exit += exits.Add;
-		lobby.Enter(0);
+		Press(PlayOnline());
+		if (exits != null)
+			lobby.Exit += exits.Add;
 		Frames();
-		return lobby;
 	}
 
-	/// <summary>A running game of the player under test against a bot, set up on the server.</summary>
+	/// <summary>A running game of the player under test against a bot, begun by invitation, set up on the server.</summary>
 	long RunningGameAgainstABot()
 	{
 		var conf = new GameConfiguration { name = "g", min_players = 2, max_players = 2, timeout = 900, first_player = 1, data = new byte[16] };
@@ -177,7 +126,7 @@ public class OnlineScreensTests : IDisposable
 	}
 
 	/// <summary>The open-games row of this game (the stand-in's store keeps other tests' open games).</summary>
-	static OnlineGameListSlot OpenGame(PEXOnlineLobbyFSSM lobby, IGameDetails game)
+	OnlineGameListSlot OpenGame(IGameDetails game)
 	{
 		return Shown<OnlineGameListSlot>(lobby.graphic.ui.openGamesScrollContent).Find(s => s.GameDetails.game_id == game.game_id);
 	}
@@ -188,30 +137,27 @@ public class OnlineScreensTests : IDisposable
 	{
 		string name = NewName();
 		DataManager.Instance.ErasePswCredential();
-		PEXLoginFSSM form = Build<PEXLoginFSSM>();
-		form.extNetworkParameters = new DoWExtendedNetworkParameters();
 		var exits = new List<int>();
-		form.Exit += exits.Add;
-		form.Enter(PEXLoginFSSM.EnterCondition_Login);
-		form.ui.loginNameInputField.text = name;
-		form.ui.loginPasswordInputField.text = "secret";
-		form.TryLogin();
+		login.Exit += exits.Add;
+		Press(PlayOnline());
+		login.ui.loginNameInputField.text = name;
+		login.ui.loginPasswordInputField.text = "secret";
+		login.TryLogin();
 		Frames();
 		Assert.Equal(new[] { PEXLoginFSSM.ExitCondition_Authenticated }, exits);
 		Assert.Equal(name, me.Persistence.ConnectedPlayer.name);
 
+		Press(Child(lobby, "Back"));
 		me.ServerConnection.Disconnect();
 		Frames();
-		PEXLoginFSSM next = Build<PEXLoginFSSM>();
-		next.extNetworkParameters = new DoWExtendedNetworkParameters();
-		next.Exit += exits.Add;
-		next.Enter(PEXLoginFSSM.EnterCondition_Login);
-		Assert.Equal(name, next.ui.loginNameInputField.text);
+		login.ui.loginNameInputField.text = "";
+		Press(PlayOnline());
+		Assert.Equal(name, login.ui.loginNameInputField.text);
 		Frames();
 		Assert.Equal(name, me.Persistence.ConnectedPlayer.name);
 
-		next.Enter(PEXLoginFSSM.EnterCondition_Logout);
-		next.Logout();
+		login.Enter(PEXLoginFSSM.EnterCondition_Logout);
+		login.Logout();
 		Frames();
 		Assert.Equal(PEXLoginFSSM.ExitCondition_Disconnected, exits[exits.Count - 1]);
 		Assert.Null(me.Persistence.ConnectedPlayer);
@@ -225,14 +171,11 @@ public class OnlineScreensTests : IDisposable
 		LogIn(name);
 		me.ServerConnection.Disconnect();
 		Frames();
-		PEXLoginFSSM login = Build<PEXLoginFSSM>();
-		login.extNetworkParameters = new DoWExtendedNetworkParameters();
 		var exits = new List<int>();
 		login.Exit += exits.Add;
-		login.ui.loginNameInputField.text = name;
-		login.ui.loginPasswordInputField.text = "wrong";
 		DataManager.Instance.ErasePswCredential();
-		login.Enter(PEXLoginFSSM.EnterCondition_Login);
+		Press(PlayOnline());
+		login.ui.loginPasswordInputField.text = "wrong";
 
 		login.TryLogin();
 		Frames();
@@ -254,7 +197,7 @@ public class OnlineScreensTests : IDisposable
 			new List<int> { player.w_w_w_id });
 		Frames();
 
-		PEXOnlineLobbyFSSM lobby = Lobby(new List<int>());
+		Lobby();
 		OnlineGameListSlot game = Assert.Single(Shown<OnlineGameListSlot>(lobby.graphic.ui.inProgressGamesScrollContent));
 		Assert.Contains(player.name, game.playersLabel.text);
 		Assert.Equal("1/1", lobby.graphic.ui.inProgressGamesNotifications.badgeValue.text);
@@ -262,7 +205,7 @@ public class OnlineScreensTests : IDisposable
 		Assert.True(lobby.graphic.ui.invitationButton.interactable);
 		Assert.NotEmpty(lobby.graphic.ui.currentGames.text);
 
-		lobby.InteractionOccurredOpenInvites(true);
+		lobby.graphic.ui.invitationButton.isOn = true;
 		Assert.Contains(buddyPlayer.name, lobby.ui.invitationReceivedPopup.playersLabel.text);
 	}
 
@@ -277,14 +220,13 @@ public class OnlineScreensTests : IDisposable
 	}
 
 	/// <summary>The new-game popup: the logged player, a buddy invited from the buddy list, then a computer player.</summary>
-	PEXOnlineLobbyFSSM NewGameAgainstABuddyAndABot(List<int> exits, out PEXLobbyNetworkLogic buddy)
+	void NewGameAgainstABuddyAndABot(List<int> exits, out PEXLobbyNetworkLogic buddy)
 	{
 		LogIn(NewName());
 		buddy = Buddy(out Player buddyPlayer);
 		me.ServerConnection.AddBuddy(buddyPlayer.w_w_w_id);
-		PEXOnlineLobbyFSSM lobby = Lobby(exits);
-		Build<PEXBuddyLobbyFSSM>().Enter(PEXBuddyLobbyFSSM.EnterCondition_Background);
-		Frames();
+		Frames(1);
+		Lobby(exits);
 		lobby.InteractionOccurredCreateNewGame();
 		PopupNewOnlineGameGraphic popup = lobby.ui.newGameConfiguration;
 		popup.Slot(1).SlotUi.OnButtonInteractionOccurred(1);
@@ -292,14 +234,13 @@ public class OnlineScreensTests : IDisposable
 		popup.Slot(2).SlotUi.OnButtonInteractionOccurred(0);
 		popup.StartGameRequest();
 		Frames();
-		return lobby;
 	}
 
 	[Fact]
 	public void InvitedBuddyAcceptsAndTheGameStarts()
 	{
 		var exits = new List<int>();
-		PEXOnlineLobbyFSSM lobby = NewGameAgainstABuddyAndABot(exits, out PEXLobbyNetworkLogic buddy);
+		NewGameAgainstABuddyAndABot(exits, out PEXLobbyNetworkLogic buddy);
 		StatusReport invitation = Assert.Single(Invitations(buddy));
 		Assert.True(invitation.players[2].is_bot);
 
@@ -314,7 +255,7 @@ public class OnlineScreensTests : IDisposable
 	[Fact]
 	public void InvitedBuddyRefusesAndTheSeatFrees()
 	{
-		PEXOnlineLobbyFSSM lobby = NewGameAgainstABuddyAndABot(new List<int>(), out PEXLobbyNetworkLogic buddy);
+		NewGameAgainstABuddyAndABot(new List<int>(), out PEXLobbyNetworkLogic buddy);
 
 		buddy.DeclineInvitation(Invitations(buddy)[0]);
 		Frames();
@@ -339,9 +280,9 @@ public class OnlineScreensTests : IDisposable
 		other.GameCreatedEvent += d => created = d;
 		other.CreateOnlineGame(new GameConfiguration { name = host.name, min_players = 3, max_players = 3, timeout = 3600, first_player = 1, data = new byte[24] }, "");
 		Frames();
-		PEXOnlineLobbyFSSM lobby = Lobby(new List<int>());
+		Lobby();
 
-		OpenGame(lobby, created).OnSelectInteractionOccurred();
+		OpenGame(created).OnSelectInteractionOccurred();
 		PopupOnlineGameDetailsGraphic details = lobby.ui.onlineGameDetails;
 		Assert.Equal(LocalizationManager.LocalizedString("ONLINE_OPENGAME_BTN_JOIN"), details.detailsUi.confirmLabel.text);
 		Assert.True(details.detailsUi.confirmButton.interactable);
@@ -358,14 +299,15 @@ public class OnlineScreensTests : IDisposable
 		host.GameCreatedEvent += d => created = d;
 		host.CreateOnlineGame(new GameConfiguration { name = hostPlayer.name, min_players = 2, max_players = 2, timeout = 900, first_player = 1, data = new byte[16] }, "");
 		Frames();
-		PEXOnlineLobbyFSSM lobby = Lobby(new List<int>());
-		OpenGame(lobby, created).OnSelectInteractionOccurred();
+		Lobby();
+		OpenGame(created).OnSelectInteractionOccurred();
 		Buddy(out Player _).JoinGame(created);
 
 		lobby.ui.onlineGameDetails.OnConfirm();
 		Frames();
 		GenericPopup denied = Assert.Single(Shown<GenericPopup>(lobby.graphic));
 		Assert.Equal(string.Format(LocalizationManager.LocalizedString("LOBBYJOIN_DENIED_GAMEFULL"), LobbyJoinDeniedRequest.JoinError.GAME_FULL), denied.Message);
+		Assert.DoesNotContain("LOBBYJOIN_DENIED", denied.Message);
 	}
 
 	// ---- buddies
@@ -374,8 +316,8 @@ public class OnlineScreensTests : IDisposable
 	{
 		LogIn(NewName());
 		Buddy(out Player buddyPlayer);
-		PEXBuddyLobbyFSSM buddies = Build<PEXBuddyLobbyFSSM>();
-		buddies.Enter(PEXBuddyLobbyFSSM.EnterCondition_Foreground);
+		Lobby();
+		menu.OpenBuddyLobby();
 		Frames();
 
 		buddies.AddBuddy();
@@ -385,6 +327,7 @@ public class OnlineScreensTests : IDisposable
 		Frames();
 		PlayerSlotDescriptionGraphic row = Assert.Single(Shown<PlayerSlotDescriptionGraphic>(buddies.ui.buddyListGraphic));
 		Assert.Equal(buddyPlayer.name, row.PlayerName);
+		Assert.Equal("OnlineIndicator_Online", row.presenceImage.sprite.texture.name);
 	}
 
 	[Fact]
@@ -393,13 +336,20 @@ public class OnlineScreensTests : IDisposable
 		LogIn(NewName());
 		PEXLobbyNetworkLogic buddy = Buddy(out Player buddyPlayer);
 		me.ServerConnection.AddBuddy(buddyPlayer.w_w_w_id);
-		Lobby(new List<int>());
-		PEXBuddyLobbyFSSM buddies = Build<PEXBuddyLobbyFSSM>();
-		buddies.Enter(PEXBuddyLobbyFSSM.EnterCondition_Foreground);
+		Frames(1);
+		Lobby();
+		menu.OpenBuddyLobby();
 		Frames();
 		PlayerSlotDescriptionGraphic row = Assert.Single(Shown<PlayerSlotDescriptionGraphic>(buddies.ui.buddyListGraphic));
 		Assert.Equal("OnlineIndicator_Online", row.presenceImage.sprite.texture.name);
 
+		// Out of the online section and in again: the list still follows presence.
+		Press(Child(buddies, "Back"));
+		Press(Child(lobby, "Back"));
+		Lobby();
+		menu.OpenBuddyLobby();
+		Frames();
+		row = Assert.Single(Shown<PlayerSlotDescriptionGraphic>(buddies.ui.buddyListGraphic));
 		buddy.ServerConnection.Disconnect();
 		Frames();
 		Assert.Equal("OnlineIndicator_AFK", row.presenceImage.sprite.texture.name);
@@ -409,12 +359,12 @@ public class OnlineScreensTests : IDisposable
 	[Fact]
 	public void ForfeitARunningGame()
 	{
-		Player player = LogIn(NewName());
+		LogIn(NewName());
 		long id = RunningGameAgainstABot();
-		PEXOnlineLobbyFSSM lobby = Lobby(new List<int>());
+		Lobby();
 		Assert.Single(Shown<OnlineGameListSlot>(lobby.graphic.ui.inProgressGamesScrollContent)).OnSelectInteractionOccurred();
 
-		lobby.ui.onlineGameDetails.OnDelete();
+		Press(lobby.ui.onlineGameDetails.detailsUi.deleteButton);
 		Assert.Single(Shown<GenericPopup>(lobby)).ButtonCallback(0);
 		Frames();
 		StatusReport report = null;
@@ -433,17 +383,10 @@ public class OnlineScreensTests : IDisposable
 		Directory.CreateDirectory(folder);
 		byte[] png = new byte[24];
 		png[0] = 0x89; png[1] = (byte)'P'; png[19] = 40; png[23] = 30;
-		File.WriteAllBytes(Path.Combine(folder, "crest.png"), png);
-		string address = DataManager.GraphicResources.dowAvatarsLocation;
-		DataManager.GraphicResources.dowAvatarsLocation = new Uri(folder).AbsoluteUri + "/{0}";
-		try
-		{
-			Player player = LogIn(NewName());
-			player.avatar = new PlayerAvatar { image = "crest.png" };
-			Lobby(new List<int>());
-			Assert.True(EngineLoop.RunUntil(() => DataManager.GraphicResources.HasCachedCustomCoatOfArms(player.w_w_w_id.ToString()), 1000));
-			Assert.Equal(40, DataManager.GraphicResources.GetCustomCoatOfArmsImage(player.w_w_w_id.ToString(), false).texture.width);
-		}
-		finally { DataManager.GraphicResources.dowAvatarsLocation = address; }
+		File.WriteAllBytes(Path.Combine(folder, "default.png"), png);
+		Player player = LogIn(NewName());
+		Lobby();
+		Assert.True(EngineLoop.RunUntil(() => DataManager.GraphicResources.HasCachedCustomCoatOfArms(player.w_w_w_id.ToString()), 1000));
+		Assert.Equal(40, DataManager.GraphicResources.GetCustomCoatOfArmsImage(player.w_w_w_id.ToString(), false).texture.width);
 	}
 }
