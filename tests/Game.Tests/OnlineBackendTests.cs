@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Security.Cryptography;
-using System.Text;
 using com.zenmerix;
 using com.zenmerix.async;
 using PEX.Nordadex.ProtoBuf;
@@ -14,18 +12,14 @@ using RentaBex.PlayReal.Plugin.Manager;
 using UnityEngine;
 using Xunit;
 
-// The online jobs through the game's network logic, against the in-process backend stand-in.
+// The online jobs that the screens' tests (OnlineScreensTests) do not reach, through the game's network logic,
+// against the in-process backend stand-in.
 // Each test uses fresh account names, because the stand-in's store lives as long as the process.
 public class OnlineBackendTests : IDisposable
 {
     readonly List<PlayRealManager> clients = new List<PlayRealManager>();
 
     static string NewName() { return "p" + Guid.NewGuid().ToString("N").Substring(0, 10); }
-
-    static string Hash(string password)
-    {
-        return BitConverter.ToString(MD5.HashData(Encoding.ASCII.GetBytes(password))).Replace("-", string.Empty);
-    }
 
     static void Frames(int count = 10)
     {
@@ -41,12 +35,12 @@ public class OnlineBackendTests : IDisposable
     }
 
     /// <summary>A client logged in through PEXLoginLogic, as the login screen does.</summary>
-    PlayRealManager LoggedIn(string name, string password = "secret")
+    PlayRealManager LoggedIn(string name)
     {
         PlayRealManager m = NewClient();
         var login = new PEXLoginLogic(m.ServerConnection, m.Persistence, "PEX");
         login.Init();
-        login.ConnectedToServerEvent += () => login.AuthenticateUser(name, password);
+        login.ConnectedToServerEvent += () => login.AuthenticateUser(name, "secret");
         login.Connect();
         Frames();
         Assert.Equal(name, m.Persistence.ConnectedPlayer.name);
@@ -79,66 +73,6 @@ public class OnlineBackendTests : IDisposable
     }
 
     [Fact]
-    public void LogInWithStoredCredentialsThenLogOut()
-    {
-        string name = NewName();
-        PlayRealManager m = NewClient();
-        var login = new PEXLoginLogic(m.ServerConnection, m.Persistence, "PEX");
-        login.Init();
-        AsyncConnectedRequest authenticated = null;
-        bool disconnected = false;
-        login.ConnectedToServerEvent += login.AuthenticateUser;
-        login.AuthenticatedEvent += r => authenticated = r;
-        login.DisconnectedFromServerEvent += () => disconnected = true;
-        DataManager.Instance.SaveCredentials(name, Hash("secret"));
-
-        login.Connect();
-        Frames();
-        Assert.Equal(name, authenticated.player.name);
-        Assert.Same(authenticated.player, m.Persistence.ConnectedPlayer);
-
-        login.Disconnect();
-        Frames();
-        Assert.True(disconnected);
-        Assert.Null(m.Persistence.ConnectedPlayer);
-    }
-
-    [Fact]
-    public void WrongPasswordIsRefused()
-    {
-        string name = NewName();
-        LoggedIn(name, "right");
-        PlayRealManager m = NewClient();
-        var login = new PEXLoginLogic(m.ServerConnection, m.Persistence, "PEX");
-        login.Init();
-        AsyncConnectionErrorRequest error = null;
-        login.AuthenticateErrorEvent += e => error = e;
-        login.ConnectedToServerEvent += () => login.AuthenticateUser(name, "wrong");
-
-        login.Connect();
-        Frames();
-        Assert.Equal(AsyncConnectionErrorRequest.ConnectionError.WRONGCREDENTIALS, error.code);
-        Assert.Null(m.Persistence.ConnectedPlayer);
-    }
-
-    [Fact]
-    public void CreatedGameIsListedWithItsConfiguration()
-    {
-        PEXLobbyNetworkLogic creator = InLobby(LoggedIn(NewName()));
-        PEXLobbyNetworkLogic other = InLobby(LoggedIn(NewName()));
-        IGameDetails created = null;
-        GameList listed = null;
-        creator.GameCreatedEvent += d => created = d;
-        other.LobbyOpenGameListEvent += l => listed = l;
-
-        creator.CreateOnlineGame(Configuration(2, 1234), "");
-        Frames();
-        GameDetails seen = listed.games.Find(g => g.game_id == created.game_id);
-        Assert.Equal(1234, BitConverter.ToInt32(seen.configuration.data, 0));
-        Assert.Single(seen.players);
-    }
-
-    [Fact]
     public void JoiningTheLastSeatStartsTheGameForEveryone()
     {
         PEXLobbyNetworkLogic creator = InLobby(LoggedIn(NewName()));
@@ -157,25 +91,6 @@ public class OnlineBackendTests : IDisposable
         Assert.Equal(2, newPlayer.game.players.Count);
         Assert.Equal(created.game_id, startedForCreator.game_id);
         Assert.Equal(created.game_id, startedForJoiner.game_id);
-    }
-
-    [Fact]
-    public void JoiningAFullGameIsDenied()
-    {
-        PEXLobbyNetworkLogic creator = InLobby(LoggedIn(NewName()));
-        PEXLobbyNetworkLogic late = InLobby(LoggedIn(NewName()));
-        IGameDetails created = null;
-        LobbyJoinDeniedRequest denied = null;
-        creator.GameCreatedEvent += d => created = d;
-        late.LobbyJoinDeniedEvent += r => denied = r;
-        creator.CreateOnlineGame(Configuration(2, 1), "");
-        Frames();
-        InLobby(LoggedIn(NewName())).JoinGame(created);
-        Frames();
-
-        late.JoinGame(created);
-        Frames();
-        Assert.Equal(LobbyJoinDeniedRequest.JoinError.GAME_FULL, denied.cause);
     }
 
     [Fact]
@@ -200,84 +115,6 @@ public class OnlineBackendTests : IDisposable
     }
 
     [Fact]
-    public void InvitedBuddyWhoAcceptsStartsTheGame()
-    {
-        PlayRealManager buddyClient = LoggedIn(NewName());
-        PEXLobbyNetworkLogic creator = InLobby(LoggedIn(NewName()));
-        PEXLobbyNetworkLogic buddy = InLobby(buddyClient);
-        List<StatusReport> invitations = null, creatorGames = null;
-        long acceptedGame = 0;
-        IGameDetails started = null;
-        buddy.InvitationQueueUpdatedEvent += l => invitations = l;
-        buddy.StartGameRequest += d => started = d;
-        creator.InvitationAcceptedEvent += (id, p) => acceptedGame = id;
-        creator.LobbyResumeGameListEvent += l => creatorGames = l;
-        creator.CreateInvitationGame(Configuration(3, 1), new List<int> { buddyClient.Persistence.ConnectedPlayer.w_w_w_id, 0 });
-        Frames();
-        buddy.WhatsNewPussycat();
-        Frames();
-
-        StatusReport invitation = Assert.Single(invitations);
-        Assert.True(invitation.players[2].is_bot);
-        buddy.AcceptInvitation(invitation);
-        Frames();
-        Assert.Equal(invitation.game_id, acceptedGame);
-        Assert.Equal(invitation.game_id, started.game_id);
-        Assert.Equal(GameStatus.unstarted, creatorGames.Find(r => r.game_id == invitation.game_id).status);
-        Assert.Empty(invitations);
-    }
-
-    [Fact]
-    public void InvitedBuddyWhoRefusesIsReported()
-    {
-        PlayRealManager buddyClient = LoggedIn(NewName());
-        PEXLobbyNetworkLogic creator = InLobby(LoggedIn(NewName()));
-        PEXLobbyNetworkLogic buddy = InLobby(buddyClient);
-        List<StatusReport> invitations = null, creatorGames = null;
-        Player refusedBy = null;
-        buddy.InvitationQueueUpdatedEvent += l => invitations = l;
-        creator.InvitationRejectedEvent += (id, p) => refusedBy = p;
-        creator.LobbyResumeGameListEvent += l => creatorGames = l;
-        creator.CreateInvitationGame(Configuration(2, 1), new List<int> { buddyClient.Persistence.ConnectedPlayer.w_w_w_id });
-        Frames();
-        buddy.WhatsNewPussycat();
-        Frames();
-
-        buddy.DeclineInvitation(invitations[0]);
-        Frames();
-        creator.WhatsNewPussycat();
-        Frames();
-        Assert.Equal(buddyClient.Persistence.ConnectedPlayer.w_w_w_id, refusedBy.w_w_w_id);
-        Assert.Equal(GameStatus.CANCELLED, creatorGames.Find(r => r.game_id == invitations[0].game_id).status);
-    }
-
-    [Fact]
-    public void SearchAPlayerAndAddHimAsBuddy()
-    {
-        string buddyName = NewName();
-        PlayRealManager buddyClient = LoggedIn(buddyName);
-        PlayRealManager me = LoggedIn(NewName());
-        var search = new BuddySearchLogic(new DoWNetworkParameters());
-        var players = new PEXLobbyPlayersNetworkLogic(me.ServerConnection, me.Persistence);
-        int foundId = -1;
-        Player added = null;
-        search.SearchSysReady += ready => search.SearchName(buddyName.ToUpperInvariant() + "!", false);
-        search.SearchResultReceived += (name, id) => foundId = id;
-        players.BuddyStateChanged += p => added = p;
-        search.Init();
-        players.Init();
-
-        search.Connect();
-        Frames();
-        Assert.Equal(buddyClient.Persistence.ConnectedPlayer.w_w_w_id, foundId);
-        players.AddBuddy(foundId);
-        players.Init();
-        Frames();
-        Assert.Equal(buddyName, added.name);
-        Assert.True(players.IsBuddy(foundId));
-    }
-
-    [Fact]
     public void SearchOfAnUnknownLoginFindsNobody()
     {
         LoggedIn(NewName());
@@ -292,36 +129,6 @@ public class OnlineBackendTests : IDisposable
         Frames();
         Assert.Null(foundName);
         Assert.Equal(-1, foundId);
-    }
-
-    [Fact]
-    public void PresenceFollowsTheBuddyLoggingInAndOut()
-    {
-        string buddyName = NewName();
-        PlayRealManager buddyClient = LoggedIn(buddyName);
-        int buddyId = buddyClient.Persistence.ConnectedPlayer.w_w_w_id;
-        buddyClient.ServerConnection.Disconnect();
-        PlayRealManager me = LoggedIn(NewName());
-        var monitor = new PlayerPresenceLobbyMonitor(me.ServerConnection, me.Persistence);
-        int displayed = 0;
-        monitor.RegisterDisplay(() => displayed++);
-        monitor.Register();
-        monitor.StartMonitoring();
-        monitor.AddToMonitorList(new List<int> { buddyId });
-        Frames();
-        Assert.Equal(1, monitor.GetPlayerPresenceState(buddyId));
-
-        var login = new PEXLoginLogic(buddyClient.ServerConnection, buddyClient.Persistence, "PEX");
-        login.Init();
-        login.ConnectedToServerEvent += () => login.AuthenticateUser(buddyName, "secret");
-        login.Connect();
-        Frames();
-        Assert.Equal(3, monitor.GetPlayerPresenceState(buddyId));
-
-        login.Disconnect();
-        Frames();
-        Assert.Equal(1, monitor.GetPlayerPresenceState(buddyId));
-        Assert.Equal(3, displayed);
     }
 
     [Fact]

@@ -5,6 +5,8 @@ using com.zenmerix;
 using com.zenmerix.async;
 using PotionExplosionDigital.Nordadex.PlayReal;
 using RentaBex.PlayReal.Plugin.Manager;
+using RentaBex.PlayReal.Plugin.Manager.Persistence;
+using RentaBex.PlayReal.Plugin.Network;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -84,20 +86,25 @@ public class OnlineScreensTests : IDisposable
 		return BitConverter.ToString(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.ASCII.GetBytes(password))).Replace("-", string.Empty);
 	}
 
-	/// <summary>A second account, logged in through the game's login logic on its own client, in the lobby.</summary>
+	/// <summary>A second account, logged in on its own client, in the lobby.</summary>
 	PEXLobbyNetworkLogic Buddy(out Player player)
 	{
 		PlayRealManager client = new GameObject("Buddy client").AddComponent<PlayRealManager>();
-		string name = NewName();
-		var login = new PEXLoginLogic(client.ServerConnection, client.Persistence, "PEX");
-		login.Init();
-		login.ConnectedToServerEvent += () => login.AuthenticateUser(name, "secret");
-		login.Connect();
-		Frames();
+		SignIn(client.ServerConnection, client.Persistence, NewName());
 		player = client.Persistence.ConnectedPlayer;
 		var lobby = new PEXLobbyNetworkLogic(client.ServerConnection, client.Persistence);
 		lobby.Init();
 		return lobby;
+	}
+
+	/// <summary>An account logs in through the game's login logic.</summary>
+	static void SignIn(ServerConnection connection, Persistence persistence, string name)
+	{
+		var login = new PEXLoginLogic(connection, persistence, "PEX");
+		login.Init();
+		login.ConnectedToServerEvent += () => login.AuthenticateUser(name, "secret");
+		login.Connect();
+		Frames();
 	}
 
 	static Button PlayOnline() { return GameObject.Find("Play online").GetComponent<Button>(); }
@@ -243,9 +250,13 @@ public class OnlineScreensTests : IDisposable
 		NewGameAgainstABuddyAndABot(exits, out PEXLobbyNetworkLogic buddy);
 		StatusReport invitation = Assert.Single(Invitations(buddy));
 		Assert.True(invitation.players[2].is_bot);
+		IGameDetails started = null;
+		buddy.StartGameRequest += d => started = d;
 
 		buddy.AcceptInvitation(invitation);
 		Frames();
+		Assert.Equal(invitation.game_id, started.game_id);
+		Assert.Empty(Invitations(buddy));
 		lobby.ui.onlineGameDetails.OnConfirm();
 		Assert.Equal(new[] { PEXOnlineLobbyFSSM.ExitCondition_StartGame }, exits);
 		Assert.Equal(3, LobbyPersistence.GameInstance.PlayerNum);
@@ -282,7 +293,9 @@ public class OnlineScreensTests : IDisposable
 		Frames();
 		Lobby();
 
-		OpenGame(created).OnSelectInteractionOccurred();
+		OnlineGameListSlot row = OpenGame(created);
+		Assert.Equal(DataManager.Filters.GetTimeSpanDescription(3600), row.timeoutLabel.text);
+		row.OnSelectInteractionOccurred();
 		PopupOnlineGameDetailsGraphic details = lobby.ui.onlineGameDetails;
 		Assert.Equal(LocalizationManager.LocalizedString("ONLINE_OPENGAME_BTN_JOIN"), details.detailsUi.confirmLabel.text);
 		Assert.True(details.detailsUi.confirmButton.interactable);
@@ -322,7 +335,7 @@ public class OnlineScreensTests : IDisposable
 
 		buddies.AddBuddy();
 		Frames();
-		buddies.ui.buddySearchPopup.searchField.text = buddyPlayer.name;
+		buddies.ui.buddySearchPopup.searchField.text = buddyPlayer.name.ToUpperInvariant() + "!";
 		buddies.ui.buddySearchPopup.OnSearch();
 		Frames();
 		PlayerSlotDescriptionGraphic row = Assert.Single(Shown<PlayerSlotDescriptionGraphic>(buddies.ui.buddyListGraphic));
@@ -353,6 +366,8 @@ public class OnlineScreensTests : IDisposable
 		buddy.ServerConnection.Disconnect();
 		Frames();
 		Assert.Equal("OnlineIndicator_AFK", row.presenceImage.sprite.texture.name);
+		SignIn(buddy.ServerConnection, buddy.Persistence, buddyPlayer.name);
+		Assert.Equal("OnlineIndicator_Online", row.presenceImage.sprite.texture.name);
 	}
 
 	// ---- forfeit
