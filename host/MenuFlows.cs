@@ -14,7 +14,7 @@ public static partial class Scenes
 	static partial void BuildMenuFlows()
 	{
 		foreach (string kind in new[] { "binary_warning", "simple_warning", "binary_info", "simple_info" })
-			Resources.RegisterPrefab("LobbyPrefabs/Popup_" + kind, root => MenuPopup(root.transform, kind.StartsWith("binary") ? 2 : 1));
+			Resources.RegisterPrefab("LobbyPrefabs/Popup_" + kind, root => OnlinePopup(root.transform, kind.StartsWith("binary") ? 2 : 1));
 
 		RectTransform canvas = OnlineNode("Main menu", OnlineNode("PEXDefaultCanvas", null, typeof(Canvas)), typeof(Animator));
 		Animator flow = canvas.GetComponent<Animator>();
@@ -72,15 +72,6 @@ public static partial class Scenes
 		entry.devObjects = new[] { panel.gameObject };
 		entry.productionLogPrinter = controls.productionLogPrinter;
 		return panel.GetComponent<Animator>();
-	}
-
-	/// <summary>A popup as OnlinePopup builds it, whose buttons call ButtonCallback with their index.</summary>
-	static void MenuPopup(Transform root, int buttons)
-	{
-		OnlinePopup(root, buttons);
-		GenericPopup popup = root.Find("Popup").GetComponent<GenericPopup>();
-		for (int i = 0; i < buttons; i++)
-			popup.popupButtons[i].onClick.AddPersistentListener(popup.ButtonCallback, i);
 	}
 
 	static Image MenuImage(string name, Transform parent)
@@ -185,11 +176,7 @@ public static partial class Scenes
 				OnlineButton("Change crest", g.ui.avatarVisibilityRoot, g.InteractionOccurredOnAvatarChange);
 				g.ui.addPlayerConfigRef = OnlinePrefab("Menu/Add", c => MenuSeatConfiguration(c, 2, false));
 				g.ui.localPlayerConfigRef = OnlinePrefab("Menu/Local player", c => MenuSeatConfiguration(c, 1, true));
-				g.ui.localAIConfigRef = OnlinePrefab("Menu/Computer", c =>
-				{
-					OnlineSeatConfiguration(c, 2);
-					MenuSeatButtons(c.GetComponent<SlotConfigurationUI>());
-				});
+				g.ui.localAIConfigRef = OnlinePrefab("Menu/Computer", c => OnlineSeatConfiguration(c, 2));
 			}),
 			potionSubsetSnap = OnlinePotions(popup.transform),
 			playButton = OnlineButton("Play", popup.transform, popup.StartGameRequest),

@@ -202,6 +202,7 @@ public static partial class Scenes
 		ui.buttons = new Button[buttons];
 		for (int i = 0; i < buttons; i++)
 			ui.buttons[i] = OnlineButton("Button " + i, root.transform, null);
+		MenuSeatButtons(ui);
 	}
 
 	static void OnlineGameSlot(GameObject root)
@@ -266,7 +267,7 @@ public static partial class Scenes
 		return new PEXOnlineLobbyGraphic.NotificationBadge { badge = badge.gameObject, badgeValue = OnlineLabel("Value", badge) };
 	}
 
-	/// <summary>A GenericPopup with its labels and buttons (the reconnection popup).</summary>
+	/// <summary>A GenericPopup with its labels and buttons, which call ButtonCallback with their index.</summary>
 	static void OnlinePopup(Transform root, int buttons)
 	{
 		GenericPopup popup = OnlineNode("Popup", root, typeof(GenericPopup)).GetComponent<GenericPopup>();
@@ -274,7 +275,10 @@ public static partial class Scenes
 		popup.messageLabel = OnlineLabel("Message", popup.transform);
 		popup.popupButtons = new Button[buttons];
 		for (int i = 0; i < buttons; i++)
+		{
 			popup.popupButtons[i] = OnlineButton("Button " + i, popup.transform, null);
+			popup.popupButtons[i].onClick.AddPersistentListener(popup.ButtonCallback, i);
+		}
 	}
 
 	static RectTransform OnlinePrefab(string path, Action<GameObject> build)

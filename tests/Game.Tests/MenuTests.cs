@@ -96,25 +96,6 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
-    public void Play_online_logs_in_from_the_form_and_the_menu_opens_the_buddy_list()
-    {
-        DataManager.Instance.ShowFirstUseTutorialRequest = false;
-        Boot();
-        Click("Play online");
-        Button login = Find<Button>("Login/Login");
-        Find<InputField>("Login/Name").text = "kit" + Guid.NewGuid().ToString("N").Substring(0, 8);
-        Assert.False(login.interactable);
-        Find<InputField>("Login/Password").text = "secret";
-        Assert.True(login.interactable);
-
-        login.onClick.Invoke();
-        Animator flow = Find<Animator>("Main menu");
-        Assert.True(EngineLoop.RunUntil(() => flow.GetBool("ACTION_playOnline"), 300));
-        Click("Open buddy list");
-        Assert.True(flow.GetBool("ACTION_openFriendsList"));
-    }
-
-    [Fact]
     public void Play_offline_opens_the_lobby_and_with_no_saved_match_the_new_game_setup()
     {
         OpenOfflineLobby();

@@ -148,8 +148,9 @@ public class OnlineScreensTests : IDisposable
 		login.Exit += exits.Add;
 		Press(PlayOnline());
 		login.ui.loginNameInputField.text = name;
+		Assert.False(login.ui.loginButton.interactable);
 		login.ui.loginPasswordInputField.text = "secret";
-		login.TryLogin();
+		Press(login.ui.loginButton);
 		Frames();
 		Assert.Equal(new[] { PEXLoginFSSM.ExitCondition_Authenticated }, exits);
 		Assert.Equal(name, me.Persistence.ConnectedPlayer.name);
@@ -184,7 +185,7 @@ public class OnlineScreensTests : IDisposable
 		Press(PlayOnline());
 		login.ui.loginPasswordInputField.text = "wrong";
 
-		login.TryLogin();
+		Press(login.ui.loginButton);
 		Frames();
 		Assert.Empty(exits);
 		Assert.Null(me.Persistence.ConnectedPlayer);
@@ -236,9 +237,9 @@ public class OnlineScreensTests : IDisposable
 		Lobby(exits);
 		lobby.InteractionOccurredCreateNewGame();
 		PopupNewOnlineGameGraphic popup = lobby.ui.newGameConfiguration;
-		popup.Slot(1).SlotUi.OnButtonInteractionOccurred(1);
+		Press(popup.Slot(1).SlotUi.buttons[1]);
 		Assert.Single(Shown<PlayerSlotDescriptionGraphic>(lobby.ui.addBuddyGraphic)).OnSelect();
-		popup.Slot(2).SlotUi.OnButtonInteractionOccurred(0);
+		Press(popup.Slot(2).SlotUi.buttons[0]);
 		popup.StartGameRequest();
 		Frames();
 	}
@@ -277,7 +278,7 @@ public class OnlineScreensTests : IDisposable
 		OnlineGameListSlot game = Assert.Single(Shown<OnlineGameListSlot>(lobby.graphic.ui.inProgressGamesScrollContent));
 		Assert.Equal(GameStatus.CANCELLED, ((StatusReport)game.GameDetails).status);
 		lobby.InteractionOccurredCreateNewGame();
-		lobby.ui.newGameConfiguration.Slot(1).SlotUi.OnButtonInteractionOccurred(1);
+		Press(lobby.ui.newGameConfiguration.Slot(1).SlotUi.buttons[1]);
 		Assert.Single(Shown<PlayerSlotDescriptionGraphic>(lobby.ui.addBuddyGraphic)).OnSelect();
 		Assert.Equal(AddPlayerSlotGraphic.Configuration.InvitedBuddy, lobby.ui.newGameConfiguration.Slot(1).SlotConfiguration);
 	}
@@ -330,7 +331,7 @@ public class OnlineScreensTests : IDisposable
 		LogIn(NewName());
 		Buddy(out Player buddyPlayer);
 		Lobby();
-		menu.OpenBuddyLobby();
+		Press(GameObject.Find("Open buddy list").GetComponent<Button>());
 		Frames();
 
 		buddies.AddBuddy();
@@ -351,7 +352,7 @@ public class OnlineScreensTests : IDisposable
 		me.ServerConnection.AddBuddy(buddyPlayer.w_w_w_id);
 		Frames(1);
 		Lobby();
-		menu.OpenBuddyLobby();
+		Press(GameObject.Find("Open buddy list").GetComponent<Button>());
 		Frames();
 		PlayerSlotDescriptionGraphic row = Assert.Single(Shown<PlayerSlotDescriptionGraphic>(buddies.ui.buddyListGraphic));
 		Assert.Equal("OnlineIndicator_Online", row.presenceImage.sprite.texture.name);
@@ -360,7 +361,7 @@ public class OnlineScreensTests : IDisposable
 		Press(Child(buddies, "Back"));
 		Press(Child(lobby, "Back"));
 		Lobby();
-		menu.OpenBuddyLobby();
+		Press(GameObject.Find("Open buddy list").GetComponent<Button>());
 		Frames();
 		row = Assert.Single(Shown<PlayerSlotDescriptionGraphic>(buddies.ui.buddyListGraphic));
 		buddy.ServerConnection.Disconnect();
