@@ -1536,7 +1536,7 @@ public class PEXLogicBridge
                         {
                             attivaAzioniGiocatore = new PEXGraphicEventWaitPlayerInteraction( snap.ActivePlayer, true, c.parameters );
 
-                            if ( Array.FindIndex( c.parameters, (possibleCause) => possibleCause == (int)PECause.InteractionId.ActivatePotion ) != -1 )
+                            if ( Array.FindIndex( c.parameters, (possibleCause) => possibleCause == PEConsequenceBook.IXPlayer.TransferFromCompletedToExhausted ) != -1 )
                             {
                                 PEXGraphicEventWaitPlayerInteraction gewi = attivaAzioniGiocatore as PEXGraphicEventWaitPlayerInteraction;
                                 #region EVALUATE POTION ACTIVATION STATE

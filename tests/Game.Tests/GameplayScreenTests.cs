@@ -267,11 +267,18 @@ public class GameplayScreenTests : IDisposable
 			graphic.storages.storages[i].GetComponent<DefaultDragSource>().eventId = i;
 			graphic.storages.storages[i].maxStorageCapacity = 20;
 		}
+		// The flask registers its slots' drops itself, and the professor carries its score ribbon.
 		foreach (FlaskSlotGraphic f in graphic.flask.slots)
+		{
 			f.GetComponent<DefaultDragSource>().sourceId = 1;
-		// Where they lie on the screen: storages along the bottom, the two potions above them.
+			f.GetComponent<DropDestination>().autoregister = false;
+		}
+		Tagged(graphic.professorAnima.transform, 0);
+		// Where they lie on the screen: storages along the bottom, the two potions above them, the flask beside.
 		for (int i = 0; i < graphic.storages.storages.Length; i++)
 			Place(graphic.storages.storages[i], 100 + 100 * i, 100);
+		for (int i = 0; i < graphic.flask.slots.Length; i++)
+			Place(graphic.flask.slots[i], 800, 100 + 150 * i);
 		for (int i = 0; i < graphic.brewingTable.slots.Length; i++)
 			Place(graphic.brewingTable.slots[i], 300 + 200 * i, 500);
 
@@ -392,15 +399,34 @@ public class GameplayScreenTests : IDisposable
 	}
 
 	[Fact]
-	public void TappingAMarbleMakesTheRegularPickThatFillsTheStorages()
+	public void TappingAMarbleMakesTheRegularPickThatFillsTheStoragesAndTheDispenserFollowsTheRules()
 	{
 		StartMatch(2, 2);
+		// A marble between two of another colour: those explode when it is taken, on a track longer than the screen.
+		var marbles = Marbles();
+		int At(int track, int row) => marbles.Where(m => m.track == track && m.row == row).Select(m => m.ingredient).DefaultIfEmpty(-1).Single();
+		var exploding = marbles.First(m => At(m.track, m.row - 1) >= 0 && At(m.track, m.row - 1) == At(m.track, m.row + 1) && At(m.track, m.row - 1) != m.ingredient);
 
-		int ingredient = TapNeededMarble();
+		exploding.button.onClick.Invoke();
 
 		Assert.True(EngineLoop.RunUntil(() => Stored > 0, 3000));
-		Assert.True(graphic.storages.storages[ingredient].ActualFill > 0);
-		Assert.Equal(1, Causes.Single(c => c.id == 21).parameters[0]);
+		Assert.True(graphic.storages.storages[exploding.ingredient].ActualFill > 0);
+		Cause pick = Causes.Select(c => new Cause(c.id, c.parameters)).Single(c => c.id == 21);
+		Assert.Equal(1, pick.parameters[0]);
+		Settle();
+		var rules = new PotionExplosionDigital.Rules.PEDigitalRulez(game.Configuration);
+		rules.StartGame();
+		Assert.Contains(rules.GenerateCauseConsequences(pick), c => c.id == 36);   // marbles exploded
+		Assert.Equal(string.Join(" ", rules.Snapshot.DispenserSnapshot.Tracks.Select(Concat)),
+			string.Join(" ", Marbles().GroupBy(m => m.track).OrderBy(t => t.Key).Select(t => string.Concat(t.Select(m => m.ingredient)))));
+	}
+
+	static string Concat(IEnumerator<int> track)
+	{
+		string marbles = "";
+		while (track.MoveNext())
+			marbles += track.Current;
+		return marbles;
 	}
 
 	[Fact]
@@ -417,6 +443,30 @@ public class GameplayScreenTests : IDisposable
 
 		Assert.Equal(new[] { 1, 1, ingredient, 0, slot }, Causes.Single(c => c.id == 23).parameters);
 		Assert.Equal(stored - 1, graphic.storages.storages[ingredient].ActualFill);
+	}
+
+	[Fact]
+	public void AStoredMarbleDraggedIntoTheFlaskAndBackIsStockedThenRestored()
+	{
+		seed = 2;   // the first potions leave an ingredient free for the flask
+		StartMatch(2, 2);
+		var marble = Marbles().Where(m => graphic.flask.AcceptanceMap[m.ingredient]).OrderBy(m => m.row).First();
+		marble.button.onClick.Invoke();
+		Settle();
+		SingleStorageGraphic storage = graphic.storages.storages[marble.ingredient];
+		int stored = storage.ActualFill;
+
+		Drag(storage, graphic.flask.slots[0].transform.position);
+		Settle();
+		Assert.Equal(marble.ingredient, graphic.flask.slots[0].StockedType);
+		Assert.Equal(stored - 1, storage.ActualFill);
+		Drag(graphic.flask.slots[0], storage.transform.position);
+		Settle();
+
+		Assert.Equal(new[] { "25:1,1," + marble.ingredient, "26:1,1," + marble.ingredient + ",0" },
+			Causes.Skip(1).Select(c => c.id + ":" + string.Join(",", c.parameters)));
+		Assert.True(graphic.flask.slots[0].IsFree);
+		Assert.Equal(stored, storage.ActualFill);
 	}
 
 	[Fact]
@@ -497,9 +547,9 @@ public class GameplayScreenTests : IDisposable
 
 	/// <summary>
 	/// Plays turns through the screen (a pick, autofill, end of turn, the first potion offered) until the player
-	/// on turn holds a completed potion whose effect takes marbles from the dispenser; returns its depot slot.
+	/// on turn holds a completed potion of one of the kinds that the screen lets them drink; returns its depot slot.
 	/// </summary>
-	int PlayUntilAPotionIsCompleted()
+	int PlayUntilAPotionIsCompleted(params int[] kinds)
 	{
 		for (int turn = 0; turn < 60; turn++)
 		{
@@ -509,7 +559,8 @@ public class GameplayScreenTests : IDisposable
 			Settle();
 			for (int slot = 0; slot < 6; slot++)
 			{
-				if (graphic.CurrentGLState.DepotSlotContentQuantity(slot) > 0 && Array.IndexOf(new[] { 2, 4, 6 }, graphic.CurrentGLState.DepotSlotContentType(slot)) < 0)
+				int kind = graphic.CurrentGLState.DepotSlotContentType(slot);
+				if (graphic.CurrentGLState.DepotSlotContentQuantity(slot) > 0 && Array.IndexOf(kinds, kind) >= 0 && interactions.CanActivatePotion(kind) != PotionActivationCondition.CantActivate)
 					return slot;
 			}
 			interactions.NotifyInteractionEndTurn();
@@ -526,32 +577,57 @@ public class GameplayScreenTests : IDisposable
 		throw new Exception("no potion completed");
 	}
 
-	[Fact]
-	public void DrinkingAPotionActivatesItsEffectOnTheMarblesTapped()
+	/// <summary>Drinks the potion of a depot slot through its summary.</summary>
+	void Drink(int slot)
 	{
-		StartMatch(2, 2);
-		int slot = PlayUntilAPotionIsCompleted();
-		int player = Causes.Last().parameters[0];
-		int stored = Stored;
-
 		interactions.depotInteractions.slots[slot].button.onClick.Invoke();
 		Settle();
 		Assert.True(graphic.potionSummary.IsVisible);
 		interactions.potionSummary.OnActivatePotion(graphic.potionSummary.summary);
 		Settle();
+	}
+
+	/// <summary>Taps the marbles the effect may take, from the bottom, until the effect is sent.</summary>
+	void TapMarblesForTheEffect()
+	{
+		int effects = Causes.Count(c => c.id == 27);
 		foreach (var marble in Marbles().Where(m => m.row < 8))
 		{
-			if (Causes.Any(c => c.id == 27))
+			if (Causes.Count(c => c.id == 27) > effects)
 				break;
 			marble.button.onClick.Invoke();
 			Settle(null, 60);
 		}
 		Settle();
+	}
+
+	[Fact]
+	public void DrinkingAPotionActivatesItsEffectOnTheMarblesTappedAndSandsOfTimeActivatesItAgain()
+	{
+		StartMatch(2, 2);
+		int slot = PlayUntilAPotionIsCompleted(1, 3, 5, 7, 8);
+		int player = Causes.Last().parameters[0];
+		int stored = Stored;
+
+		Drink(slot);
+		TapMarblesForTheEffect();
 
 		Assert.Equal(new[] { player, slot }, Causes.Single(c => c.id == 24).parameters);
 		GameEvent effect = Causes.Single(c => c.id == 27);
 		Assert.True(effect.parameters.Length > 2);
 		Assert.Equal(0, graphic.CurrentGLState.DepotSlotContentQuantity(slot));
+		Assert.True(Stored > stored);
+
+		// Sands of Time, which the screen offers once a potion is drunk, brings that potion back.
+		int sands = PlayUntilAPotionIsCompleted(6);
+		stored = Stored;
+		Drink(sands);
+		Drink(slot);
+		TapMarblesForTheEffect();
+
+		Assert.Equal(new[] { player, sands }, Causes.Last(c => c.id == 24).parameters);
+		Assert.Equal(new[] { player, 2, slot }, Causes.Single(c => c.id == 27 && c.parameters[1] == 2).parameters);
+		Assert.Equal(effect.parameters[1], Causes.Last(c => c.id == 27).parameters[1]);
 		Assert.True(Stored > stored);
 	}
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace PotionExplosionDigital.Rules
 {
@@ -14,14 +15,14 @@ namespace PotionExplosionDigital.Rules
 				tracks[t] = new List<int>(trackLength);
 		}
 
-		/// <summary>One fresh enumerator per track.</summary>
+		/// <summary>One fresh enumerator per track, over its 9 visible places (as PEDispenserSnapshot.Tracks).</summary>
 		public List<IEnumerator<int>> Tracks
 		{
 			get
 			{
 				var result = new List<IEnumerator<int>>(tracks.Length);
 				foreach (var t in tracks)
-					result.Add(new List<int>(t).GetEnumerator());
+					result.Add(t.Take(9).ToList().GetEnumerator());
 				return result;
 			}
 		}

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace PotionExplosionDigital.Rules
 {
@@ -12,14 +13,17 @@ namespace PotionExplosionDigital.Rules
 			this.tracks = tracks;
 		}
 
-		/// <summary>One fresh enumerator per track.</summary>
+		/// <summary>
+		/// One fresh enumerator per track, over its 9 visible places: the screen draws these, and the marbles
+		/// above them slide in as marbles below are taken.
+		/// </summary>
 		public List<IEnumerator<int>> Tracks
 		{
 			get
 			{
 				var result = new List<IEnumerator<int>>(tracks.Length);
 				foreach (var t in tracks)
-					result.Add(t.GetEnumerator());
+					result.Add(t.Take(9).GetEnumerator());
 				return result;
 			}
 		}
