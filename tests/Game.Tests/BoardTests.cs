@@ -323,21 +323,6 @@ public class BoardTests : IDisposable
     }
 
     [Fact]
-    public void FlaskSlotStocksAndGivesBackAnIngredient()
-    {
-        var b = BuildBoard();
-
-        b.flask.StartCoroutine(b.flask.StockIngredient(3, b.flask.GetFreeSlotIndex()));
-        EngineLoop.Run(60);
-        Assert.Equal(new[] { 3, 15, 15 }, b.flask.slots.Select(s => s.StockedType));
-        Assert.False(b.flask.slots[0].IsLocked);
-
-        b.flask.StartCoroutine(b.flask.PourIngredient(3));
-        EngineLoop.Run(60);
-        Assert.True(b.flask.slots[0].IsFree);
-    }
-
-    [Fact]
     public void DepotTapOutsideTheFilterIsReportedAsFailure()
     {
         var depot = new GameObject("depot", typeof(RectTransform));

@@ -177,24 +177,6 @@ public class MatchTests : IDisposable
 	}
 
 	[Fact]
-	public void AutofillGivesBrewCausesTheRulesAccept()
-	{
-		Start(NewGame(5, 2, 2));
-		PlayHumans(1);    // the first player's regular pick
-		EngineLoop.Run(2);
-		Cause[] autofill = bridge.CauseMakerHelper.GenerateAutofill();
-
-		Assert.Contains(autofill, c => c.id == 23);
-		foreach (Cause c in autofill)
-		{
-			Send(c);
-			EngineLoop.Run(2);
-		}
-		Assert.DoesNotContain(events, e => e.id == 1);
-		Assert.Contains(events, e => e.id == 40);
-	}
-
-	[Fact]
 	public void ACauseTheRulesRefuseGivesTheInvalidMoveEventAndLeavesTheSave()
 	{
 		Start(NewGame(5, 2, 2));

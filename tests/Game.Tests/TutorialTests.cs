@@ -68,7 +68,6 @@ public class TutorialTests : IDisposable
 		Set("graphic", fsm.graphic);
 		Set("interactions", interactions = fsm.interactions);
 		Call("Configure", context);
-		Call("Tagged", fsm.graphic.professorAnima.transform, 0);    // the professor's score ribbon
 		tutorial = fsm.ui.tutorial;
 		root.SetActive(true);
 		((RectTransform)fsm.graphic.dispenser.transform).sizeDelta = new Vector2(500, 900);
