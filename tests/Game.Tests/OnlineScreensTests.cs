@@ -132,6 +132,19 @@ public class OnlineScreensTests : IDisposable
 		return id;
 	}
 
+	/// <summary>The player under test logs in and enters the lobby, where another player has created an open game.</summary>
+	IGameDetails OpenGameOfAnotherPlayer(int seats, int timeout, out Player host)
+	{
+		LogIn(NewName());
+		PEXLobbyNetworkLogic other = Buddy(out host);
+		IGameDetails created = null;
+		other.GameCreatedEvent += d => created = d;
+		other.CreateOnlineGame(new GameConfiguration { name = host.name, min_players = seats, max_players = seats, timeout = timeout, first_player = 1, data = new byte[16] }, "");
+		Frames();
+		Lobby();
+		return created;
+	}
+
 	/// <summary>The open-games row of this game (the stand-in's store keeps other tests' open games).</summary>
 	OnlineGameListSlot OpenGame(IGameDetails game)
 	{
@@ -286,13 +299,7 @@ public class OnlineScreensTests : IDisposable
 	[Fact]
 	public void OpenAGamesDetails()
 	{
-		LogIn(NewName());
-		PEXLobbyNetworkLogic other = Buddy(out Player host);
-		IGameDetails created = null;
-		other.GameCreatedEvent += d => created = d;
-		other.CreateOnlineGame(new GameConfiguration { name = host.name, min_players = 3, max_players = 3, timeout = 3600, first_player = 1, data = new byte[24] }, "");
-		Frames();
-		Lobby();
+		IGameDetails created = OpenGameOfAnotherPlayer(3, 3600, out Player host);
 
 		OnlineGameListSlot row = OpenGame(created);
 		Assert.Equal(DataManager.Filters.GetTimeSpanDescription(3600), row.timeoutLabel.text);
@@ -307,13 +314,7 @@ public class OnlineScreensTests : IDisposable
 	[Fact]
 	public void JoiningAGameThatFilledMeanwhileShowsWhy()
 	{
-		LogIn(NewName());
-		PEXLobbyNetworkLogic host = Buddy(out Player hostPlayer);
-		IGameDetails created = null;
-		host.GameCreatedEvent += d => created = d;
-		host.CreateOnlineGame(new GameConfiguration { name = hostPlayer.name, min_players = 2, max_players = 2, timeout = 900, first_player = 1, data = new byte[16] }, "");
-		Frames();
-		Lobby();
+		IGameDetails created = OpenGameOfAnotherPlayer(2, 900, out Player _);
 		OpenGame(created).OnSelectInteractionOccurred();
 		Buddy(out Player _).JoinGame(created);
 
