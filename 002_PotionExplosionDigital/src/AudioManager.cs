@@ -20,6 +20,7 @@ public class AudioManager : MonoBehaviour
     private List<AudioSource> exhausted;
     private Dictionary<string, AudioSource> mappedSounds;
     private Dictionary<string, AudioSource> standaloneSources;
+    private HashSet<string> stoppingLoops = new HashSet<string>();
 
     /// <summary>
     /// Holds the component from the first Awake; a second manager that wakes later destroys its own
@@ -320,10 +321,10 @@ public class AudioManager : MonoBehaviour
         }
 
         // The clip loads even with music off, so a later MusicOn change can start it.
+        _instance.mainMusicSource.loop = true;
         if (Instance.MusicOn)
         {
             _instance.mainMusicSource.volume = 1.0f;
-            _instance.mainMusicSource.loop = true;
             _instance.mainMusicSource.Play();
         }
     }
@@ -367,7 +368,7 @@ public class AudioManager : MonoBehaviour
     /// <param name="fadeOut">if the audio should be faded out</param>
     public static void StopLoop(string loopKey, bool fadeOut = true)
     {
-        if (Instance.mappedSounds.ContainsKey(loopKey))
+        if (Instance.mappedSounds.ContainsKey(loopKey) && !_instance.stoppingLoops.Contains(loopKey))
         {
             var src = _instance.mappedSounds[loopKey];
             // Removal from the map and pooling wait until the fade ends, so during a fade
@@ -376,11 +377,13 @@ public class AudioManager : MonoBehaviour
             {
                 src.Stop();
                 _instance.mappedSounds.Remove(loopKey);
+                _instance.stoppingLoops.Remove(loopKey);
                 if (_instance.exhausted.Count < _instance.maxExhaustedSources)
                 {
-                    // loop is reset before pooling so the next user of this source starts without
-                    // looping.
+                    // loop and volume are reset before pooling so the next user of this source
+                    // starts without looping and at full volume.
                     src.loop = false;
+                    src.volume = 1.0f;
                     _instance.exhausted.Add(src);
                 }
                 else
@@ -391,6 +394,7 @@ public class AudioManager : MonoBehaviour
 
             if (fadeOut)
             {
+                _instance.stoppingLoops.Add(loopKey);
                 _instance.StartCoroutine(_instance.fadeOut(src, 1.5f, 0.0f, fader));
             }
             else
@@ -447,17 +451,20 @@ public class AudioManager : MonoBehaviour
         var fadeId = fadeGuard;
 
         // Each frame lowers the volume by deltaTime times the factor. After the loop the exact
-        // target is set, and that also happens when a newer fade cut this one short.
+        // target is set, unless a newer fade cut this one short.
         while (src.volume > Mathf.Max(finalVolume, 0.0f) && fadeGuard == fadeId)
         {
             src.volume = src.volume - Time.deltaTime * fadeOutFactor;
             yield return null;
         }
 
-        src.volume = finalVolume;
-        if (finalVolume == 0.0f && StopOnFadeOut)
+        if (fadeGuard == fadeId)
         {
-            src.Stop();
+            src.volume = finalVolume;
+            if (finalVolume == 0.0f && StopOnFadeOut)
+            {
+                src.Stop();
+            }
         }
 
         if (fadeOutCallback != null)
