@@ -55,7 +55,7 @@ public class DefaultDragSource : IDragSource {
             dragTarget = GetDraggedElement(this);
             DroppableElement dropElement = dragTarget.GetComponent<DroppableElement>();
             // Subscribes before StartDrag so the drop callback can clear dragTarget; if StartDrag
-            // fails the subscription stays.
+            // fails the subscription is removed again.
             dropElement.ElementDropped += ElementDropped;
 
             Vector3 cachedScale = dragTarget.localScale;
@@ -86,6 +86,11 @@ public class DefaultDragSource : IDragSource {
                 if (OnDragBegin != null) {
                     OnDragBegin(this, eventData.pressPosition);
                 }
+            } else {
+                dropElement.ElementDropped -= ElementDropped;
+                Destroy(dragTarget.gameObject);
+                dragTarget = null;
+                state = CurrentDragState.none;
             }
         }
     }
