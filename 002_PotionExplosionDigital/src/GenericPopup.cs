@@ -16,6 +16,8 @@ public class GenericPopup : MonoBehaviour
     public event Action<int> ButtonPressed;
     public event Action AndroidBackPressed;
 
+    private PEXAndroidBackButtonManager backButtonManager;
+
     // titleLabel access
     public string Title
     {
@@ -94,6 +96,15 @@ public class GenericPopup : MonoBehaviour
         // isn't subscribed does nothing.
         PEXAndroidBackButtonManager.Instance.BackButtonPressed -= AndroidBackCallback;
         PEXAndroidBackButtonManager.Instance.BackButtonPressed += AndroidBackCallback;
+        backButtonManager = PEXAndroidBackButtonManager.Instance;
+    }
+
+    private void OnDisable()
+    {
+        // Hidden or destroyed popups stop receiving back presses; OnEnable subscribes again. The
+        // manager subscribed to is used, so none is made while a scene is torn down.
+        if (backButtonManager != null)
+            backButtonManager.BackButtonPressed -= AndroidBackCallback;
     }
 
     private void OnDestroy()
