@@ -120,15 +120,16 @@ public class IngredientSplineDrawer : MonoBehaviour
         splineInstance.position = Vector3.zero;
 
         currentDraw = splineInstance.GetComponent<IngredientSplineInstance>();
+        var draw = currentDraw;
 
         // The loop also stops if a cancel destroys the draw while waiting, and the null check
         // after it then ends the coroutine.
-        while (currentDraw != null && !currentDraw.buildedSpline.IsInitialized)
+        while (currentDraw == draw && draw != null && !draw.buildedSpline.IsInitialized)
         {
             yield return null;
         }
         
-        if (currentDraw == null) { yield break; }
+        if (currentDraw != draw || draw == null) { yield break; }
         
         // Pooling is turned off on this spline; it is a one-off drawn spline that is destroyed on
         // the next draw or on cancel.
@@ -190,7 +191,7 @@ public class IngredientSplineDrawer : MonoBehaviour
                     mLastControlPointPos = worldPos;
                     addCP( worldPos );
                 }
-                else
+                else if (currentDraw.buildedSpline.ControlPointCount > 1)
                 {
                     currentDraw.buildedSpline.ControlPoints[1].localPosition = worldPos;
                 }
