@@ -5,17 +5,27 @@ public class LocalizedTextMeshUI : TextMeshProUGUI {
 
     public string localizationKey;
 
+    private LocalizationManager localizationManager;
+
     protected override void Start() {
         base.Start();
 
-        // Only in play mode: the lambda subscription is never removed, so the manager keeps this
-        // label referenced after it is destroyed.
+        // Only in play mode: the subscription is removed again in OnDestroy, so the manager does not
+        // keep this label referenced after it is destroyed.
         if (Application.isPlaying)
         {
             this.text = LocalizationManager.LocalizedString(localizationKey);
-            LocalizationManager.Instance.LanguageUpdated += () => {
-                UpdateLocalizedValue();
-            };
+            localizationManager = LocalizationManager.Instance;
+            localizationManager.LanguageUpdated += UpdateLocalizedValue;
+        }
+    }
+
+    protected override void OnDestroy() {
+        base.OnDestroy();
+        // The manager subscribed to is used, so none is made while a scene is torn down.
+        if (localizationManager != null)
+        {
+            localizationManager.LanguageUpdated -= UpdateLocalizedValue;
         }
     }
 

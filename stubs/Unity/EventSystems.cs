@@ -7,10 +7,14 @@ using UnityEngine.Events;
 
 namespace UnityEngine.EventSystems
 {
-    /// <summary>Base of the UI components; Start is the overridable player-loop message.</summary>
+    /// <summary>Base of the UI components; Start and OnDestroy are the overridable player-loop messages.</summary>
     public abstract class UIBehaviour : MonoBehaviour
     {
         protected virtual void Start()
+        {
+        }
+
+        protected virtual void OnDestroy()
         {
         }
     }
