@@ -87,6 +87,7 @@ public class OnlinePlayerListGraphic : MonoBehaviour
                 int cachedSlotData = newPlayers.GetAndRemoveLast();
                 // This slot was never hidden, so it needs no SetActive call.
                 removedPlayerSlot.PlayerInfos = onlinePlayers[cachedSlotData];
+                removedPlayerSlot.SlotIndex = cachedSlotData;
                 loadedSlots[onlinePlayers[cachedSlotData].playerDoWId] = removedPlayerSlot;
             }
             else
@@ -104,6 +105,7 @@ public class OnlinePlayerListGraphic : MonoBehaviour
                     PlayerSlotDescriptionGraphic cachedSlot = inactiveSlots.GetAndRemoveLast();
                     int cachedSlotData = newPlayers.GetAndRemoveLast();
                     cachedSlot.PlayerInfos = onlinePlayers[cachedSlotData];
+                    cachedSlot.SlotIndex = cachedSlotData;
                     loadedSlots[onlinePlayers[cachedSlotData].playerDoWId] = cachedSlot;
                     cachedSlot.gameObject.SetActive(true);
                 }
