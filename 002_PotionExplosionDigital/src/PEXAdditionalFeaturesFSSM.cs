@@ -142,6 +142,7 @@ public class PEXAdditionalFeaturesFSSM : PEXFSSM {
 
 			state = State.Tutorial;
 			loginFSSM.Exit -= onAuthenticationExit;
+			PEXAndroidBackButtonManager.Instance.BackButtonPressed -= Back;
 			Exit((int)state);
 		}
 	}
