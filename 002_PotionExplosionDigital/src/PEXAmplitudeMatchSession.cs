@@ -221,7 +221,7 @@ public static class PEXAmplitudeMatchSession
         ).ToString();
     	
     	//We don't count the end of a *simple* online game as an endings in itself because of the followup screens- consider them as a unique postgame event
-        if (isOnlineGame) {
+        if (isOnlineGame && PlayRealManager.Instance.Persistence.CurrentGameDetails != null) {
             extent.Add(PEXAmplitude.Attributes.Match.MATCH_SESSION_ID,PlayRealManager.Instance.Persistence.CurrentGameDetails.game_id.ToString());
         } else {
             //let's make it easier, in case they are used to ask about 'distinct count'
