@@ -75,7 +75,7 @@ public class PEXBuddyLobbyFSSM : PEXFSSM {
 
 	public override void Enter(int enterCondition) {
 		if(enterCondition == EnterCondition_Foreground) {
-			if(state != State.IdleBackground)
+			if(state != State.IdleBackground || playersLogic == null)
 				init();
 
 			PEXAndroidBackButtonManager.Instance.BackButtonPressed += Back;
@@ -92,12 +92,15 @@ public class PEXBuddyLobbyFSSM : PEXFSSM {
 	}
 
 	public override void ForceExit (int forcedExitCondition) {
-		if(playersLogic != null)
+		PEXAndroidBackButtonManager.Instance.BackButtonPressed -= Back;
+		if(playersLogic != null) {
 			playersLogic.Dispose();
+			playersLogic = null;
+		}
 	}
 
 	private void init() {
-		if(!initDone) {
+		if(playersLogic == null) {
 			playersLogic = new PEXLobbyPlayersNetworkLogic(PlayRealManager.Instance.ServerConnection, PlayRealManager.Instance.Persistence);
 			playersLogic.Init();
 
@@ -109,6 +112,8 @@ public class PEXBuddyLobbyFSSM : PEXFSSM {
 				info.isBuddy = true;
 				info.playerDoWId = buddy.w_w_w_id;
 				info.customCoatOfArms = DataManager.GraphicResources.GetCustomCoatOfArmsDownloadURL(buddy);
+				if(LobbyPersistence.BuddyListCache == null)
+					LobbyPersistence.BuddyListCache = new List<PlayerGraphicInfo>();
 				LobbyPersistence.BuddyListCache.Add(info);
 				if(LobbyPersistence.PresenceMonitor != null)
 					LobbyPersistence.PresenceMonitor.AddToMonitorList(new List<int> { buddy.w_w_w_id });
@@ -133,6 +138,8 @@ public class PEXBuddyLobbyFSSM : PEXFSSM {
 				
 			};
 
+		}
+		if(!initDone) {
 			searchLogic = new BuddySearchLogic(searchSysNetworkParams);
 
 			searchLogic.SearchSysReady += (bool ready) => {
