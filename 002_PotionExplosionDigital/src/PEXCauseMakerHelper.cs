@@ -466,8 +466,11 @@ public class PEXCauseMakerHelper
             if( pickType != dSnap.GetMarble( pick ) )
                 return false;
 
-            // Build does not check against the highlights, so choosing the same row again is not
-            // refused here.
+            // Build does not check against the highlights, so a row already picked is refused
+            // here.
+            if( picks.Any( p => p.row == pick.row ) )
+                return false;
+
             if( picks.Count < 5 )
             {
                 picks.Add( pick );
