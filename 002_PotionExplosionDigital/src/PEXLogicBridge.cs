@@ -2207,12 +2207,6 @@ public class PEXLogicBridge
 
     private void generatePEXGraphicEventsForBrewingTableInteraction( Consequence c )
     {
-		// Parameter 0 of 0 is ignored here. For IngredientBrewed it is the table slot.
-		if( c.parameters[ 0 ] == 0 )
-		{
-			return;
-		}
-
         var snap = rulebook.Snapshot;
         int potionType = PotionInstance.GetType( (uint)c.parameters[c.parameters.Length - 1] );
 
@@ -3290,7 +3284,7 @@ public class PEXLogicBridge
 			}
 			else if ( consequence.id == (int) PECause.DecisionId.IngredientBrewed )
 			{
-				result += PotionInstance.GetScore( (uint)consequence.parameters[0] );
+				result += PotionInstance.GetScore( (uint)consequence.parameters[consequence.parameters.Length - 1] );
 			}
 		}
 
