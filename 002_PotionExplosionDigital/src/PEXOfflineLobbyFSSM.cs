@@ -146,9 +146,9 @@ public class PEXOfflineLobbyFSSM : PEXFSSM
 			};
 			initDone = true;
 		}
-		// Removed again in Back. Leaving the lobby without Back keeps this handler subscribed, and
-		// the next Enter adds a second one.
+		// Removed again in Back and in startGame, so each Enter adds it once.
 		PEXAndroidBackButtonManager.Instance.BackButtonPressed += AndroidBackCallback;
+		offlineGameList = UpdatedSavedGameList;
 		graphic.RefreshSavedGameList(offlineGameList);
 	}
 
@@ -195,6 +195,7 @@ public class PEXOfflineLobbyFSSM : PEXFSSM
 		}
 		startCandidate.Type = GameInstance.GameType.singleplayer;
 		startCandidate.PlayerMatchId = 0;
+		PEXAndroidBackButtonManager.Instance.BackButtonPressed -= AndroidBackCallback;
 		// Equals ExitCondition_StartGame.
 		Exit(1);
 	}
