@@ -831,8 +831,12 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
 
     private void LobbyGameLogic_LobbyPlayerLeftGameEvent(LobbyPlayerLeftGameRequest leavingPlayer)
     {
-        flowLogic.onlineGameDetails.RemovePlayer(leavingPlayer.leaving_player.w_w_w_id);
-        flowLogic.onlineGameDetails.UpdateGameDetails(leavingPlayer.game);
+        if (state == State.GameDetails_waiting && flowLogic.onlineGameDetails.GameDetails != null &&
+            flowLogic.onlineGameDetails.GameDetails.game_id == leavingPlayer.game.game_id)
+        {
+            flowLogic.onlineGameDetails.RemovePlayer(leavingPlayer.leaving_player.w_w_w_id);
+            flowLogic.onlineGameDetails.UpdateGameDetails(leavingPlayer.game);
+        }
     }
 
     /// <summary>
