@@ -274,7 +274,9 @@ public class PEXOnlineLobbyGraphic : MonoBehaviour
 		});
 		while (list.Count > 5)
 		{
-			UnityEngine.Object.Destroy(list.GetAndRemoveLast<OnlineGameListSlot>().gameObject);
+			OnlineGameListSlot destroyedSlot = list.GetAndRemoveLast<OnlineGameListSlot>();
+			this.openGames.Remove(destroyedSlot);
+			UnityEngine.Object.Destroy(destroyedSlot.gameObject);
 		}
 		// Visible count is all slots minus the hidden ones still in the list after pruning.
 		int num = this.openGames.Count - list.Count;
