@@ -268,12 +268,16 @@ public class PopupOnlineGameDetailsLogic : PopupNewGameLogic
                 {
                     Graphic.ui.signGraphic.SetDisplayedCoatOfArms(CoatOfArms.invitation, null);
                 }
-                else
+                else if (srport.invitation != null)
                 {
-                    // Reached when no active player matches, including invitation games that can
-                    // start; this branch reads srport.invitation.invited_by.
+                    // Reached when no active player matches and an invitation exists, including
+                    // invitation games that can start; this branch reads srport.invitation.invited_by.
                     var host = srport.players.Find(p => p.id == srport.invitation.invited_by);
                     Graphic.SetSignAvatar(DataManager.GraphicResources.GetCustomCoatOfArmsDownloadURL(host), host.w_w_w_id.ToString());
+                }
+                else
+                {
+                    Graphic.ui.signGraphic.SetDisplayedCoatOfArms(CoatOfArms.placeholder, null);
                 }
             }
 
@@ -308,16 +312,16 @@ public class PopupOnlineGameDetailsLogic : PopupNewGameLogic
                     else 
                     {
                         // update other players confirmation
-                        if (srport.players[i].is_bot)
+                        var currentPlayer = srport.players.Find(p => p.w_w_w_id == slots[i].DoWId);
+                        if (currentPlayer != null && currentPlayer.is_bot)
                         {
                             slotGraphic.IsReadyToPlay = true;
                         }
                         else
                         {
-                            var currentPlayer = srport.players.Find(p => p.w_w_w_id == slots[i].DoWId);
-                            // Readiness comes from the invitation's confirmation list, matching
-                            // the slot's DoWId to a report player id.
-                            slotGraphic.IsReadyToPlay = srport.invitation.confirmation.Find(c => c.player_id == currentPlayer.id) != null;
+                            // Readiness comes from the invitation's confirmation list when there is
+                            // one, matching the slot's DoWId to a report player id.
+                            slotGraphic.IsReadyToPlay = currentPlayer != null && (srport.invitation == null || srport.invitation.confirmation.Find(c => c.player_id == currentPlayer.id) != null);
                             if (slotGraphic.IsReadyToPlay)
                             {
                                 slotGraphic.OnPlayerNameChanged(currentPlayer.name);
