@@ -73,6 +73,7 @@ public class PotionSubsetSnapshotGraphic : MonoBehaviour
 			if(value.SetBitsCount() <= 6)
 			{
 				pConfig = value;
+				ui.ClearContents();
 				//Mount descriptions
 				int i=1, j=0;
 				// Walks potion ids 1 to 8 and packs the selected ones into consecutive slots; ids
