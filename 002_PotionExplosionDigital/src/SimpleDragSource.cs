@@ -52,8 +52,8 @@ public class SimpleDragSource : IDragSource
 
             this.dragTarget = GetDraggedElement(this);
             DroppableElement go = dragTarget.GetComponent<DroppableElement>();
-            // Subscribed before StartDrag, so the handler remains attached even when the context
-            // refuses the drag.
+            // Subscribed before StartDrag; detached again below when the context refuses the
+            // drag.
             go.ElementDropped += this.ElementDropped;
 
             if (DragContext.Instance.StartDrag(go, this))
@@ -87,6 +87,13 @@ public class SimpleDragSource : IDragSource
                     OnDragBegin(this, eventData.pressPosition);
                 }
                 
+            }
+            else
+            {
+                go.ElementDropped -= this.ElementDropped;
+                Destroy(dragTarget.gameObject);
+                dragTarget = null;
+                state = CurrentDragState.none;
             }
         }
     }
