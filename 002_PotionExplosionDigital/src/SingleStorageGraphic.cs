@@ -289,14 +289,14 @@ public class SingleStorageGraphic : MonoBehaviour, IGlowableElementGraphic {
 	}
 
 	public void Pour(int pouredQuantity) {
-		// The count never goes below zero, but DesiredFill is lowered by the full quantity and
-		// then clamped itself.
+		// The count never goes below zero, and DesiredFill is set to the new count and then
+		// clamped itself.
 		fProcess.logicFill = Mathf.Max (fProcess.logicFill - pouredQuantity, 0);
         updateCountLabel(false, true);
 
 		if (fProcess.logicFill < maxStorageCapacity) {
 
-			fProcess.DesiredFill -= pouredQuantity;
+			fProcess.DesiredFill = fProcess.logicFill;
 			
 			if(!fProcess.active) {
 				StartCoroutine (executeStirFillProcess());
