@@ -64,8 +64,8 @@ public class TokensPostGraphic : MonoBehaviour {
     }
 
     /// <summary>
-    /// The token count is the index of the last active cockade, e.g. cockades 0 to 3 active gives
-    /// 3. The callback is added on every call, so repeated calls stack handlers.
+    /// The token count is one more than the index of the last active cockade, e.g. cockades 0 to 3
+    /// active gives 4. The callback is added on every call, so repeated calls stack handlers.
     /// </summary>
     public void Init() {
         if (!initDone)
@@ -74,7 +74,7 @@ public class TokensPostGraphic : MonoBehaviour {
             {
                 if (cockades[i].gameObject.activeSelf)
                 {
-                    RemainingTokens = i;
+                    RemainingTokens = i + 1;
                 }
             }
 
