@@ -107,7 +107,7 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
-    public void A_new_game_with_a_local_player_and_an_easy_AI_is_set_up_and_started()
+    public void A_new_game_with_a_local_player_and_a_hard_AI_is_set_up_and_started()
     {
         PopupNewGameGraphic popup = OpenOfflineLobby();
         AddPlayerSlotGraphic player = popup.Slot(0), second = popup.Slot(1);
@@ -119,6 +119,7 @@ public class MenuTests : IDisposable
         Assert.Equal(AddPlayerSlotGraphic.Configuration.LocalAI, second.SlotConfiguration);
         Assert.Equal("Easy AI", second.SlotUi.labels[0].text);
         Assert.Equal(AddPlayerSlotGraphic.Configuration.Add, popup.Slot(2).SlotConfiguration);
+        Click(second.SlotUi, "Button 0");                   // the AI's difficulty turns to hard
         Assert.True(popup.ui.playButton.interactable);
 
         // An empty name is refused: Play stays off until the player has a name again.
@@ -133,8 +134,8 @@ public class MenuTests : IDisposable
 
         Click("Offline lobby/New game/Play");
         GameInstance game = LobbyPersistence.GameInstance;
-        Assert.Equal(new[] { "Alice", "Easy AI" }, Array.ConvertAll(game.GamePlayers, p => p.Name));
-        Assert.Equal(new[] { 2, 4 }, Array.ConvertAll(game.GamePlayers, p => p.Type));
+        Assert.Equal(new[] { "Alice", "Hard AI" }, Array.ConvertAll(game.GamePlayers, p => p.Name));
+        Assert.Equal(new[] { 2, 5 }, Array.ConvertAll(game.GamePlayers, p => p.Type));
         Assert.Equal(new[] { CoatOfArms.ogre, CoatOfArms.fairy_ai }, Array.ConvertAll(game.GamePlayers, p => p.CoatOfArms));
         Assert.Equal(0x3f, game.Configuration.availablePotions);
         Assert.Equal(GameInstance.GameType.singleplayer, game.Type);
