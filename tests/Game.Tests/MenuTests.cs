@@ -270,6 +270,19 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void Music_switched_on_after_a_start_with_music_off_plays_the_theme_in_a_loop()
+    {
+        PlayerPrefs.SetInt("PEXSTT_MSX", 0);
+        Boot();
+        Assert.False(AudioManager.Instance.mainMusicSource.isPlaying);
+
+        Find<Toggle>("Options button").isOn = true;
+        GameObject.Find("Options").transform.Find("Music").GetComponent<Toggle>().isOn = true;
+        EngineLoop.Step();
+        Assert.True(AudioManager.Instance.mainMusicSource.isPlaying);
+    }
+
+    [Fact]
     public void The_recipes_library_opens_on_the_loaded_recipes()
     {
         RecipesLibraryGraphic book = new GameObject("Recipes").AddComponent<RecipesLibraryGraphic>();
