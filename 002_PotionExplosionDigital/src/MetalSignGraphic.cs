@@ -73,8 +73,8 @@ public class MetalSignGraphic : MonoBehaviour
     private bool initDone;
 
     /// <summary>
-    /// RemainingTokens becomes the index of the last active cockade, e.g. cockades 0..2 active
-    /// gives 2, not 3. Runs only once.
+    /// RemainingTokens becomes one more than the index of the last active cockade, e.g. cockades
+    /// 0..2 active gives 3. Runs only once.
     /// </summary>
     public void Init()
     {
@@ -84,7 +84,7 @@ public class MetalSignGraphic : MonoBehaviour
             {
                 if (cockades[i].gameObject.activeSelf)
                 {
-                    this.RemainingTokens = i;
+                    this.RemainingTokens = i + 1;
                 }
             }
 
