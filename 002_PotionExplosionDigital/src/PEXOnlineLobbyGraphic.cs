@@ -198,33 +198,33 @@ public class PEXOnlineLobbyGraphic : MonoBehaviour
 		{
 			gi.Refreshed = false;
 		});
-		int num = 0;
+		int listedCount = 0;
 		for (int i = 0; i < LobbyPersistence.OngoingGamesCount; i++)
 		{
 			if (this.RefreshOngoingGameSlot(i))
 			{
-				num++;
+				listedCount++;
 			}
 		}
-		bool flag = num > 0;
+		bool hasGames = listedCount > 0;
 		// With no entries the layout expands children so the empty-list label fills the view.
-		this.ui.inProgressGamesScrollContent.GetComponent<VerticalLayoutGroup>().childForceExpandHeight = !flag;
-		this.ui.noInProgressGameInfoLabel.gameObject.SetActive(!flag);
+		this.ui.inProgressGamesScrollContent.GetComponent<VerticalLayoutGroup>().childForceExpandHeight = !hasGames;
+		this.ui.noInProgressGameInfoLabel.gameObject.SetActive(!hasGames);
 		this.inProgressGames.RemoveAll((OnlineGameListSlot s) => s == null);
-		List<OnlineGameListSlot> list = this.inProgressGames.FindAll((OnlineGameListSlot gi) => !gi.Refreshed);
-		list.ForEach(delegate(OnlineGameListSlot gi)
+		List<OnlineGameListSlot> staleSlots = this.inProgressGames.FindAll((OnlineGameListSlot gi) => !gi.Refreshed);
+		staleSlots.ForEach(delegate(OnlineGameListSlot gi)
 		{
 			gi.gameObject.SetActive(false);
 		});
-		int num2 = 0;
+		int myTurnCount = 0;
 		if (PlayRealManager.Instance.Persistence.ConnectedPlayer != null)
 		{
 			using (List<OnlineGameListSlot>.Enumerator enumerator = this.inProgressGames.GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
-					OnlineGameListSlot current = enumerator.Current;
-					StatusReport sr = current.GameDetails as StatusReport;
+					OnlineGameListSlot slot = enumerator.Current;
+					StatusReport sr = slot.GameDetails as StatusReport;
 					if (sr != null)
 					{
 						Player player = sr.players.Find((Player p) => p.id == sr.active_player);
@@ -232,25 +232,25 @@ public class PEXOnlineLobbyGraphic : MonoBehaviour
 						{
 							// Only slots refreshed in this pass count towards the "my turn" badge,
 							// so hidden stale slots never add to it.
-							if (player.w_w_w_id == PlayRealManager.Instance.Persistence.ConnectedPlayer.w_w_w_id && current.Refreshed)
+							if (player.w_w_w_id == PlayRealManager.Instance.Persistence.ConnectedPlayer.w_w_w_id && slot.Refreshed)
 							{
-								num2++;
+								myTurnCount++;
 							}
 						}
 					}
 				}
 			}
 		}
-		this.SetPersonalGamesNotification(num2, num);
+		this.SetPersonalGamesNotification(myTurnCount, listedCount);
 		// Up to 5 hidden slots are kept for reuse; any extra are destroyed from the end.
-		while (list.Count > 5)
+		while (staleSlots.Count > 5)
 		{
-			UnityEngine.Object.Destroy(list.GetAndRemoveLast<OnlineGameListSlot>().gameObject);
+			UnityEngine.Object.Destroy(staleSlots.GetAndRemoveLast<OnlineGameListSlot>().gameObject);
 		}
-		this.ui.inProgressGamesScrollContent.anchorMin = (!flag) ? Vector2.zero : Vector2.up;
+		this.ui.inProgressGamesScrollContent.anchorMin = (!hasGames) ? Vector2.zero : Vector2.up;
 		// Content height is slot height times visible count, e.g. 120 * 3 gives 360; with nothing
 		// listed it collapses to zero and anchors to the bottom.
-		this.ui.inProgressGamesScrollContent.sizeDelta = new Vector2(this.ui.inProgressGamesScrollContent.sizeDelta.x, (!flag) ? 0f : ((float)(this.ui.gameSlotPreferredHeight * num)));
+		this.ui.inProgressGamesScrollContent.sizeDelta = new Vector2(this.ui.inProgressGamesScrollContent.sizeDelta.x, (!hasGames) ? 0f : ((float)(this.ui.gameSlotPreferredHeight * listedCount)));
 	}
 
 	public void RefreshOpenGameList()
@@ -267,24 +267,24 @@ public class PEXOnlineLobbyGraphic : MonoBehaviour
 		{
 			this.RefreshOpenGameSlot(i);
 		}
-		List<OnlineGameListSlot> list = this.openGames.FindAll((OnlineGameListSlot gi) => !gi.Refreshed);
-		list.ForEach(delegate(OnlineGameListSlot gi)
+		List<OnlineGameListSlot> staleSlots = this.openGames.FindAll((OnlineGameListSlot gi) => !gi.Refreshed);
+		staleSlots.ForEach(delegate(OnlineGameListSlot gi)
 		{
 			gi.gameObject.SetActive(false);
 		});
-		while (list.Count > 5)
+		while (staleSlots.Count > 5)
 		{
-			OnlineGameListSlot destroyedSlot = list.GetAndRemoveLast<OnlineGameListSlot>();
+			OnlineGameListSlot destroyedSlot = staleSlots.GetAndRemoveLast<OnlineGameListSlot>();
 			this.openGames.Remove(destroyedSlot);
 			UnityEngine.Object.Destroy(destroyedSlot.gameObject);
 		}
 		// Visible count is all slots minus the hidden ones still in the list after pruning.
-		int num = this.openGames.Count - list.Count;
-		bool flag = num > 0;
-		this.ui.openGamesScrollContent.GetComponent<VerticalLayoutGroup>().childForceExpandHeight = !flag;
-		this.ui.noOpenGameInfoLabel.gameObject.SetActive(!flag);
-		this.ui.openGamesScrollContent.anchorMin = (!flag) ? Vector2.zero : Vector2.up;
-		this.ui.openGamesScrollContent.sizeDelta = new Vector2(this.ui.openGamesScrollContent.sizeDelta.x, (!flag) ? 0f : ((float)(this.ui.gameSlotPreferredHeight * num)));
+		int visibleCount = this.openGames.Count - staleSlots.Count;
+		bool hasGames = visibleCount > 0;
+		this.ui.openGamesScrollContent.GetComponent<VerticalLayoutGroup>().childForceExpandHeight = !hasGames;
+		this.ui.noOpenGameInfoLabel.gameObject.SetActive(!hasGames);
+		this.ui.openGamesScrollContent.anchorMin = (!hasGames) ? Vector2.zero : Vector2.up;
+		this.ui.openGamesScrollContent.sizeDelta = new Vector2(this.ui.openGamesScrollContent.sizeDelta.x, (!hasGames) ? 0f : ((float)(this.ui.gameSlotPreferredHeight * visibleCount)));
 	}
 
 	private bool RefreshOngoingGameSlot(int slotIndex)
@@ -345,29 +345,28 @@ public class PEXOnlineLobbyGraphic : MonoBehaviour
 			// even when slots are reused.
 			onlineGameListSlot.transform.SetSiblingIndex(slotIndex);
 			int i = 0;
-			int num = 0;
+			int botIndex = 0;
 			while (i < statusReport.players.Count)
 			{
 				if (statusReport.players[i].is_bot)
 				{
-					int num2;
+					int botDifficulty;
 					try
 					{
 						// Bot difficulty values sit in configuration.data as 32-bit ints from byte
 						// 8, one per bot in seat order; the second bot reads bytes 12..15.
-						num2 = BitConverter.ToInt32(statusReport.configuration.data, 8 + 4 * num++);
+						botDifficulty = BitConverter.ToInt32(statusReport.configuration.data, 8 + 4 * botIndex++);
 					}
 					catch (ArgumentOutOfRangeException)
 					{
 						Debug.LogWarning("Catched missing AI configuration for online game");
 						// A data array too short for this bot falls back to 4, which is shown with
 						// the easy AI name.
-						num2 = 4;
+						botDifficulty = 4;
 					}
-					int num3 = num2;
 					// Only the value 5 is shown with the hard AI name; 4 and any other value get
 					// the easy name.
-					if (num3 == 4 || num3 != 5)
+					if (botDifficulty == 4 || botDifficulty != 5)
 					{
 						statusReport.players[i].name = LocalizationManager.LocalizedString("AI_NAME_EASY");
 					}
@@ -451,9 +450,9 @@ public class PEXOnlineLobbyGraphic : MonoBehaviour
 			{
 				onlineGameListSlot.SetActivePlayer(DataManager.GraphicResources.GetCustomCoatOfArmsDownloadURL(activePlayer), activePlayer.w_w_w_id.ToString());
 			}
-			List<string> list = statusReport.players.ConvertAll<string>((Player p) => p.name);
-			List<PlayerProfileSlotGraphic.OnlineStatus> list2 = list.ConvertAll<PlayerProfileSlotGraphic.OnlineStatus>((string p) => PlayerProfileSlotGraphic.OnlineStatus.Online);
-			onlineGameListSlot.PlayersPresence = list2.ToArray();
+			List<string> playerNames = statusReport.players.ConvertAll<string>((Player p) => p.name);
+			List<PlayerProfileSlotGraphic.OnlineStatus> playerPresence = playerNames.ConvertAll<PlayerProfileSlotGraphic.OnlineStatus>((string p) => PlayerProfileSlotGraphic.OnlineStatus.Online);
+			onlineGameListSlot.PlayersPresence = playerPresence.ToArray();
 			return true;
 		}
 		if (onlineGameListSlot != null)
@@ -491,30 +490,30 @@ public class PEXOnlineLobbyGraphic : MonoBehaviour
 		{
 			onlineGameListSlot.gameObject.SetActive(false);
 		}
-		int num = -1;
+		int requiredVersion = -1;
 		// The required client version follows the per-player entries, at byte 8 + 4 * min_players;
-		// with min_players 4 it is read at byte 24. Without it num stays -1 and no game is hidden
-		// for version.
+		// with min_players 4 it is read at byte 24. Without it requiredVersion stays -1 and no game
+		// is hidden for version.
 		if (gameDetails.configuration.data.Length > 8 + 4 * gameDetails.configuration.min_players)
 		{
-			num = BitConverter.ToInt32(gameDetails.configuration.data, 8 + 4 * gameDetails.configuration.min_players);
+			requiredVersion = BitConverter.ToInt32(gameDetails.configuration.data, 8 + 4 * gameDetails.configuration.min_players);
 		}
 		// Games needing a newer multiplayer version than this client are hidden.
-		if (DataManager.GameConfiguration.MultiplayerVersion < num)
+		if (DataManager.GameConfiguration.MultiplayerVersion < requiredVersion)
 		{
 			onlineGameListSlot.gameObject.SetActive(false);
 		}
 		onlineGameListSlot.GameDetails = gameDetails;
-		List<string> list = gameDetails.players.ConvertAll<string>((Player p) => p.name);
-		List<PlayerProfileSlotGraphic.OnlineStatus> list2 = list.ConvertAll<PlayerProfileSlotGraphic.OnlineStatus>((string p) => PlayerProfileSlotGraphic.OnlineStatus.Online);
+		List<string> playerNames = gameDetails.players.ConvertAll<string>((Player p) => p.name);
+		List<PlayerProfileSlotGraphic.OnlineStatus> playerPresence = playerNames.ConvertAll<PlayerProfileSlotGraphic.OnlineStatus>((string p) => PlayerProfileSlotGraphic.OnlineStatus.Online);
 		// Empty seats up to min_players are filled with a localized free-slot label shown as AFK.
-		while (list.Count < gameDetails.configuration.min_players)
+		while (playerNames.Count < gameDetails.configuration.min_players)
 		{
-			list.Add("<i>" + LocalizationManager.LocalizedString("ONLINE_OPEN_FREESLOT") + "</i>");
-			list2.Add(PlayerProfileSlotGraphic.OnlineStatus.AFK);
+			playerNames.Add("<i>" + LocalizationManager.LocalizedString("ONLINE_OPEN_FREESLOT") + "</i>");
+			playerPresence.Add(PlayerProfileSlotGraphic.OnlineStatus.AFK);
 		}
-		onlineGameListSlot.Players = list.ToArray();
-		onlineGameListSlot.PlayersPresence = list2.ToArray();
+		onlineGameListSlot.Players = playerNames.ToArray();
+		onlineGameListSlot.PlayersPresence = playerPresence.ToArray();
 		// A game with no players yet is not marked refreshed, so the caller hides it as stale.
 		onlineGameListSlot.Refreshed = gameDetails.players.Count > 0;
 		onlineGameListSlot.SetTurnIndicator(-1, false);
