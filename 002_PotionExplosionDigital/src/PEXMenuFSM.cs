@@ -96,10 +96,10 @@ public class PEXMenuFSM : MonoBehaviour {
 
     void openOnlineLobby() {
         state = State.Online;
-        // State is Online, so this enters subFSM[2]. The buddy list subFSM[3] is also entered with
-        // argument 1, while state stays Online.
+        // State is Online, so this enters subFSM[2]. The buddy list subFSM[3] is also entered, in the
+        // background, while state stays Online.
         subFSM[(int)state - 1].Enter(0);
-        subFSM[3].Enter(1);
+        subFSM[3].Enter(PEXBuddyLobbyFSSM.EnterCondition_Background);
 
         flow.SetTrigger("ACTION_playOnline");
     }

@@ -196,8 +196,7 @@ public class PEXOfflineLobbyFSSM : PEXFSSM
 		startCandidate.Type = GameInstance.GameType.singleplayer;
 		startCandidate.PlayerMatchId = 0;
 		PEXAndroidBackButtonManager.Instance.BackButtonPressed -= AndroidBackCallback;
-		// Equals ExitCondition_StartGame.
-		Exit(1);
+		Exit(ExitCondition_StartGame);
 	}
 
 	private void openOfflineGameDetails(UnfinishedOfflineGameListSlot game)
