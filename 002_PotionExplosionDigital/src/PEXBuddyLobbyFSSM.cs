@@ -121,20 +121,20 @@ public class PEXBuddyLobbyFSSM : PEXFSSM {
 			};
 
 			playersLogic.BuddyListReceived += (list) => {
-				var foo = list.ConvertAll(p => new PlayerGraphicInfo() {
+				var buddies = list.ConvertAll(p => new PlayerGraphicInfo() {
 					name = p.name,
 					rank = p.rank,
 					rankScore = p.rank_score,
 					isBuddy = true,
 					playerDoWId = p.w_w_w_id,
 					customCoatOfArms = DataManager.GraphicResources.GetCustomCoatOfArmsDownloadURL(p) });
-				LobbyPersistence.BuddyListCache = foo;
+				LobbyPersistence.BuddyListCache = buddies;
 
 				if(LobbyPersistence.PresenceMonitor != null)
-					LobbyPersistence.PresenceMonitor.AddToMonitorList(foo.ConvertAll(p => p.playerDoWId));
+					LobbyPersistence.PresenceMonitor.AddToMonitorList(buddies.ConvertAll(p => p.playerDoWId));
 
 				if(state != State.IdleBackground)
-					ui.buddyListGraphic.LoadBuddyList(foo.ToArray(), null);
+					ui.buddyListGraphic.LoadBuddyList(buddies.ToArray(), null);
 				
 			};
 
