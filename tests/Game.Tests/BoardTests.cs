@@ -360,9 +360,9 @@ public class BoardTests : IDisposable
         var holder = new GameObject("potion", typeof(RectTransform));
         holder.SetActive(false);
         var label = UI("label", holder.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
-        var h = holder.AddComponent<Highlightable732>();
+        var h = holder.AddComponent<HighlightableTMPTextAndSprites>();
         h.labels = new[] { new HighlightableTMPText.HighlightableTextComponent { images = new Image[0], labels = new[] { label }, highlightedMaterial = glow, regularMaterial = plain } };
-        h.sprites = new Highlightable732.HighlightableSpriteComponent[0];
+        h.sprites = new HighlightableTMPTextAndSprites.HighlightableSpriteComponent[0];
         holder.SetActive(true);
 
         h.Highlighted = true;

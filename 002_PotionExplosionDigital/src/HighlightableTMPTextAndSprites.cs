@@ -1,7 +1,7 @@
 using PEX.Extentions;
 using UnityEngine;
 
-public class Highlightable732 : HighlightableTMPText
+public class HighlightableTMPTextAndSprites : HighlightableTMPText
 {
     [System.Serializable]
     public new class HighlightableSpriteComponent : BasicHighlightableObject.HighlightableComponent
