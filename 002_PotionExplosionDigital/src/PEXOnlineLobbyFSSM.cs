@@ -371,7 +371,7 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
     {
         if ((state == State.GameDetails || state == State.GameDetails_waiting))
         {
-            IGameDetails gd = (IGameDetails)flowLogic.onlineGameDetails.GameDetails;
+            IGameDetails gd = flowLogic.onlineGameDetails.GameDetails;
             bool isInvitation = gd is StatusReport && (gd as StatusReport).invitation != null;
             if (!flowLogic.onlineGameDetails.CanStart && flowLogic.onlineGameDetails.IsJoined && !isInvitation)
             {
@@ -405,7 +405,7 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
                         case 0:
                             {
                                 PEXAmplitudeSession.RegisterNextScreen(PEXAmplitude.Screens.ONLINE_LOBBY, PEXAmplitude.ScreenEntry.BACK_ONLINE_FORFEIT);
-                                PEXAmplitudeMatchSession.ForfeitOnline(flowLogic.onlineGameDetails.GameInstance, (object)gd as StatusReport);
+                                PEXAmplitudeMatchSession.ForfeitOnline(flowLogic.onlineGameDetails.GameInstance, gd as StatusReport);
                                 this.state = State.Lobby;
                                 var player = gd.players.Find(p => p.w_w_w_id == lobbyLogic.LoggedPlayerDoWId);
                                 // The abort request is filed locally with this player's seat id
@@ -442,7 +442,7 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
     {
         if (flowLogic.onlineGameDetails.GameDetails != null)
         {
-            StatusReport status = (object)flowLogic.onlineGameDetails.GameDetails as StatusReport;
+            StatusReport status = flowLogic.onlineGameDetails.GameDetails as StatusReport;
 
             //resume of going game or start of open game
             if (status != null || flowLogic.onlineGameDetails.State == PopupOnlineGameDetailsLogic.GameState.CanStart)
@@ -552,7 +552,7 @@ public class PEXOnlineLobbyFSSM : PEXFSSM
         GameInstance game = new GameInstance((int)details.configuration.min_players, GameInstance.GameType.singleplayer);
         game.Type = GameInstance.GameType.multiplayer_waiting_configuration;
 
-        StatusReport currentStatus = (object)details as StatusReport;
+        StatusReport currentStatus = details as StatusReport;
 
         game.PlayRealAdditionalConfigs = new PlayRealGameConfiguration(){isRanked = details.configuration.rated};
         // A `StatusReport` means an existing match to resume. A pending invitation turns this off

@@ -136,7 +136,7 @@ namespace PotionExplosionDigital.Nordadex.PlayReal
         private void ServerConnection_AsyncConnectionErrorEvent(com.zenmerix.@async.AsyncConnectionErrorRequest asyncConnectionErrorRequest)
         {
             // The error code is logged even when nobody is subscribed.
-            Debug.Log((object)string.Format("User connection error : {0}", (object)asyncConnectionErrorRequest.code));
+            Debug.Log(string.Format("User connection error : {0}", asyncConnectionErrorRequest.code));
 
             if (this.AuthenticateErrorEvent == null)
                 return;
