@@ -121,7 +121,6 @@ public class PEXOfflineLobbyFSSM : PEXFSSM
 			{
 				this.openOfflineGameDetails(gameSlot);
 			};
-			offlineGameList = UpdatedSavedGameList;
 			flowLogic = new FlowAdditionalLogic();
 			ui.gameDetails.PlayGameRequest += delegate
 			{
