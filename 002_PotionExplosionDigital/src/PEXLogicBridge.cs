@@ -2624,7 +2624,7 @@ public class PEXLogicBridge
     {
 		int matchRndSeed = -1;
 		int availablePots = -1;
-		botConfig = null;
+		botConfig = new int[0];
 		int randFirstPlayer = -1;
 
 		if ( report.configuration.data != null && report.configuration.data.Length >= 8 )
@@ -2652,8 +2652,7 @@ public class PEXLogicBridge
 
 		if ( this.game.WaitingConfiguration )
 		{
-			// Runs whether or not the data block was present. Without it, botConfig is null and
-			// this line fails, so every report must carry configuration data.
+			// Runs whether or not the data block was present. Without it, the game has no bots.
 			int[] localId = game.MatchPlayers( report.players.ConvertAll( ( p ) => p.w_w_w_id ).ToArray(), botConfig.Length );
 
 			int fakeBotCount = 0;

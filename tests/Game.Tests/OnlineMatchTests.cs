@@ -37,6 +37,7 @@ public class OnlineMatchTests : IDisposable
 
 	readonly List<Device> devices = new List<Device>();
 	long gameId;
+	bool withoutConfigurationData;    // a game whose configuration carries no data block
 
 	public OnlineMatchTests()
 	{
@@ -70,7 +71,7 @@ public class OnlineMatchTests : IDisposable
 		byte[] levels = seats.Where(s => s == "0").SelectMany(s => BitConverter.GetBytes(PlayerType.AI_EASY)).Concat(new byte[4 * n]).Take(4 * n).ToArray();
 		var conf = new GameConfiguration { name = "match", min_players = n, max_players = n, timeout = 900,
 			first_player = PotionExplosionDigital.Rules.Utils.PERulesHelper.GetFirstPlayer(rules) + 1,
-			data = BitConverter.GetBytes(seed).Concat(BitConverter.GetBytes(63)).Concat(levels).Concat(BitConverter.GetBytes(1)).ToArray() };
+			data = withoutConfigurationData ? null : BitConverter.GetBytes(seed).Concat(BitConverter.GetBytes(63)).Concat(levels).Concat(BitConverter.GetBytes(1)).ToArray() };
 		humans[0].ServerConnection.GameCreatedEvent += created => gameId = created.details.game_id;
 		var invited = new Queue<PlayRealManager>(humans.Skip(1));
 		humans[0].ServerConnection.CreateInvitationGame(conf, seats.Skip(1).Select(s => s == "0" ? 0 : invited.Dequeue().Persistence.ConnectedPlayer.w_w_w_id).ToList());
@@ -203,6 +204,16 @@ public class OnlineMatchTests : IDisposable
 		Assert.True(Play(() => back.Over != null, 10));
 		Assert.Equal(Scores(ann.Over), Scores(back.Over));
 		Assert.Equal(new[] { ann.seat + 1 }, Report().outcome_not_seen);
+	}
+
+	[Fact]
+	public void AGameWithoutConfigurationDataLeavesTheWaitingPhase()
+	{
+		withoutConfigurationData = true;
+		NewMatch(17, "ann", "bob");
+		Device ann = devices[0], bob = devices[1];
+
+		Assert.True(Play(() => Picked(ann, bob.seat) && Picked(bob, ann.seat)));
 	}
 
 	[Fact]
